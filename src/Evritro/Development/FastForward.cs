@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Evritro.Development
+{
+    /// <summary>
+    /// Empty component, present in the development tools.
+    /// </summary>
+    public class FastForward : MonoBehaviour
+    {
+        
+    }
+}

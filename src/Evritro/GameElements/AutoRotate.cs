@@ -1,0 +1,16 @@
+using Temple;
+using DG.Tweening;
+using UnityEngine;
+
+namespace Evritro.GameElements
+{
+    public partial class AutoRotate : MonoBehaviour
+    {
+        private void Update()
+        {
+            // Scaling by delta time makes the rotation degrees per second, independent of frame
+            // rate.
+            this.transform.Rotate(this._rotation * Time.deltaTime);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using DG.Tweening;
+using DG.Tweening.Core;
+using DG.Tweening.Plugins.Options;
+using UnityEngine;
+
+namespace Evritro.GameElements
+{
+  public class WormholePortal : MonoBehaviour
+  {
+    private Tweener tweenPosition;
+    public Action OnWormholeReached;
+
+    /// <summary>
+    /// Starts 300 units out on local Z and moves to 0.3 over 30 seconds, then invokes the callback.
+    /// </summary>
+    public void StartPortalMovement()
+    {
+      Debug.Log((object) "Portal movement started.");
+      this.transform.localPosition = new Vector3(this.transform.localPosition.x, this.transform.localPosition.y, 300f);
+      // The callback is invoked without a null check, so a listener must be assigned first.
+      this.tweenPosition = TweenSettingsExtensions.OnComplete<TweenerCore<Vector3, Vector3, VectorOptions>>(TweenSettingsExtensions.SetDelay<TweenerCore<Vector3, Vector3, VectorOptions>>(ShortcutExtensions.DOLocalMoveZ(this.transform, 0.3f, 30f), 0.0f), (TweenCallback) (() => this.OnWormholeReached()));
+    }
+  }
+}

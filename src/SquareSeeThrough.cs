@@ -1,0 +1,22 @@
+using UnityEngine;
+using System.Collections.Generic;
+using Lunar.Pool;
+
+public class SquareSeeThrough : MonoBehaviour
+{
+    [SerializeField]
+    private bool IsLeft = true;
+
+    private List<Material> objectMaterials = new List<Material>();
+
+    // Use this for initialization
+    private void Start()
+    {
+
+    }
+
+    // Update is called once per frame
+    private void Update()
+    {
+    }
+}
