@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Temple.GameEvents
+{
+    [CreateAssetMenu(menuName = "Events/GameEvent - Bool")]
+    public class GameEventBool : GameEventGeneric<bool>
+    {
+    }
+}

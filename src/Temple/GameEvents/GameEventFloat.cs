@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Temple.GameEvents
+{
+    [CreateAssetMenu(menuName = "Events/GameEvent - Float")]
+    public class GameEventFloat : GameEventGeneric<float>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Temple.GameEvents
+{
+    [CreateAssetMenu(menuName = "Events/GameEvent - String")]
+    public class GameEventString : GameEventGeneric<string>
+    {
+    }
+}

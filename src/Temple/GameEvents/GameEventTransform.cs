@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Temple.GameEvents
+{
+    [CreateAssetMenu(menuName = "Events/GameEvent - Transform")]
+    public class GameEventTransform : GameEventGeneric<UnityEngine.Transform>
+    {
+    }
+}
