@@ -24,6 +24,7 @@ namespace UnityEngine
             Resources.Loaded.Clear();
             LogLines.Clear();
             Time.Reset();
+            Input.Reset();
         }
 
         public static void RegisterScene(string name, Action build)
