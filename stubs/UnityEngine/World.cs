@@ -9,6 +9,10 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
+    /// <summary>An engine component that is no MonoBehaviour but works each frame, after Update
+    /// (NavMeshAgent); it is ticked while disabled too, to notice it.</summary>
+    internal interface IFrameTick { void Tick(float deltaTime); }
+
     internal static class World
     {
         private static readonly List<GameObject> Objects = new List<GameObject>();
@@ -300,6 +304,7 @@ namespace UnityEngine
                 foreach (var b in starting)
                     if (!b.m_Started && b.isActiveAndEnabled) { b.m_Started = true; Send(b, "Start"); }
             foreach (var b in Behaviours()) if (b.m_Started && b.isActiveAndEnabled) Send(b, "Update");
+            foreach (var t in SceneObjects().SelectMany(g => g.ComponentList.OfType<IFrameTick>()).ToList()) t.Tick(Time.deltaTime);
             RunInvokes();
             RunCoroutines(false);
             foreach (var b in Behaviours()) if (b.m_Started && b.isActiveAndEnabled) Send(b, "LateUpdate");
