@@ -28,6 +28,8 @@ namespace UnityEngine
         private static int s_Defer;
         private static readonly List<GameObject> Deferred = new List<GameObject>();
         internal static int Frame;
+        /// <summary>The tween engine's step (DOTween stand-in), run after the Update pass; emptied with the world.</summary>
+        internal static Action<float> TweenUpdate;
 
         internal static void Clear()
         {
@@ -35,7 +37,7 @@ namespace UnityEngine
             foreach (var so in ScriptableObjects) so.m_Destroyed = true;
             Objects.Clear(); ScriptableObjects.Clear(); Coroutines.Clear(); Invokes.Clear(); PendingDestroys.Clear();
             SceneBuilders.Clear(); SceneOrder.Clear(); PendingLoads.Clear(); PendingUnloads.Clear(); LoadedScenes.Clear();
-            Deferred.Clear(); s_Defer = 0; Frame = 0;
+            Deferred.Clear(); s_Defer = 0; Frame = 0; TweenUpdate = null;
             ActiveScene = NewScene("Untitled");
         }
 
@@ -300,6 +302,7 @@ namespace UnityEngine
                 foreach (var b in starting)
                     if (!b.m_Started && b.isActiveAndEnabled) { b.m_Started = true; Send(b, "Start"); }
             foreach (var b in Behaviours()) if (b.m_Started && b.isActiveAndEnabled) Send(b, "Update");
+            TweenUpdate?.Invoke(Time.deltaTime);
             RunInvokes();
             RunCoroutines(false);
             foreach (var b in Behaviours()) if (b.m_Started && b.isActiveAndEnabled) Send(b, "LateUpdate");
