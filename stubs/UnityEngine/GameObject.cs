@@ -31,6 +31,15 @@ namespace UnityEngine
 
         internal static GameObject CreateDetached(string name) => new GameObject(name, false);
 
+        /// <summary>A primitive as Unity makes it: its unit mesh in a MeshFilter and a MeshRenderer with the default material.</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>().sharedMesh = Mesh.Primitive(type);
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Default-Material" };
+            return go;
+        }
+
         public Transform transform => (Transform)ComponentList[0];
         public GameObject gameObject => this;
         public int layer { get; set; }

@@ -91,12 +91,12 @@ namespace UnityEngine
         public static Object Instantiate(Object original, Transform parent, bool worldPositionStays, Pose? pose)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-            if (original is ScriptableObject so)
+            if (!(original is GameObject) && !(original is Component))
             {
-                var copy = (ScriptableObject)Activator.CreateInstance(so.GetType(), true);
-                copy.name = so.name + "(Clone)";
-                CopyFields(so, copy, new Dictionary<Object, Object>());
-                copy.Register();
+                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                copy.name = original.name + "(Clone)";
+                CopyFields(original, copy, new Dictionary<Object, Object>());
+                (copy as ScriptableObject)?.Register();
                 return copy;
             }
             GameObject root = original as GameObject ?? ((Component)original).gameObject;
