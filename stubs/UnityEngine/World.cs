@@ -31,7 +31,7 @@ namespace UnityEngine
 
         internal static void Clear()
         {
-            foreach (var go in Objects) go.m_Destroyed = true;
+            foreach (var go in Objects) { go.m_Destroyed = true; foreach (var c in go.ComponentList) c.m_Destroyed = true; }
             foreach (var so in ScriptableObjects) so.m_Destroyed = true;
             Objects.Clear(); ScriptableObjects.Clear(); Coroutines.Clear(); Invokes.Clear(); PendingDestroys.Clear();
             SceneBuilders.Clear(); SceneOrder.Clear(); PendingLoads.Clear(); PendingUnloads.Clear(); LoadedScenes.Clear();

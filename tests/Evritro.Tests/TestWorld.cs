@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Evritro.CMS;
+using GoogleARCore;
+using Temple.GameEvents;
+using Temple.SceneLoader;
+using UnityEngine;
+
+namespace Evritro.Tests
+{
+    /// <summary>Empties the world and puts the device settings back: ARCore installed, the expansion
+    /// file present, an empty bundle cache.</summary>
+    internal static class TestWorld
+    {
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "evritro-tests");
+
+        public static void Reset()
+        {
+            EngineHost.Reset();
+            if (Directory.Exists(Root)) Directory.Delete(Root, true);
+            Session.ApkAvailability = ApkAvailabilityStatus.SupportedInstalled;
+            Session.InstallationOutcome = ApkInstallationStatus.Success;
+            GooglePlayDownloader.ExpansionFolder = Directory.CreateDirectory(Path.Combine(Root, "obb")).FullName;
+            File.WriteAllText(Path.Combine(GooglePlayDownloader.ExpansionFolder, "main.1.com.evritro.ar.obb"), "");
+            Caching.Folder = Path.Combine(Root, "cache");
+        }
+
+        public static bool Logged(string line) => EngineHost.LogLines.Contains(line);
+
+        /// <summary>The AssetBundleManager prefab as the boot scene holds it.</summary>
+        public static AssetBundleManager ManagerPrefab(string baseUrl)
+        {
+            var prefab = EngineHost.CreatePrefab("AssetBundleManager");
+            var downloader = EngineHost.Set(prefab.AddComponent<AssetBundleDownloader>(), "_baseUrlProduction", baseUrl);
+            var manager = prefab.AddComponent<AssetBundleManager>();
+            EngineHost.Set(manager, "_bundleHandler", downloader);
+            EngineHost.Set(manager, "_onDownloading", ScriptableObject.CreateInstance<GameEventBool>());
+            EngineHost.Set(manager, "_assetBundleAudio", new AssetBundleAudio());
+            return EngineHost.Set(manager, "_lyricsBundle", new AssetBundleLyrics());
+        }
+
+        public static SceneLoader Loader(string name, params string[] scenes)
+        {
+            var loader = ScriptableObject.CreateInstance<SceneLoader>();
+            loader.name = name;
+            return EngineHost.Set(loader, "_scenes", scenes);
+        }
+
+        public static FadeSceneTransition FadePrefab()
+        {
+            var prefab = EngineHost.CreatePrefab("Fade");
+            prefab.AddComponent<CanvasGroup>();
+            return prefab.AddComponent<FadeSceneTransition>();
+        }
+    }
+
+    /// <summary>A content server on the loopback address and a free port: version files and bundles.</summary>
+    internal sealed class ContentServer : IDisposable
+    {
+        private static readonly string[] AudioFields = { "_mainTrack", "_baseLoop", "_clapsLoop", "_drumsLoop", "_keysLoop", "_midDrumLoop", "_organLoop", "_percussionLoop", "_sampleSoundsLoop", "_tablaLoop" };
+        private readonly HttpListener _listener = new HttpListener();
+
+        public readonly Dictionary<string, string> Files = new Dictionary<string, string>();
+        public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
+        public string Url { get; }
+
+        public ContentServer(string audioVersion = "3", string lyricsVersion = "2")
+        {
+            if (audioVersion != null) Files["/AudioVersion.txt"] = audioVersion;
+            if (lyricsVersion != null) Files["/LyricsVersion.txt"] = lyricsVersion;
+            Files["/Android/audiobundle"] = Bundle("audiobundle", "AudioAssets", typeof(AudioAssets), nameof(AudioClip), AudioFields);
+            Files["/Android/lyricsbundle"] = Bundle("lyricsbundle", "LyricsAssets", typeof(LyricsAssets), nameof(GameObject), Enumerable.Range(1, 5).Select(i => $"_lyrics{i}"));
+
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Url = $"http://{IPAddress.Loopback}:{((IPEndPoint)probe.LocalEndpoint).Port}";
+            probe.Stop();
+            _listener.Prefixes.Add(Url + "/");
+            _listener.Start();
+            Task.Run(Serve);
+        }
+
+        public int Count(string path) => Requests.Count(r => r == path);
+
+        // Each asset field names a placeholder "<field> bundle".
+        private static string Bundle(string name, string asset, Type type, string kind, IEnumerable<string> fields)
+            => JsonSerializer.Serialize(new
+            {
+                name,
+                assets = new Dictionary<string, object>
+                {
+                    [asset] = new { type = type.FullName, fields = fields.ToDictionary(f => f, f => new Dictionary<string, string> { [kind] = f + " bundle" }) }
+                }
+            });
+
+        private async Task Serve()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await _listener.GetContextAsync(); }
+                catch (Exception) { return; }
+                var path = context.Request.Url.AbsolutePath;
+                Requests.Enqueue(path);
+                context.Response.StatusCode = Files.TryGetValue(path, out var body) ? 200 : 404;
+                if (body != null) context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(body));
+                context.Response.Close();
+            }
+        }
+
+        public void Dispose() => _listener.Close();
+    }
+}
