@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Lunar.Pool;
 
 public class SquareSeeThrough : MonoBehaviour
 {
