@@ -28,6 +28,8 @@ namespace UnityEngine
         private static int s_Defer;
         private static readonly List<GameObject> Deferred = new List<GameObject>();
         internal static int Frame;
+        /// <summary>Raised at the start of each frame, after time advances (the networking stand-in polls its sockets here).</summary>
+        internal static event Action FrameStarted;
 
         internal static void Clear()
         {
@@ -294,6 +296,7 @@ namespace UnityEngine
         {
             Frame++;
             Time.Advance(dt);
+            FrameStarted?.Invoke();
             ProcessSceneLoads();
             List<MonoBehaviour> starting;
             while ((starting = Behaviours().Where(b => b.m_Awoken && !b.m_Started && b.isActiveAndEnabled).ToList()).Count > 0)
