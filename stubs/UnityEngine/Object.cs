@@ -148,11 +148,11 @@ namespace UnityEngine
             for (var type = source.GetType(); type != null && type != typeof(Object); type = type.BaseType)
             {
                 bool engineType = type.Assembly == typeof(Object).Assembly;
-                if (engineType && !engine) break;
+                bool allFields = engineType && engine;
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly && !engineType) continue;
-                    if (!engineType && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                    if (f.IsNotSerialized || f.IsInitOnly && !allFields) continue;
+                    if (!allFields && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (engineType && typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     f.SetValue(target, CopyValue(f.GetValue(source), map));
                 }

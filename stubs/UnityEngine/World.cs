@@ -34,6 +34,8 @@ namespace UnityEngine
         internal static int Frame;
         /// <summary>The tween engine's step (DOTween stand-in), run after the Update pass; emptied with the world.</summary>
         internal static Action<float> TweenUpdate;
+        /// <summary>Raised at the start of each frame, after time advances (the networking stand-in polls its sockets here).</summary>
+        internal static event Action FrameStarted;
 
         internal static void Clear()
         {
@@ -300,6 +302,7 @@ namespace UnityEngine
         {
             Frame++;
             Time.Advance(dt);
+            FrameStarted?.Invoke();
             ProcessSceneLoads();
             List<MonoBehaviour> starting;
             while ((starting = Behaviours().Where(b => b.m_Awoken && !b.m_Started && b.isActiveAndEnabled).ToList()).Count > 0)
