@@ -8,6 +8,7 @@ namespace UnityEngine
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
     public enum SystemLanguage { English = 10, German = 15, Unknown = 43 }
+    public enum UserAuthorization { WebCam = 1 }
     public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
 
     public static class Application
@@ -27,6 +28,19 @@ namespace UnityEngine
         public static string dataPath => AppContext.BaseDirectory;
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
         public static bool runInBackground { get; set; }
+
+        /// <summary>The host's setting: whether the user grants what the app asks for (the stand-in
+        /// grants). A request is answered on the next frame.</summary>
+        public static bool userAuthorizationGranted { get; set; } = true;
+
+        public static bool HasUserAuthorization(UserAuthorization mode) => userAuthorizationGranted;
+
+        public static AsyncOperation RequestUserAuthorization(UserAuthorization mode)
+        {
+            var op = new AsyncOperation();
+            EngineHost.NextFrame(op.Complete);
+            return op;
+        }
 
         public static void OpenURL(string url) => Debug.Write("OpenURL", url);
         public static void Quit() => Debug.Write("Quit", "Application.Quit");
