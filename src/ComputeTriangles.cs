@@ -23,6 +23,14 @@ public partial class ComputeTriangles : MonoBehaviour
 
     private Mesh InputMesh;
     private Renderer renderer;
+    List<Vector3> positions;
+    List<Vector3> normals;
+    List<Vector3> centers;
+    List<Vector3> offSets;
+    List<Vector3> localPositions;
+    List<Vector3> worldTarget;
+    Vector3 originPos;
+    Vector3 targetPos;
     List<Vector4> tangents;
     List<Vector2> uvs;
     List<Color> colors;

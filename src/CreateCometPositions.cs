@@ -7,6 +7,7 @@ public partial class CreateCometPositions : MonoBehaviour
     [SerializeField]
     private Mesh InputMesh;
     int positionCount;
+    List<Vector3> positions;
     // Start is called before the first frame update
     void Start()
     {

@@ -19,6 +19,9 @@ public partial class HoverAndRotate : MonoBehaviour
     [SerializeField]
     private Ease _hoverEasing = Ease.InOutQuint;
 
+    private Vector3 _startPosition;
+    private Vector3 _spinDir;
+
     private void Awake()
     {
         // The hover offset is always applied to this captured position, so moving the object

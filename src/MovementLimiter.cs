@@ -3,6 +3,8 @@ using UnityEngine;
 public partial class MovementLimiter : MonoBehaviour
 {
     public Transform m_MoveTransform;
+    private Quaternion oRotation;
+    private Vector3 oPosition;
 
 
     void Start()

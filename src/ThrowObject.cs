@@ -6,6 +6,7 @@ public partial class ThrowObject : MonoBehaviour
 	/// Needs a Rigidbody on its root; GetComponent otherwise returns null.
 	/// </summary>
 	public GameObject objectToThrow;
+	public Vector3 force;
 	// Use this for initialization
 	void Start ()
 	{

@@ -14,6 +14,9 @@ public partial class TranslateStar : MonoBehaviour
     GameEventTransform _OnTargetTransform;
     [SerializeField]
     GameEvent _TranslateComet;
+    Vector3 currentPos;
+    Vector3 targetPos;
+    Vector3[] positions;
     // Start is called before the first frame update
     void Start()
     {

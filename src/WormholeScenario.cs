@@ -344,7 +344,8 @@ public class WormholeScenario : MonoBehaviour
 
     public void OnBeat(BeatType type)
     {
-        // BeatType is used as flags. Any beat carrying the Strong bit also pulses the lasers.
+        // BeatType is used as flags. Any beat carrying a Strong bit, the first beat of each bar,
+        // also pulses the lasers.
         if((type & BeatType.Strong) > 0)
         {
             wormholeLasers.AudioPulse();

@@ -1,6 +1,6 @@
 using System;
 using Evritro.Environment;
-using Evritro.ExtensionMethods;
+using ExtensionMethods;
 using Evritro.GameElements;
 using Evritro.Networking;
 using Evritro.Onboarding;

@@ -20,7 +20,11 @@ namespace Evritro.Audio
         /// <summary>
         /// 4 Bars
         /// </summary>
-        Phrase = HalfPhrase * 2
+        Phrase = HalfPhrase * 2,
+        /// <summary>
+        /// The first beat of a bar, a half phrase or a phrase
+        /// </summary>
+        Strong = Bar | HalfPhrase | Phrase
     }
 
     public static class BeatTypeExtensions

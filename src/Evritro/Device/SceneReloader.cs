@@ -17,7 +17,7 @@ namespace Evritro.Device
         {
             // Anchors are cleared first so none survive into the reloaded scenes.
             _arSceneSetup.ArManager.DestroyAnchors();
-            _sceneLoader.LoadScenes(reloadScenes:true, loadTag);
+            _sceneLoader.LoadScenes(true, loadTag);
         }
     }
 

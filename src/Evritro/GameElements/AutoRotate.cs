@@ -6,6 +6,8 @@ namespace Evritro.GameElements
 {
     public partial class AutoRotate : MonoBehaviour
     {
+        [SerializeField] private Vector3 _rotation;
+
         private void Update()
         {
             // Scaling by delta time makes the rotation degrees per second, independent of frame

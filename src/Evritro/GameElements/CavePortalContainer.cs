@@ -1,5 +1,5 @@
 using DG.Tweening;
-using Evritro.ExtensionMethods;
+using ExtensionMethods;
 using Evritro.Onboarding;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using DG.Tweening;
 using Evritro.GameElements.Solrivex;
 using Evritro.GameElements.Humanoids;
-using Temple.Cavettes;
 using Temple.GameEvents;
 using UnityEngine;
 

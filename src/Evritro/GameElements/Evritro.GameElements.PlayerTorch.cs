@@ -36,6 +36,8 @@ namespace Evritro.GameElements
     private bool _enablePositionJitter;
     [SerializeField]
     private float _positionJitterSmooth = 3f;
+    [SerializeField]
+    private Vector3 _positionJitterAmount;
     [Header("Light Dimmer Detection")]
     [SerializeField]
     [Range(0.0f, 1f)]
@@ -50,6 +52,7 @@ namespace Evritro.GameElements
     private int _dimmersInView;
     private float _dimIntensityModifier = 1f;
     private float _dimSpotAngleModifier = 1f;
+    private Vector3 _positionJitter;
     private bool _isLightOn;
     [Header("SFX")]
     [SerializeField]
@@ -166,7 +169,7 @@ namespace Evritro.GameElements
 
     private void Update()
     {
-      Shader.SetGlobalVector("_SpotLightDirectionGlobal", (Vector4) -((Component) this._torchlight).transform.forward);
+      Shader.SetGlobalVector("_SpotLightDirectionGlobal", (Vector4) (-((Component) this._torchlight).transform.forward));
       Shader.SetGlobalVector("_SpotLightPositionGlobal", (Vector4) ((Component) this._torchlight).transform.position);
       Shader.SetGlobalFloat("_SpotLightAngleGlobal", this._torchlight.spotAngle * this._torchRevealAmount);
       // Without a dimmer registry the shader globals still update but the dim modifiers keep their

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Random = UnityEngine.Random;
 using DG.Tweening;
-using Temple.Utility;
 using Temple.GameEvents;
 using Evritro.GameElements.Solrivex;
 using Evritro.Networking;

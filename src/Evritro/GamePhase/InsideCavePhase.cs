@@ -3,7 +3,6 @@ using Evritro.AR;
 using Evritro.GameEvents;
 using Evritro.GameElements.Glyphs;
 using Evritro.Networking;
-using Evritro.Platforms.Interactables;
 using Evritro.UI;
 using Temple.GameEvents;
 using UnityEngine;

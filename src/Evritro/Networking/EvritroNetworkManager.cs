@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Evritro.AugmentedTable;
 using Evritro.Audio.Network;
-using Evritro.Audio.SoundBanks;
 using Evritro.UI;
 using UnityEngine;
 using UnityEngine.Networking;

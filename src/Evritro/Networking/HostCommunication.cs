@@ -7,11 +7,8 @@ using DG.Tweening.Core;
 using Evritro.AR;
 using Evritro.Audio;
 using Evritro.Audio.Network;
-using Evritro.Cave;
 using Evritro.GameElements.Glyphs;
-using Evritro.Portal;
 using Temple.GameEvents;
-using Temple.Utility;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using DeInspektor.Attributes;
 using Evritro.AR;
 using Evritro.GameElements.Glyphs;
 using Evritro.UI;
@@ -52,6 +51,9 @@ namespace Evritro.Networking
 		private float _interpolationSpeed = 1f;
 
 		private float _lastPositionSyncTime;
+		private Vector3 _lastSyncedCavePosition;
+		private Vector3 _syncedCavePosition;
+		private Quaternion _syncedPlayerRotation;
 
 		private Transform _remotePositionTransformNode;
 

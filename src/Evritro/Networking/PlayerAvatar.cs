@@ -1,4 +1,3 @@
-using Evritro.AugmentedTable;
 using UnityEngine;
 
 namespace Evritro.Networking

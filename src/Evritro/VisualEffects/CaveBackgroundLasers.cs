@@ -30,6 +30,8 @@ namespace Evritro.VisualEffects
         [SerializeField, Header("Optional Rotation")]
         private bool _enableRotation;
         [SerializeField]
+        private Vector3 _laserRotation;
+        [SerializeField]
         private float _laserRotationDuration = 1f;
         [SerializeField]
         private Ease _laserRotationEasing;

@@ -13,6 +13,7 @@ namespace Evritro.VisualEffects
             /// Position and radius for one spawned emitter, relative to its parent.
             /// </summary>
             [SerializeField] private Transform _parent = null;
+            [SerializeField] private Vector3 _offset;
             [SerializeField] private float _radius;
 
             public Transform Parent => _parent;

@@ -11,6 +11,7 @@ namespace Evritro.AR.ARKit
         [SerializeField] private float _particleSize = 1;
 
         private bool _frameUpdated;
+        private Vector3[] _pointCloudData;
         private ParticleSystem _currentPs;
         private bool _isActive;
 

@@ -45,6 +45,7 @@ namespace Evritro.GameElements.CaveFigures {
     private bool _running = false; //keeps track of if we are running or not
     private Coroutine _wanderCoroutine = null; //our wander coroutine
     private Coroutine _jumpCoroutine = null; //our jump coroutine
+    private Vector3 _randomPosition; //where we are wandering to
 
     /// <summary>
     /// The NavMeshAgent component can't be on or off the mesh until it is placed, so the

@@ -1,5 +1,5 @@
 using System;
-using Evritro.CMS.AssetBundleLyrics;
+using static Evritro.CMS.AssetBundleLyrics;
 using Evritro.GameEvents;
 using Evritro.Networking;
 using Temple.GameEvents;

@@ -5,7 +5,6 @@ using DG.Tweening;
 using Evritro.AR;
 using Evritro.CMS;
 using Evritro.GameEvents;
-using Evritro.GameEvents.SOs;
 using Evritro.VisualEffects;
 using TMPro;
 using UnityEngine;
@@ -50,6 +49,8 @@ namespace Evritro.GameElements.Glyphs
 
         private Renderer _scribbleRenderer;
         private AudioSource _audioSource;
+        private Vector3 _initialPos;
+        private Vector3 _initialRot;
 
         public void Initialize()
         {

@@ -1,8 +1,6 @@
 using System;
 using Evritro.AR;
-using Evritro.AR.Tracking;
 using Evritro.GameEvents;
-using Evritro.Runes;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;

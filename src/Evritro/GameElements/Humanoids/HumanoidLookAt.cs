@@ -6,12 +6,14 @@ namespace Evritro.GameElements.Humanoids
     public partial class HumanoidLookAt : MonoBehaviour
     {
         [SerializeField] private Transform _lookAtTarget;
+        [SerializeField] private Vector3 _lookAtOffset;
 
         [HeaderAttribute("Components")]
         [SerializeField] private Animator _animator;
         [SerializeField] private Transform _headJoint;
         
         private float _lookAtWeight;
+        private Vector3 _lookAtPosition;
 
         [SerializeField] private bool _lookAtEnabled = true;
 

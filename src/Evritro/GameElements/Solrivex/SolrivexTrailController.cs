@@ -140,7 +140,7 @@ namespace Evritro.GameElements.Solrivex
         /// Dissolve phase 0 means fully shown. Returns 0 when instant, otherwise the fade time plus
         /// half a second of margin.
         /// </summary>
-        public float SetVisibility(bool enabled, bool instant)
+        public float SetVisibility(bool enabled, bool instant = false)
         {
             float visible = enabled ? 0 : 1;
             var invisible = 1 - visible;

@@ -4,7 +4,6 @@ using Evritro.GameEvents;
 using Evritro.Networking;
 using Evritro.UI;
 using System.Collections;
-using Temple.AI.Behaviours;
 using Temple.GameEvents;
 using UnityEngine;
 using VelviBex.UI;
