@@ -352,8 +352,8 @@ namespace Evritro.Audio {
             }
 
             _onStopPlay?.Invoke();
-            // Listeners receive the track's start time in local DSP time.
-            _onStartPlay?.Invoke(scheduledEndTime);
+            // Listeners receive the track's start time on the host clock, as the loops' start time.
+            _onStartPlay?.Invoke(scheduledEndTime + NetworkTimeManager.ServerTimeOffset);
 
             _musicTrackStart.Raise(this);
         }

@@ -280,6 +280,7 @@ namespace Evritro.GameElements
                 if( fig == null )
                     continue;
                 
+                _solrivexLookAt.SetLookAtEnabled( true, fig );
                 yield return new WaitForSeconds( solrivexAttentionSpan );
 
                 _solrivexLookAt.SetLookAtEnabled( false );

@@ -160,7 +160,7 @@ namespace Evritro.Networking
 
 		public void SetWifiTripwire(bool enable)
 		{
-			_wifiTripwire = false;
+			_wifiTripwire = enable;
 		}
 
 		public void SetDisconnectTripwire(bool enable)
@@ -330,13 +330,13 @@ namespace Evritro.Networking
 			if (!_networkDiscovery.Initialize())
 			{
 				Debug.LogError($"[{nameof(EvritroNetworkManager)}] Could not init network discovery!");
-				yield return null;
+				yield break;
 			}
 
 			if (!_networkDiscovery.StartAsClient())
 			{
 				Debug.LogError($"[{nameof(EvritroNetworkManager)}] Could not start as client!");
-				yield return null;
+				yield break;
 			}
 
 			// Drops games heard in an earlier session so that the list starts empty.
@@ -379,6 +379,7 @@ namespace Evritro.Networking
 			if (_joinGameRoutine != null)
 			{
 				Debug.LogError($"[{nameof(EvritroNetworkManager)}] {nameof(JoinPrivateGame)} already in progress.");
+				return;
 			}
 
 			_joinGameRoutine = StartCoroutine(JoinPrivateGameCoroutine(info));
@@ -431,6 +432,7 @@ namespace Evritro.Networking
 			if (_joinGameRoutine != null)
 			{
 				Debug.LogError($"[{nameof(EvritroNetworkManager)}] {nameof(JoinPublicGame)} already in progress.");
+				return;
 			}
 
 			_gameId = gameId;
@@ -646,13 +648,13 @@ namespace Evritro.Networking
 			if (!_networkDiscovery.Initialize())
 			{
 				Debug.LogError($"[{nameof(EvritroNetworkManager)}] Could not init network discovery!");
-				yield return null;
+				yield break;
 			}
 
 			if (!_networkDiscovery.StartAsClient())
 			{
 				Debug.LogError($"[{nameof(EvritroNetworkManager)}] Could not start as client!");
-				yield return null;
+				yield break;
 			}
 
 			_networkDiscovery.ClearDiscoveredList();
@@ -699,7 +701,7 @@ namespace Evritro.Networking
 				timeSpentListening += Time.deltaTime;
 			}
 
-			// Runs after the loop, so it also runs if discovery was never in client mode.
+			// Runs after the loop, which ends once the host has started.
 			_hostCommunication = Instantiate(_hostCommunicationPrefab).GetComponent<HostCommunication>();
 			NetworkServer.Spawn(_hostCommunication.gameObject);
 		}

@@ -54,7 +54,7 @@ namespace Evritro.Networking
         public int PlayersCount
         {
             get { return this._playerCount; }
-            set { _playerCount = value; }
+            set { Network_playerCount = value; }
         }
         public int BumpedPlayersCount
         {
@@ -96,7 +96,7 @@ namespace Evritro.Networking
         {
             // A whole new struct is assigned so the SyncVar sees a change and sends position,
             // rotation and the Synced flag together.
-            this._dummyCloudAnchorPose = new SyncPose()
+            Network_dummyCloudAnchorPose = new SyncPose()
             {
                 Position = pose.position,
                 Rotation = pose.rotation,
@@ -160,7 +160,7 @@ namespace Evritro.Networking
         /// </summary>
         public void SetCloudAnchorId(string anchorId)
         {
-            _networkedCloudAnchorId = anchorId;
+            Network_networkedCloudAnchorId = anchorId;
         }
 
         private Dictionary<string, GlyphSetup> _glyphTable;
@@ -200,7 +200,7 @@ namespace Evritro.Networking
             // RPC goes out on the third bump, and a fourth bump does not send it again.
             if (this._bumpedPlayerCount == EvritroNetworkManager.Instance.numPlayers)
             {
-                RpcAllClientsBumped();
+                CallRpcAllClientsBumped();
             }
         }
 
@@ -233,7 +233,7 @@ namespace Evritro.Networking
         public void ServerReceivedClientBumped(string message)
         {
             // Every bump report counts, including a repeat from the same client.
-            _bumpedPlayerCount = _bumpedPlayerCount + 1;
+            Network_bumpedPlayerCount = _bumpedPlayerCount + 1;
 
             if (NetworkLogging.Enabled)
             {
@@ -258,7 +258,7 @@ namespace Evritro.Networking
                 return;
             }
 
-            this.RpcFirstPlayerEnteredCave(clientId);
+            this.CallRpcFirstPlayerEnteredCave(clientId);
         }
 
         [ClientRpc]
@@ -282,7 +282,7 @@ namespace Evritro.Networking
                     GetType().Name, "ServerReceivedPlayerUnlockedGlyph", glyphSetupName, PlayerInfo()));    
             }
             
-            this.RpcPlayerUnlockedGlyph(glyphSetupName);
+            this.CallRpcPlayerUnlockedGlyph(glyphSetupName);
         }
 
         private int _maskUnlockRequests;
@@ -299,7 +299,7 @@ namespace Evritro.Networking
                 return;
             }
 
-            RpcMaskGazeCompleted();
+            CallRpcMaskGazeCompleted();
         }
 
         [ClientRpc]
@@ -331,7 +331,7 @@ namespace Evritro.Networking
                 return;
             }
 
-            RpcRequestTransitionToUniverse1();
+            CallRpcRequestTransitionToUniverse1();
         }
 
         [ClientRpc]
@@ -351,7 +351,7 @@ namespace Evritro.Networking
             // Starting one second ahead gives the RPC time to reach clients before the start time.
             // For example, a server time of 50.0 schedules loops at 51.0.
             var serverStartTime = NetworkTimeManager.CurrentTime + 1.0;
-            RpcScheduleLoops(serverStartTime);
+            CallRpcScheduleLoops(serverStartTime);
         }
 
         [ClientRpc]
@@ -373,7 +373,7 @@ namespace Evritro.Networking
         public void ServerSetLayerIsMuted(AudioLayer layer, bool isMuted)
         {
             // The enum travels as an int and is cast back on the client.
-            RpcMuteLayer((int) layer, isMuted);
+            CallRpcMuteLayer((int) layer, isMuted);
         }
 
         [ClientRpc]
@@ -392,7 +392,7 @@ namespace Evritro.Networking
             // For example, a current time of 120.0 and a delay of 2.5 give a start time of 122.5,
             // shared by all clients.
             var scheduledSongStartTime = NetworkTimeManager.CurrentTime + delay;
-            RpcScheduleSong(scheduledSongStartTime);
+            CallRpcScheduleSong(scheduledSongStartTime);
         }
 
         [ClientRpc]
@@ -415,6 +415,419 @@ namespace Evritro.Networking
                 isClient ? 'C' : 'c',
                 isServer ? 'S' : 's',
                 netId);
+        }
+
+        private static int kRpcRpcAllClientsBumped;
+        private static int kRpcRpcFirstPlayerEnteredCave;
+        private static int kRpcRpcPlayerUnlockedGlyph;
+        private static int kRpcRpcMaskGazeCompleted;
+        private static int kRpcRpcRequestTransitionToUniverse1;
+        private static int kRpcRpcScheduleLoops;
+        private static int kRpcRpcMuteLayer;
+        private static int kRpcRpcScheduleSong;
+
+        /// <summary>
+        /// Dirty bits 1 to 8 follow the SyncVar order and must match OnSerialize and OnDeserialize.
+        /// </summary>
+        public int Network_playerCount
+        {
+            get
+            {
+                return _playerCount;
+            }
+            set
+            {
+                SetSyncVar(value, ref _playerCount, 1u);
+            }
+        }
+
+        public int Network_bumpedPlayerCount
+        {
+            get
+            {
+                return _bumpedPlayerCount;
+            }
+            set
+            {
+                SetSyncVar(value, ref _bumpedPlayerCount, 2u);
+            }
+        }
+
+        public SyncPose Network_dummyCloudAnchorPose
+        {
+            get
+            {
+                return _dummyCloudAnchorPose;
+            }
+            set
+            {
+                SetSyncVar(value, ref _dummyCloudAnchorPose, 4u);
+            }
+        }
+
+        /// <summary>
+        /// Dirty bit 8. The hook assigns the field itself, so the value is marked dirty before the
+        /// hook runs; afterwards SetSyncVar would see no change and clients would never get the id.
+        /// When a local client runs on this server, the hook is called directly here.
+        /// </summary>
+        public string Network_networkedCloudAnchorId
+        {
+            get
+            {
+                return _networkedCloudAnchorId;
+            }
+            set
+            {
+                SetSyncVar(value, ref _networkedCloudAnchorId, 8u);
+                if (NetworkServer.localClientActive && !syncVarHookGuard)
+                {
+                    syncVarHookGuard = true;
+                    AnchorIdChangeHook(value);
+                    syncVarHookGuard = false;
+                }
+            }
+        }
+
+        protected static void InvokeRpcRpcAllClientsBumped(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcAllClientsBumped called on server.");
+                return;
+            }
+            ((HostCommunication)obj).RpcAllClientsBumped();
+        }
+
+        protected static void InvokeRpcRpcFirstPlayerEnteredCave(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcFirstPlayerEnteredCave called on server.");
+                return;
+            }
+            ((HostCommunication)obj).RpcFirstPlayerEnteredCave(reader.ReadPackedUInt32());
+        }
+
+        protected static void InvokeRpcRpcPlayerUnlockedGlyph(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcPlayerUnlockedGlyph called on server.");
+                return;
+            }
+            ((HostCommunication)obj).RpcPlayerUnlockedGlyph(reader.ReadString());
+        }
+
+        protected static void InvokeRpcRpcMaskGazeCompleted(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcMaskGazeCompleted called on server.");
+                return;
+            }
+            ((HostCommunication)obj).RpcMaskGazeCompleted();
+        }
+
+        protected static void InvokeRpcRpcRequestTransitionToUniverse1(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcRequestTransitionToUniverse1 called on server.");
+                return;
+            }
+            ((HostCommunication)obj).RpcRequestTransitionToUniverse1();
+        }
+
+        protected static void InvokeRpcRpcScheduleLoops(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcScheduleLoops called on server.");
+                return;
+            }
+            ((HostCommunication)obj).RpcScheduleLoops(reader.ReadDouble());
+        }
+
+        protected static void InvokeRpcRpcMuteLayer(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcMuteLayer called on server.");
+                return;
+            }
+            ((HostCommunication)obj).RpcMuteLayer((int)reader.ReadPackedUInt32(), reader.ReadBoolean());
+        }
+
+        protected static void InvokeRpcRpcScheduleSong(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcScheduleSong called on server.");
+                return;
+            }
+            ((HostCommunication)obj).RpcScheduleSong(reader.ReadDouble());
+        }
+
+        public void CallRpcAllClientsBumped()
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcAllClientsBumped called on client.");
+                return;
+            }
+            var networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcAllClientsBumped);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendRPCInternal(networkWriter, 0, "RpcAllClientsBumped");
+        }
+
+        public void CallRpcFirstPlayerEnteredCave(uint clientId)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcFirstPlayerEnteredCave called on client.");
+                return;
+            }
+            var networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcFirstPlayerEnteredCave);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32(clientId);
+            SendRPCInternal(networkWriter, 0, "RpcFirstPlayerEnteredCave");
+        }
+
+        public void CallRpcPlayerUnlockedGlyph(string glyphSetupName)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcPlayerUnlockedGlyph called on client.");
+                return;
+            }
+            var networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcPlayerUnlockedGlyph);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(glyphSetupName);
+            SendRPCInternal(networkWriter, 0, "RpcPlayerUnlockedGlyph");
+        }
+
+        public void CallRpcMaskGazeCompleted()
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcMaskGazeCompleted called on client.");
+                return;
+            }
+            var networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcMaskGazeCompleted);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendRPCInternal(networkWriter, 0, "RpcMaskGazeCompleted");
+        }
+
+        public void CallRpcRequestTransitionToUniverse1()
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcRequestTransitionToUniverse1 called on client.");
+                return;
+            }
+            var networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcRequestTransitionToUniverse1);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendRPCInternal(networkWriter, 0, "RpcRequestTransitionToUniverse1");
+        }
+
+        public void CallRpcScheduleLoops(double serverStartTime)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcScheduleLoops called on client.");
+                return;
+            }
+            var networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcScheduleLoops);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(serverStartTime);
+            SendRPCInternal(networkWriter, 0, "RpcScheduleLoops");
+        }
+
+        public void CallRpcMuteLayer(int layer, bool isMuted)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcMuteLayer called on client.");
+                return;
+            }
+            var networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcMuteLayer);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)layer);
+            networkWriter.Write(isMuted);
+            SendRPCInternal(networkWriter, 0, "RpcMuteLayer");
+        }
+
+        public void CallRpcScheduleSong(double scheduledSongStartTime)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcScheduleSong called on client.");
+                return;
+            }
+            var networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcScheduleSong);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(scheduledSongStartTime);
+            SendRPCInternal(networkWriter, 0, "RpcScheduleSong");
+        }
+
+        /// <summary>
+        /// Binds each RPC id to its Invoke method. Ids must be identical in every build that
+        /// connects, or the call is not dispatched.
+        /// </summary>
+        static HostCommunication()
+        {
+            kRpcRpcAllClientsBumped = -1865407872;
+            RegisterRpcDelegate(typeof(HostCommunication), kRpcRpcAllClientsBumped, InvokeRpcRpcAllClientsBumped);
+            kRpcRpcFirstPlayerEnteredCave = -743341481;
+            RegisterRpcDelegate(typeof(HostCommunication), kRpcRpcFirstPlayerEnteredCave, InvokeRpcRpcFirstPlayerEnteredCave);
+            kRpcRpcPlayerUnlockedGlyph = -1554220540;
+            RegisterRpcDelegate(typeof(HostCommunication), kRpcRpcPlayerUnlockedGlyph, InvokeRpcRpcPlayerUnlockedGlyph);
+            kRpcRpcMaskGazeCompleted = 582021398;
+            RegisterRpcDelegate(typeof(HostCommunication), kRpcRpcMaskGazeCompleted, InvokeRpcRpcMaskGazeCompleted);
+            kRpcRpcRequestTransitionToUniverse1 = 1673150097;
+            RegisterRpcDelegate(typeof(HostCommunication), kRpcRpcRequestTransitionToUniverse1, InvokeRpcRpcRequestTransitionToUniverse1);
+            kRpcRpcScheduleLoops = -414508460;
+            RegisterRpcDelegate(typeof(HostCommunication), kRpcRpcScheduleLoops, InvokeRpcRpcScheduleLoops);
+            kRpcRpcMuteLayer = 2119700756;
+            RegisterRpcDelegate(typeof(HostCommunication), kRpcRpcMuteLayer, InvokeRpcRpcMuteLayer);
+            kRpcRpcScheduleSong = -705899408;
+            RegisterRpcDelegate(typeof(HostCommunication), kRpcRpcScheduleSong, InvokeRpcRpcScheduleSong);
+            NetworkCRC.RegisterBehaviour("HostCommunication", 0);
+        }
+
+        /// <summary>
+        /// Must mirror OnDeserialize. A full state is every field in SyncVar order; a delta is the
+        /// dirty mask, then each changed field in bit order. The mask is written even when nothing
+        /// changed.
+        /// </summary>
+        public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+        {
+            if (forceAll)
+            {
+                writer.WritePackedUInt32((uint)_playerCount);
+                writer.WritePackedUInt32((uint)_bumpedPlayerCount);
+                WriteSyncPose(writer, _dummyCloudAnchorPose);
+                writer.Write(_networkedCloudAnchorId);
+                return true;
+            }
+            bool flag = false;
+            if ((syncVarDirtyBits & 1u) != 0u)
+            {
+                if (!flag)
+                {
+                    writer.WritePackedUInt32(syncVarDirtyBits);
+                    flag = true;
+                }
+                writer.WritePackedUInt32((uint)_playerCount);
+            }
+            if ((syncVarDirtyBits & 2u) != 0u)
+            {
+                if (!flag)
+                {
+                    writer.WritePackedUInt32(syncVarDirtyBits);
+                    flag = true;
+                }
+                writer.WritePackedUInt32((uint)_bumpedPlayerCount);
+            }
+            if ((syncVarDirtyBits & 4u) != 0u)
+            {
+                if (!flag)
+                {
+                    writer.WritePackedUInt32(syncVarDirtyBits);
+                    flag = true;
+                }
+                WriteSyncPose(writer, _dummyCloudAnchorPose);
+            }
+            if ((syncVarDirtyBits & 8u) != 0u)
+            {
+                if (!flag)
+                {
+                    writer.WritePackedUInt32(syncVarDirtyBits);
+                    flag = true;
+                }
+                writer.Write(_networkedCloudAnchorId);
+            }
+            if (!flag)
+            {
+                writer.WritePackedUInt32(syncVarDirtyBits);
+            }
+            return flag;
+        }
+
+        /// <summary>
+        /// A changed anchor id is passed to its hook, not assigned to the field.
+        /// </summary>
+        public override void OnDeserialize(NetworkReader reader, bool initialState)
+        {
+            if (initialState)
+            {
+                _playerCount = (int)reader.ReadPackedUInt32();
+                _bumpedPlayerCount = (int)reader.ReadPackedUInt32();
+                _dummyCloudAnchorPose = ReadSyncPose(reader);
+                _networkedCloudAnchorId = reader.ReadString();
+                return;
+            }
+            int num = (int)reader.ReadPackedUInt32();
+            if ((num & 1) != 0)
+            {
+                _playerCount = (int)reader.ReadPackedUInt32();
+            }
+            if ((num & 2) != 0)
+            {
+                _bumpedPlayerCount = (int)reader.ReadPackedUInt32();
+            }
+            if ((num & 4) != 0)
+            {
+                _dummyCloudAnchorPose = ReadSyncPose(reader);
+            }
+            if ((num & 8) != 0)
+            {
+                AnchorIdChangeHook(reader.ReadString());
+            }
+        }
+
+        /// <summary>
+        /// A SyncPose travels field by field.
+        /// </summary>
+        private static void WriteSyncPose(NetworkWriter writer, SyncPose pose)
+        {
+            writer.Write(pose.Position);
+            writer.Write(pose.Rotation);
+            writer.Write(pose.Synced);
+        }
+
+        private static SyncPose ReadSyncPose(NetworkReader reader)
+        {
+            return new SyncPose
+            {
+                Position = reader.ReadVector3(),
+                Rotation = reader.ReadQuaternion(),
+                Synced = reader.ReadBoolean()
+            };
         }
     }
 }

@@ -61,6 +61,7 @@ namespace Evritro.UI.States
             _onNextState.RemoveAction(this, OnStartPortalPlacement);
 
             UIAnimations.HideUp(_rootCanvas);
+            UIStateMachine.Instance.StopScanWarningTimer();
         }
 
         private void OnStartPortalPlacement(Object sender)

@@ -49,6 +49,7 @@ namespace Evritro.UI.States
             _info.Hide();
             _onNextState.RemoveAction(this, OnStartPortalPlacement);
             UIAnimations.HideUp(_rootCanvas);
+            UIStateMachine.Instance.StopScanWarningTimer();
         }
 
         private void OnStartPortalPlacement(Object sender)
