@@ -351,16 +351,10 @@ public class WormholeScenario : MonoBehaviour
             wormholeLasers.AudioPulse();
         }
 
-        // Exact matches only. A value that combines Strong with another flag matches no case and
-        // does not pulse the glow plane.
-        switch (type)
+        // Every beat carries Beat, whatever other flags it has, so each one pulses the glow plane.
+        if (type.Contains(BeatType.Beat))
         {
-            case BeatType.Beat:
-            case BeatType.Bar:
-            case BeatType.HalfPhrase:
-            case BeatType.Phrase:
-                AudioPulse();
-                break;
+            AudioPulse();
         }
     }
 

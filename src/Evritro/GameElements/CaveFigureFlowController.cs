@@ -139,12 +139,14 @@ namespace Evritro.GameElements
 
             if(audioSource != null)audioSource.Play();
 
+            Vector3[] path = new Vector3[2];
+            Vector3 pPos = ps.transform.position;
+            // Read before the raise, whose listener moves the current rock on to the next one.
+            path[1] = _floatingRockController.GetCurrentRock().position;
+
             //raise the tech mountain
             _onRaiseRock.Raise (this);
             
-            Vector3[] path = new Vector3[2];
-            Vector3 pPos = ps.transform.position;
-            path[1] = _floatingRockController.GetCurrentRock().position;
             // The middle point sits halfway between particle and rock, nudged up by 1 to 3 units
             // and up to 1 sideways, giving each flight its own arc.
             path[0] = pPos + (path[1] - pPos)/2f + new Vector3 (Random.Range (-1f, 1f), Random.Range (1f, 3f), Random.Range (-1f, 1f));

@@ -80,21 +80,14 @@ namespace Evritro.VisualEffects
         }
 
         /// <summary>
-        /// Every listed beat type triggers the same pulse; any other value is ignored.
+        /// Every beat triggers the same pulse, whatever other flags it carries.
         /// </summary>
         private void AudioPulse(BeatType beat)
         {
-            switch (beat)
+            if (beat.Contains(BeatType.Beat))
             {
-                case BeatType.Beat:
-                case BeatType.Bar:
-                case BeatType.HalfPhrase:
-                case BeatType.Phrase:
-                    if (_randomizePatterns) RandomLaserPattern();
-                    else CycleLaserPattern();
-                    break;
-                default:
-                    break;
+                if (_randomizePatterns) RandomLaserPattern();
+                else CycleLaserPattern();
             }
         }
 

@@ -47,16 +47,9 @@ namespace Evritro.VisualEffects
 
         private void AudioPulse(BeatType beat)
         {
-            switch (beat)
+            if (beat.Contains(BeatType.Beat))
             {
-                case BeatType.Beat:
-                case BeatType.Bar:
-                case BeatType.HalfPhrase:
-                case BeatType.Phrase:
-                    AudioPulse(_audioPulseWidthMultiplier);
-                    break;
-                default:
-                    break;
+                AudioPulse(_audioPulseWidthMultiplier);
             }
         }
 

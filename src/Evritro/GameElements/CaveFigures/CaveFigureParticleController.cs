@@ -75,11 +75,14 @@ namespace Evritro.GameElements.CaveFigures
         [SerializeField] private ParticleSystem _bodyParticleSystemPrefab;
         private ParticleSystem _bodyParticleSystem;
         private bool _setupDone;
+        private bool _deactivated;
 
         /// <summary>
-        /// Runs only once; later calls do nothing, so particle systems are not duplicated.
+        /// Turns the foot checks back on; the setup runs only once, so particle systems are not
+        /// duplicated.
         /// </summary>
         public void Activate() {
+            _deactivated = false;
             if (_setupDone) {
                 return;
             }
@@ -109,14 +112,14 @@ namespace Evritro.GameElements.CaveFigures
         }
 
         /// <summary>
-        /// Turns off foot checks for good; nothing here turns them back on.
+        /// Turns off foot checks until the next Activate.
         /// </summary>
         public void Deactivate() {
-            _feetEnabled = false;
+            _deactivated = true;
         }
 
         private void Update() {
-            if (!_setupDone || !_feetEnabled) {
+            if (!_setupDone || !_feetEnabled || _deactivated) {
                 return;
             }
             

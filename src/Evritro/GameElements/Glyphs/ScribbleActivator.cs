@@ -142,8 +142,6 @@ namespace Evritro.GameElements.Glyphs
 
                 _arSceneSetup.ArPlayer.Torchlight.TurnOn(false);
 
-                _audioSource.clip = null;
-
                 if (_audioSource.clip != null)
                 {
                     _audioSource.Play();
