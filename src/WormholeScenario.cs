@@ -344,22 +344,17 @@ public class WormholeScenario : MonoBehaviour
 
     public void OnBeat(BeatType type)
     {
-        // BeatType is used as flags. Any beat carrying the Strong bit also pulses the lasers.
+        // BeatType is used as flags. Any beat carrying a Strong bit, the first beat of each bar,
+        // also pulses the lasers.
         if((type & BeatType.Strong) > 0)
         {
             wormholeLasers.AudioPulse();
         }
 
-        // Exact matches only. A value that combines Strong with another flag matches no case and
-        // does not pulse the glow plane.
-        switch (type)
+        // Every beat carries Beat, whatever other flags it has, so each one pulses the glow plane.
+        if (type.Contains(BeatType.Beat))
         {
-            case BeatType.Beat:
-            case BeatType.Bar:
-            case BeatType.HalfPhrase:
-            case BeatType.Phrase:
-                AudioPulse();
-                break;
+            AudioPulse();
         }
     }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using DG.Tweening;
 using Evritro.GameElements.Solrivex;
 using Evritro.GameElements.Humanoids;
-using Temple.Cavettes;
 using Temple.GameEvents;
 using UnityEngine;
 
@@ -281,6 +280,7 @@ namespace Evritro.GameElements
                 if( fig == null )
                     continue;
                 
+                _solrivexLookAt.SetLookAtEnabled( true, fig );
                 yield return new WaitForSeconds( solrivexAttentionSpan );
 
                 _solrivexLookAt.SetLookAtEnabled( false );
