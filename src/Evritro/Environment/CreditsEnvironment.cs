@@ -7,7 +7,6 @@ using Evritro.UI;
 using Evritro.VisualEffects;
 using Temple.GameEvents;
 using UnityEngine;
-using UnityEngine.SpatialTracking;
 
 namespace Evritro.Environment
 {

@@ -24,6 +24,7 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
         public Color color { get => GetColor(ColorId); set => SetColor(ColorId, value); }
+        public Vector2 mainTextureOffset { get => GetVector("_MainTex_ST_Offset"); set => SetVector("_MainTex_ST_Offset", value); }
 
         private T Get<T>(int id) => m_Values.TryGetValue(id, out var v) && v is T t ? t : default;
 
