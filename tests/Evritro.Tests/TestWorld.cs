@@ -17,7 +17,7 @@ using UnityEngine;
 namespace Evritro.Tests
 {
     /// <summary>Empties the world and puts the device settings back: ARCore installed, the expansion
-    /// file present, an empty bundle cache.</summary>
+    /// file present, an empty bundle cache, on the local network.</summary>
     internal static class TestWorld
     {
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "evritro-tests");
@@ -31,6 +31,7 @@ namespace Evritro.Tests
             GooglePlayDownloader.ExpansionFolder = Directory.CreateDirectory(Path.Combine(Root, "obb")).FullName;
             File.WriteAllText(Path.Combine(GooglePlayDownloader.ExpansionFolder, "main.1.com.evritro.ar.obb"), "");
             Caching.Folder = Path.Combine(Root, "cache");
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         }
 
         public static bool Logged(string line) => EngineHost.LogLines.Contains(line);

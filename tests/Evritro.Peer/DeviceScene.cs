@@ -1,0 +1,386 @@
+// What one device's main scene holds for a multiplayer game, built as the scene would hold it: the
+// network manager with its prefabs, the screens, the AR session, the game phases, the scene
+// registry with the cave and the other environments, and the music. The tests build it in their
+// own process and the peer program in the other one.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Evritro.AR;
+using Evritro.AR.ARCore;
+using Evritro.Analytics;
+using Evritro.Audio;
+using Evritro.Audio.Network;
+using Evritro.CMS;
+using Evritro.Environment;
+using Evritro.GameElements;
+using Evritro.GameElements.Glyphs;
+using Evritro.GameEvents;
+using Evritro.GamePhase;
+using Evritro.Networking;
+using Evritro.Onboarding;
+using Evritro.UI;
+using Evritro.UI.States;
+using Evritro.VisualEffects;
+using GoogleARCore;
+using Temple.GameEvents;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using TMPro;
+using Debug = UnityEngine.Debug;
+using Object = UnityEngine.Object;
+
+namespace Evritro.Peer
+{
+    public sealed class DeviceScene
+    {
+        public const int GlyphCount = 6;
+        /// <summary>Game time runs at this multiple of real time on both devices, so their clocks
+        /// keep pace with each other as two phones' clocks do, and the tests take seconds.</summary>
+        public const double TimeScale = 4;
+        private static readonly Stopwatch RealTime = Stopwatch.StartNew();
+        private static double _lastFrame;
+
+        /// <summary>The scene's event assets, by what they carry; both ends of each link share one.</summary>
+        public readonly Dictionary<string, ScriptableObject> Events = new Dictionary<string, ScriptableObject>();
+        public readonly ARSceneSetup Setup = ScriptableObject.CreateInstance<ARSceneSetup>();
+        public GlyphSetup[] Glyphs;
+        public EvritroNetworkManager Manager;
+        public UIStateMachine Ui;
+        public MainSceneStart Main;
+        public MusicManager Music;
+        public Portal Portal;
+
+        public Camera Camera => Setup.ArManager.GetActiveCamera();
+        public string UiState => EngineHost.Get<UIState>(Ui, "_currentState")?.GetType().Name;
+        public string Phase => EngineHost.Get<object>(EngineHost.Get<GamePhaseManager>(Main, "_gamePhaseManager"), "_currentPhase")?.GetType().Name;
+
+        public string LobbyPlayers => UiState == nameof(MPHostLobbyState) || UiState == nameof(MPClientLobbyState)
+            ? EngineHost.Get<TMP_Text>(EngineHost.Get<UIState>(Ui, "_currentState"), "_playerText").text : null;
+
+        /// <summary>Where this device placed the portal, once placed.</summary>
+        public string PortalPosition => Setup.ArPlayer
+            ? string.Format(CultureInfo.InvariantCulture, "{0:F3},{1:F3},{2:F3}", Setup.ScenePose.position.x, Setup.ScenePose.position.y, Setup.ScenePose.position.z) : null;
+
+        /// <summary>The music layers whose loop sources are unmuted, once the loops are built.</summary>
+        public string UnmutedLayers
+        {
+            get
+            {
+                var sources = EngineHost.Get<AudioSource[]>(Music, "_loopAudioSources");
+                return sources == null ? null : string.Join(",", Enum.GetValues(typeof(AudioLayer)).Cast<AudioLayer>().Where(l => !sources[(int)l * 2].mute));
+            }
+        }
+
+        /// <summary>The player's taps after the intro: multiplayer, public or private, host or join.</summary>
+        public void Choose(bool host, bool isPublic)
+        {
+            Ui.SingleOrMultiState.MultiplayerMode();
+            if (isPublic) Ui.MPPublicOrPrivateState.PublicMode();
+            if (host) Ui.MpHostOrJoinState.HostMode();
+            else Ui.MpHostOrJoinState.JoinMode();
+        }
+
+        /// <summary>Taps a game code on the join screen's keypad.</summary>
+        public void Type(string code)
+        {
+            var keys = EngineHost.Get<Button[]>(EngineHost.Get<GameCodePanel>(Ui.MpJoinPublicMenuState, "_gameCodePanel"), "_digitKeys");
+            foreach (var digit in code) keys[digit - '0'].onClick.Invoke();
+        }
+
+        /// <summary>Taps the first game the private join list shows, if any.</summary>
+        public void TapFirstGame()
+        {
+            var slot = EngineHost.Get<GameObject>(Ui.MpJoinPrivateMenuState, "_multiplayerSlotParent").GetComponentsInChildren<MultiplayerGameSlot>().FirstOrDefault();
+            if (slot) slot.OnPointerClick(null);
+        }
+
+        /// <summary>The player walks to the portal and through it (the portal asset reports the crossing).</summary>
+        public void WalkThroughPortal()
+        {
+            var anchor = Setup.ScenePose.position;
+            Camera.transform.position = new Vector3(anchor.x, Camera.transform.position.y, anchor.z);
+            Portal.SwitchDimensions();
+        }
+
+        public T Event<T>(string name) where T : ScriptableObject
+        {
+            if (!Events.TryGetValue(name, out var e)) Events[name] = e = ScriptableObject.CreateInstance<T>();
+            return (T)e;
+        }
+
+        /// <summary>Runs one frame, after a short sleep, of the real time since the last one.</summary>
+        public static void RunFrame()
+        {
+            Thread.Sleep(2);
+            var now = RealTime.Elapsed.TotalSeconds;
+            EngineHost.RunFrames(1, (float)((now - _lastFrame) * TimeScale));
+            _lastFrame = now;
+        }
+
+        /// <summary>The main scene at the manager's port and the discovery's broadcast port; the
+        /// environments' scene loads on the first frame, as the main scene's loader loads it. Runs
+        /// until the screens show the single-or-multiplayer choice.</summary>
+        public static DeviceScene Build(int port, int broadcastPort)
+        {
+            var d = new DeviceScene();
+            _lastFrame = RealTime.Elapsed.TotalSeconds;
+            EngineHost.RegisterScene("Environments", d.BuildEnvironments);
+            EngineHost.Build(() => d.BuildMain(port, broadcastPort));
+            d._content.LoadBundlesAsync();
+            SceneManager.LoadScene("Environments", LoadSceneMode.Additive);
+            // The player skips the intro (after the app's first run it ends by itself).
+            var skip = EngineHost.Get<Button>(d.Ui.IntroSequenceState, "_skipButton");
+            EngineHost.RunUntil(() =>
+            {
+                if (skip.gameObject.activeInHierarchy) skip.onClick.Invoke();
+                return d.UiState == nameof(SingleOrMultiState);
+            }, 60);
+            return d;
+        }
+
+        private AssetBundleManager _content;
+        private readonly List<Object> _built = new List<Object>();
+
+        private void BuildMain(int port, int broadcastPort)
+        {
+            Glyphs = Enumerable.Range(1, GlyphCount).Select(i =>
+            {
+                var glyph = Add(ScriptableObject.CreateInstance<GlyphSetup>());
+                glyph.name = "Glyph" + i;
+                return EngineHost.Set(glyph, "_raiseUnlocked", Event<GameEventGlyphSetup>("glyphUnlocked"));
+            }).ToArray();
+            var dimensionSwitch = Event<GameEventBool>("dimensionSwitch");
+            var cloudAnchorResolved = Event<GameEventBool>("cloudAnchorResolved");
+            var portalPositionChosen = Event<GameEventPose>("portalPositionChosen");
+
+            // Networking: the manager with its discovery, multicast lock and clock, and the prefabs it spawns.
+            var avatar = Prefab<PlayerAvatar>("PlayerAvatar");
+            var player = EngineHost.Set(Prefab<NetworkPlayer>("NetworkPlayer"), "_remoteVisualizePrefab", avatar.gameObject);
+            var host = Prefab<HostCommunication>("HostCommunication");
+            EngineHost.Set(host, "_allPlayersSynced", Event<GameEvent>("allPlayersSynced"));
+            EngineHost.Set(host, "_firstClientEnteredCave", Event<GameEventInt>("firstClientEnteredCave"));
+            EngineHost.Set(host, "_maskGazeCompleted", Event<GameEvent>("maskGazeCompleted"));
+            EngineHost.Set(host, "_requestTransitionToUniverse1", Event<GameEvent>("requestUniverse1"));
+            EngineHost.Set(host, "_glyphs", Glyphs);
+            var timeSync = EngineHost.Set(Prefab<NetworkTimeSyncObject>("NetworkTimeSyncObject"), "_maxSampleLength", 10);
+            Manager = Add(new GameObject("NetworkManager").AddComponent<EvritroNetworkManager>());
+            EngineHost.Set(Manager, "m_NetworkPort", port);
+            EngineHost.Set(Manager, "m_PlayerPrefab", player.gameObject);
+            EngineHost.Set(Manager, "m_SpawnPrefabs", new List<GameObject> { host.gameObject, timeSync.gameObject });
+            EngineHost.Set(Manager, "_hostCommunicationPrefab", host.gameObject);
+            EngineHost.Set(Manager, "_showLog", true);
+            EngineHost.Set(Manager.GetComponent<EvritroNetworkDiscovery>(), "m_BroadcastPort", broadcastPort);
+            var clock = Add(Manager.gameObject.AddComponent<NetworkTimeManager>());
+            EngineHost.Set(clock, "_syncObjectPrefab", timeSync);
+            EngineHost.Set(clock, "_timeBetweenSyncs", 1f);
+            Add(new GameObject("FireBase").AddComponent<FireBaseManager>());
+            var content = new GameObject("AssetBundleManager");
+            var downloader = EngineHost.Set(content.AddComponent<AssetBundleDownloader>(), "_isEnabled", false);
+            _content = Add(content.AddComponent<AssetBundleManager>());
+            EngineHost.Set(_content, "_bundleHandler", downloader);
+            EngineHost.Set(_content, "_assetBundleAudio", new AssetBundleAudio());
+            EngineHost.Set(_content, "_lyricsBundle", new AssetBundleLyrics());
+
+            // The screens; the lobby and join list wait as long as a player needs.
+            Ui = Add(new GameObject("UI").AddComponent<UIStateMachine>());
+            EngineHost.Set(Ui, "_sharingPrefab", Prefab<Sharing.Sharing>("Sharing").gameObject);
+            Fill(Ui);
+            EngineHost.Set(Ui.MpHostLobbyState, "_publicConnectTimeout", 600f);
+            EngineHost.Set(Ui.MpJoinPrivateMenuState, "_publicConnectTimeout", 600f);
+            EngineHost.Set(Ui.MpJoinPrivateMenuState, "_maxGames", 4);
+            EngineHost.Set(Ui.MpJoinPrivateMenuState, "_multiplayerSlotPrefab", Prefab<MultiplayerGameSlot>("GameSlot").gameObject);
+            var keypad = Child(Ui.MpJoinPublicMenuState.gameObject, "Keypad").AddComponent<GameCodePanel>();
+            EngineHost.Set(keypad, "_digitKeys", Enumerable.Range(0, 10).Select(i => Child(keypad.gameObject, "Key" + i).AddComponent<Button>()).ToArray());
+            EngineHost.Set(Ui.MpJoinPublicMenuState, "_gameCodePanel", keypad);
+            EngineHost.Set(Ui.MpHostScan, "_onNextState", Event<GameEvent>("startPortalPlacement"));
+            EngineHost.Set(Ui.MpHostScan, "_onboardingStart", Event<GameEventMultiPlayerState>("onboardingStart"));
+            EngineHost.Set(Ui.MpClientScan1, "_onboardingStart", Event<GameEventMultiPlayerState>("onboardingStart"));
+            EngineHost.Set(Ui.MpHostPlayspace, "_raisePositionClicked", Event<GameEvent>("portalPlacementClicked"));
+            EngineHost.Set(Ui.MpHostSync1, "_onNextState", cloudAnchorResolved);
+            EngineHost.Set(Ui.MpHostSync2, "_onCloudAnchorActive", Event<GameEvent>("cloudAnchorActive"));
+            EngineHost.Set(Ui.MpHostSync2, "_onCloudAnchorSynced", Event<GameEvent>("allPlayersSynced"));
+            EngineHost.Set(Ui.MpClientScan1, "_onNextState", Event<GameEvent>("clientScanFinished"));
+            EngineHost.Set(Ui.MpClientScan2, "_onNextState", cloudAnchorResolved);
+            EngineHost.Set(Ui.MpClientSync, "_onNextState", Event<GameEvent>("allPlayersSynced"));
+            EngineHost.Set(Ui.PlayState, "_onswitchDimensionPhase", dimensionSwitch);
+            EngineHost.Set(Ui.PlayState, "_onCaveEntered", Event<GameEvent>("playerEnteredCave"));
+            EngineHost.Set(Ui.PlayState, "_onGlyphyUnlocked", Event<GameEventGlyphSetup>("glyphUnlocked"));
+
+            // The AR session: the ARCore root prefab with the device camera, and the manager.
+            var arCore = Prefab<ARCoreHandler>("ARCore");
+            var camera = Child(arCore.gameObject, "Camera").AddComponent<Camera>();
+            camera.transform.localRotation = Quaternion.Euler(60f, 0f, 0f);
+            camera.gameObject.AddComponent<ARCoreBackgroundRenderer>();
+            var session = Child(arCore.gameObject, "Session").AddComponent<ARCoreSession>();
+            session.SessionConfig = ScriptableObject.CreateInstance<ARCoreSessionConfig>();
+            EngineHost.Set(arCore, "_firstPersonCamera", camera);
+            EngineHost.Set(arCore, "_arCoreSession", session);
+            var arManager = Add(new GameObject("ARManager").AddComponent<ARManager>());
+            EngineHost.Set(arManager, "_arCoreRootPrefab", arCore);
+            EngineHost.Set(arManager, "_raiseCloudAnchorResolved", cloudAnchorResolved);
+
+            // The scene registry, the portal pair and the dimensions.
+            var torch = Prefab<ARPlayer>("ARPlayer");
+            EngineHost.Set(torch, "_torchlight", Child(torch.gameObject, "Torch").AddComponent<PlayerTorch>());
+            EngineHost.Set(torch, "_onSwitchedDimension", dimensionSwitch);
+            EngineHost.Set(Setup, "_playerPrefab", torch.gameObject);
+            EngineHost.Set(Setup, "_anchorCubePrefab", EngineHost.CreatePrefab("AnchorCube"));
+            EngineHost.Set(Setup, "_onDimensionSwitch", dimensionSwitch);
+            var outer = Add(new GameObject("OuterCavePortal").AddComponent<OuterCavePortal>());
+            Portal = Child(outer.gameObject, "Portal").AddComponent<Portal>();
+            EngineHost.Set(outer, "_portal", Portal);
+            EngineHost.Set(outer, "_onDimensionSwitch", dimensionSwitch);
+            var inner = Add(new GameObject("InnerCavePortal").AddComponent<InnerCavePortal>());
+            var dimensions = Add(new GameObject("Dimensions").AddComponent<DimensionSetup>());
+            EngineHost.Set(dimensions, "_outerCaveDimension", Child(dimensions.gameObject, "Outer").AddComponent<Dimension>());
+            EngineHost.Set(dimensions, "_innerCaveDimension", Child(dimensions.gameObject, "Inner").AddComponent<Dimension>());
+            EngineHost.Set(dimensions, "_portalEffect", Portal);
+
+            // The game phases, children of the scene's start.
+            Main = Add(new GameObject("MainSceneStart").AddComponent<MainSceneStart>());
+            EngineHost.Set(Main, "_arManager", arManager);
+            EngineHost.Set(Main, "_dimensionSetup", dimensions);
+            EngineHost.Set(Main, "_outerCavePortal", outer);
+            EngineHost.Set(Main, "_innerCavePortal", inner);
+            var intro = AddPhase<IntroPhase>();
+            EngineHost.Set(intro, "_onStopPhase", Event<GameEventMultiPlayerState>("onboardingStart"));
+            EngineHost.Set(AddPhase<ScanEnvironmentPhase>(), "_startPortalPlacement", Event<GameEvent>("startPortalPlacement"));
+            var place = AddPhase<PlacePortalPhase>();
+            EngineHost.Set(place, "_onPortalPlacementClicked", Event<GameEvent>("portalPlacementClicked"));
+            EngineHost.Set(place, "_portalPositionChosen", portalPositionChosen);
+            EngineHost.Set(place, "_cloudAnchorResolved", cloudAnchorResolved);
+            EngineHost.Set(place, "_portalPlacementPreviewPrefab", Prefab<PortalPlacementPreview>("PortalPreview").gameObject);
+            var sync = AddPhase<SyncAnchorPhase>();
+            EngineHost.Set(sync, "_onCloudAnchorResolved", cloudAnchorResolved);
+            EngineHost.Set(sync, "_onAllPlayersSynced", Event<GameEvent>("allPlayersSynced"));
+            EngineHost.Set(sync, "_clientScanFinished", Event<GameEvent>("clientScanFinished"));
+            EngineHost.Set(sync, "_cloudAnchorActive", Event<GameEvent>("cloudAnchorActive"));
+            EngineHost.Set(sync, "_portalPositionChosen", portalPositionChosen);
+            var outside = AddPhase<OutsideCavePhase>();
+            EngineHost.Set(outside, "_onStopPhase", dimensionSwitch);
+            EngineHost.Set(outside, "_onFirstClientEnteredCave", Event<GameEventInt>("firstClientEnteredCave"));
+            var inside = AddPhase<InsideCavePhase>();
+            EngineHost.Set(inside, "_onGlyphUnlocked", Event<GameEventGlyphSetup>("glyphUnlocked"));
+            EngineHost.Set(inside, "_playerEnteredCave", Event<GameEvent>("playerEnteredCave"));
+
+            // The music: one clip per layer from the content, the beam layer's own (not in the content).
+            Music = Add(new GameObject("MusicManager").AddComponent<MusicManager>());
+            EngineHost.Set(Music, "_layerClips", Enum.GetValues(typeof(AudioLayer)).Cast<AudioLayer>().Select(layer => new AudioLayerClip
+            {
+                Layer = layer, UnlockGlyphLayers = new List<GlyphSetup>(), LoadFromAsset = layer != AudioLayer.BeamLoop
+            }).ToArray());
+            EngineHost.Set(Music, "_laserBeamClip", AudioLayer.BeamLoop);
+            EngineHost.Set(Music, "_loopAudioSourcePrefab", Prefab<AudioSource>("LoopSource").gameObject);
+            EngineHost.Set(Music, "_outsideCaveMix", new AudioMixerSnapshot());
+            EngineHost.Set(Music, "_insideCaveMix", new AudioMixerSnapshot());
+            EngineHost.Set(Music, "_onStartLoop", portalPositionChosen);
+            EngineHost.Set(Music, "_onSwitchDimension", dimensionSwitch);
+            EngineHost.Set(Music, "_onGlyphUnlocked", Event<GameEventGlyphSetup>("glyphUnlocked"));
+            EngineHost.Set(Music, "_onStartMusicRequest", Event<GameEvent>("startMusic"));
+            FillAll();
+        }
+
+        /// <summary>The cave with its platform, the two universes and the credits, which register
+        /// themselves with the scene registry when they start.</summary>
+        private void BuildEnvironments()
+        {
+            var cave = Add(new GameObject("Cave").AddComponent<CaveEnvironment>());
+            EngineHost.Set(cave, "_caveSettings", ScriptableObject.CreateInstance<CaveSettings>());
+            EngineHost.Set(cave, "_onGlyphUnlocked", Event<GameEventGlyphSetup>("glyphUnlocked"));
+            var glitch = Child(cave.gameObject, "Glitch").AddComponent<CameraGlitchTransition>();
+            glitch.gameObject.AddComponent<GenerateARCameraFeed>();
+            EngineHost.Set(glitch, "duration", 1f);
+            EngineHost.Set(glitch, "cooldownFraction", 0.25f);
+            EngineHost.Set(glitch, "cameraFeedTransition", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            EngineHost.Set(cave, "_cameraGlitchTransition", glitch);
+            Add(new GameObject("CavePlatform").AddComponent<CavePlatform>());
+            Add(new GameObject("Universe1").AddComponent<Universe1Environment>());
+            var universe2 = Add(new GameObject("Universe2").AddComponent<Universe2Environment>());
+            var blackHole = Child(universe2.gameObject, "BlackHole");
+            blackHole.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+            EngineHost.Set(universe2, "_blackholeMeshRenderer", blackHole.AddComponent<MeshRenderer>());
+            var credits = Add(new GameObject("Credits").AddComponent<CreditsEnvironment>());
+            var shards = Child(credits.gameObject, "Shards");
+            shards.AddComponent<ParticleSystemRenderer>();
+            EngineHost.Set(credits, "_shards", shards.AddComponent<ParticleSystem>());
+            var tiltBrush = Child(credits.gameObject, "TiltBrush");
+            tiltBrush.AddComponent<MeshRenderer>();
+            EngineHost.Set(credits, "_tiltBrush", tiltBrush.transform);
+            EngineHost.Set(credits, "_arCameraFeed", credits.gameObject.AddComponent<GenerateARCameraFeed>());
+            FillAll();
+        }
+
+        private T Add<T>(T obj) where T : Object
+        {
+            _built.Add(obj);
+            return obj;
+        }
+
+        private T Prefab<T>(string name) where T : Component => Add(EngineHost.CreatePrefab(name).AddComponent<T>());
+
+        private T AddPhase<T>() where T : Component
+        {
+            var phase = Add(Child(Main.gameObject, typeof(T).Name).AddComponent<T>());
+            return phase;
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+
+        private void FillAll()
+        {
+            foreach (var obj in _built.ToList())
+            {
+                var components = obj is Component c ? c.GetComponentsInChildren<Component>(true) : new Component[0];
+                foreach (var target in components.Cast<Object>().Append(obj).Distinct()) Fill(target);
+            }
+            _built.Clear();
+        }
+
+        /// <summary>What the scene gives every field left empty above: the scene registry, a panel,
+        /// text, button, light, sound or transform of its own (the screens, the environments'
+        /// parts), an event asset nothing else shares, an empty list.</summary>
+        private void Fill(Object target, int depth = 0)
+        {
+            for (var type = target.GetType(); type != null && type.Assembly != typeof(Object).Assembly; type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsPublic && !field.IsDefined(typeof(SerializeField)) || field.IsNotSerialized) continue;
+                    var value = field.GetValue(target);
+                    if (value is Object o ? o : value != null) continue;
+                    var fieldType = field.FieldType;
+                    object filled = null;
+                    if (fieldType.IsArray) filled = Array.CreateInstance(fieldType.GetElementType(), 0);
+                    else if (fieldType == typeof(ARSceneSetup)) filled = Setup;
+                    else if (typeof(ScriptableObject).IsAssignableFrom(fieldType) && fieldType.Namespace.EndsWith("GameEvents")) filled = ScriptableObject.CreateInstance(fieldType);
+                    else if (target is Component owner && depth < 3 && (fieldType == typeof(GameObject) || IsPart(fieldType)))
+                    {
+                        var part = Child(owner.gameObject, field.Name);
+                        part.AddComponent<RectTransform>();
+                        filled = fieldType == typeof(GameObject) ? part : fieldType == typeof(Transform) ? part.transform : part.AddComponent(Concrete(fieldType));
+                        if (filled is Component added && added is MonoBehaviour) Fill(added, depth + 1);
+                    }
+                    if (filled != null) field.SetValue(target, filled);
+                }
+            }
+        }
+
+        private static bool IsPart(Type type) => typeof(Component).IsAssignableFrom(type) && !typeof(MonoSingleton<UIStateMachine>).IsAssignableFrom(type)
+            && (type.Namespace?.StartsWith("UnityEngine") == true || type.Namespace == "TMPro" || type.Namespace?.StartsWith("RenderHeads") == true
+                || type.Namespace?.StartsWith("Evritro.UI") == true || type.Namespace == "VelviBex.UI");
+
+        private static Type Concrete(Type type) => type.IsAbstract ? type.Assembly.GetTypes().First(t => type.IsAssignableFrom(t) && !t.IsAbstract) : type;
+    }
+}
