@@ -29,23 +29,22 @@ using GoogleARCore;
 using Temple.GameEvents;
 using UnityEngine;
 using UnityEngine.Audio;
-using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
-using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 
 namespace Evritro.Peer
 {
     public sealed class DeviceScene
     {
-        public const int GlyphCount = 6;
         /// <summary>Game time runs at this multiple of real time on both devices, so their clocks
         /// keep pace with each other as two phones' clocks do, and the tests take seconds.</summary>
         public const double TimeScale = 4;
         private static readonly Stopwatch RealTime = Stopwatch.StartNew();
         private static double _lastFrame;
+        private readonly List<Object> _built = new List<Object>();
+        private AssetBundleManager _content;
 
         /// <summary>The scene's event assets, by what they carry; both ends of each link share one.</summary>
         public readonly Dictionary<string, ScriptableObject> Events = new Dictionary<string, ScriptableObject>();
@@ -78,11 +77,10 @@ namespace Evritro.Peer
             }
         }
 
-        /// <summary>The player's taps after the intro: multiplayer, public or private, host or join.</summary>
-        public void Choose(bool host, bool isPublic)
+        /// <summary>The player's taps after the intro: multiplayer, then host or join.</summary>
+        public void Choose(bool host)
         {
             Ui.SingleOrMultiState.MultiplayerMode();
-            if (isPublic) Ui.MPPublicOrPrivateState.PublicMode();
             if (host) Ui.MpHostOrJoinState.HostMode();
             else Ui.MpHostOrJoinState.JoinMode();
         }
@@ -124,15 +122,16 @@ namespace Evritro.Peer
             _lastFrame = now;
         }
 
-        /// <summary>The main scene at the manager's port and the discovery's broadcast port; the
+        /// <summary>The main scene at the manager's port and the discovery's broadcast port, whose
+        /// host lobby and join list turn to public play after the given seconds alone; the
         /// environments' scene loads on the first frame, as the main scene's loader loads it. Runs
         /// until the screens show the single-or-multiplayer choice.</summary>
-        public static DeviceScene Build(int port, int broadcastPort)
+        public static DeviceScene Build(int port, int broadcastPort, float publicAfter = 600)
         {
             var d = new DeviceScene();
             _lastFrame = RealTime.Elapsed.TotalSeconds;
             EngineHost.RegisterScene("Environments", d.BuildEnvironments);
-            EngineHost.Build(() => d.BuildMain(port, broadcastPort));
+            EngineHost.Build(() => d.BuildMain(port, broadcastPort, publicAfter));
             d._content.LoadBundlesAsync();
             SceneManager.LoadScene("Environments", LoadSceneMode.Additive);
             // The player skips the intro (after the app's first run it ends by itself).
@@ -145,12 +144,9 @@ namespace Evritro.Peer
             return d;
         }
 
-        private AssetBundleManager _content;
-        private readonly List<Object> _built = new List<Object>();
-
-        private void BuildMain(int port, int broadcastPort)
+        private void BuildMain(int port, int broadcastPort, float publicAfter)
         {
-            Glyphs = Enumerable.Range(1, GlyphCount).Select(i =>
+            Glyphs = Enumerable.Range(1, 6).Select(i =>
             {
                 var glyph = Add(ScriptableObject.CreateInstance<GlyphSetup>());
                 glyph.name = "Glyph" + i;
@@ -188,12 +184,12 @@ namespace Evritro.Peer
             EngineHost.Set(_content, "_assetBundleAudio", new AssetBundleAudio());
             EngineHost.Set(_content, "_lyricsBundle", new AssetBundleLyrics());
 
-            // The screens; the lobby and join list wait as long as a player needs.
+            // The screens.
             Ui = Add(new GameObject("UI").AddComponent<UIStateMachine>());
             EngineHost.Set(Ui, "_sharingPrefab", Prefab<Sharing.Sharing>("Sharing").gameObject);
             Fill(Ui);
-            EngineHost.Set(Ui.MpHostLobbyState, "_publicConnectTimeout", 600f);
-            EngineHost.Set(Ui.MpJoinPrivateMenuState, "_publicConnectTimeout", 600f);
+            EngineHost.Set(Ui.MpHostLobbyState, "_publicConnectTimeout", publicAfter);
+            EngineHost.Set(Ui.MpJoinPrivateMenuState, "_publicConnectTimeout", publicAfter);
             EngineHost.Set(Ui.MpJoinPrivateMenuState, "_maxGames", 4);
             EngineHost.Set(Ui.MpJoinPrivateMenuState, "_multiplayerSlotPrefab", Prefab<MultiplayerGameSlot>("GameSlot").gameObject);
             var keypad = Child(Ui.MpJoinPublicMenuState.gameObject, "Keypad").AddComponent<GameCodePanel>();
@@ -325,11 +321,7 @@ namespace Evritro.Peer
 
         private T Prefab<T>(string name) where T : Component => Add(EngineHost.CreatePrefab(name).AddComponent<T>());
 
-        private T AddPhase<T>() where T : Component
-        {
-            var phase = Add(Child(Main.gameObject, typeof(T).Name).AddComponent<T>());
-            return phase;
-        }
+        private T AddPhase<T>() where T : Component => Add(Child(Main.gameObject, typeof(T).Name).AddComponent<T>());
 
         private static GameObject Child(GameObject parent, string name)
         {

@@ -2,14 +2,13 @@
 // client, private or public), runs frames in real time with a short sleep, does what the test writes
 // to its input (one command a line), and prints what happens, one "<what> <value>" line a change.
 // Usage: Evritro.Peer host|client --port N --broadcast N --matchmaker DIR --anchors DIR
-//        [--public] [--code CODE (a client joins this public game)] [--seconds S]
+//        [--public] [--code CODE (a client joins this public game)] [--seconds S (then it gives up)]
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Evritro.Audio.Network;
-using Evritro.Networking;
 using Evritro.Peer;
 using GoogleARCore;
 using Temple.GameEvents;
@@ -26,12 +25,12 @@ var isHost = args[0] == "host";
 var code = Arg("code");
 NetworkMatch.registryFolder = Arg("matchmaker", NetworkMatch.registryFolder);
 SimulatedDevice.CloudAnchorFolder = Arg("anchors", SimulatedDevice.CloudAnchorFolder);
-var device = DeviceScene.Build(int.Parse(Arg("port")), int.Parse(Arg("broadcast")));
+// A public player finds no one on the LAN for a while, and the screens turn to public play.
+var device = DeviceScene.Build(int.Parse(Arg("port")), int.Parse(Arg("broadcast")), args.Contains("--public") || code != null ? 2 : 600);
 var deadline = DateTime.UtcNow.AddSeconds(double.Parse(Arg("seconds", "60"), CultureInfo.InvariantCulture));
 void Print(string line) => Console.WriteLine(line);
 
-device.Choose(isHost, args.Contains("--public") || code != null);
-if (code != null) device.Type(code);
+device.Choose(isHost);
 
 var commands = new BlockingCollection<string>();
 new Thread(() =>
@@ -88,8 +87,13 @@ while (DateTime.UtcNow < deadline)
     }
 
     DeviceScene.RunFrame();
-    // A client joins the first game its join list shows, as a tap on its slot.
+    // A client joins the first game its join list shows, or types its code on the public join screen.
     if (!isHost && code == null && device.UiState == "MPJoinPrivateMenuState") device.TapFirstGame();
+    if (code != null && device.UiState == "MPJoinPublicMenuState")
+    {
+        device.Type(code);
+        code = "";
+    }
     for (var i = 0; i < watches.Length; i++)
     {
         var value = watches[i].value();

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using Evritro.Audio.Network;
 using Evritro.GamePhase;
 using Evritro.Networking;
@@ -42,7 +41,8 @@ namespace Evritro.Tests
             EngineHost.RunFrames(1);
         }
 
-        private DeviceScene Build() => DeviceScene.Build(_port, _broadcastPort);
+        /// <summary>This device; a public player's screens turn to public play after two seconds alone.</summary>
+        private DeviceScene Build(bool isPublic = false) => DeviceScene.Build(_port, _broadcastPort, isPublic ? 2 : 600);
 
         private Peer StartPeer(params string[] args) => _peer = new Peer(args.Concat(new[]
         {
@@ -75,7 +75,7 @@ namespace Evritro.Tests
         public void Jobs18And21_TheHostPlacesTheAnchorBothSyncAndWalkIntoTheCaveSharingMilestonesAndMusic()
         {
             var host = Build();
-            host.Choose(host: true, isPublic: false);
+            host.Choose(host: true);
             var peer = StartPeer("client");
             Assert.True(Until(() => host.LobbyPlayers == "2" && peer.Saw("lobby 2")), peer.Output);
             Assert.True(EngineHost.Get<Button>(host.Ui.MpHostLobbyState, "_startButton").interactable);
@@ -131,12 +131,14 @@ namespace Evritro.Tests
         [Fact]
         public void Job19_APublicGameIsListedUnderASixDigitCodeThatAClientJoinsByAndUnlistedOnStart()
         {
-            var host = Build();
-            host.Choose(host: true, isPublic: true);
-            Assert.True(Until(() => host.Manager.LocalHost && host.LobbyPlayers == "1"));
-            var code = host.Manager.GetGameId();
+            // Alone on the LAN, the host's lobby turns to hosting a public game.
+            var host = Build(isPublic: true);
+            host.Choose(host: true);
+            var roomId = EngineHost.Get<TMPro.TMP_Text>(host.Ui.MpHostLobbyState, "_roomId");
+            Assert.True(Until(() => host.Manager.ConnectionType == EvritroNetworkManager.NetworkConnectionType.Public
+                && host.Manager.LocalHost && roomId.text == host.Manager.GetGameId()));
+            var code = roomId.text;
             Assert.Matches("^[0-9]{6}$", code);
-            Assert.Equal(code, EngineHost.Get<TMPro.TMP_Text>(host.Ui.MpHostLobbyState, "_roomId").text);
 
             var peer = StartPeer("client", "--code", code);
             Assert.True(Until(() => host.LobbyPlayers == "2" && peer.Saw("lobby 2") && peer.Saw("code " + code)), peer.Output);
@@ -155,7 +157,7 @@ namespace Evritro.Tests
         {
             var peer = StartPeer("host");
             var client = Build();
-            client.Choose(host: false, isPublic: false);
+            client.Choose(host: false);
             Assert.True(Until(() => peer.Value("code") != null && client.Manager.ActiveGameList.Any(g => g.gameId == peer.Value("code"))), peer.Output);
             var game = client.Manager.ActiveGameList.Single();
             Assert.Equal(IPAddress.Loopback.ToString(), game.ip);
@@ -165,7 +167,7 @@ namespace Evritro.Tests
             Assert.Equal(game.gameId, client.Manager.GetGameId());
             Assert.Equal(game.gameId, EngineHost.Get<TMPro.TMP_Text>(client.Ui.MpClientLobbyState, "_roomId").text);
 
-            // The host leaves: the client is told and its session is torn down.
+            // The host leaves: the client is told, and its session is torn down.
             peer.Send("quit");
             Assert.True(Until(() => client.UiState == "MPNetworkDisconnectedState"), peer.Output);
             Assert.False(client.Manager.isNetworkActive);
@@ -179,17 +181,20 @@ namespace Evritro.Tests
         public void Job22_AClientLeavingTheHostWithFewerThanTwoPlayersDisconnectsTheHost()
         {
             var host = Build();
-            host.Choose(host: true, isPublic: false);
+            host.Choose(host: true);
             var peer = StartPeer("client");
             Assert.True(Until(() => host.LobbyPlayers == "2"), peer.Output);
             host.Ui.MpHostLobbyState.StartMultiplayerCameras();
             Assert.True(Until(() => peer.Saw("ui MPClientScan1")), peer.Output);
 
+            // The client leaves during the scan: the host is told, and its session is torn down.
             peer.Send("quit");
             Assert.True(Until(() => host.UiState == "MPNetworkDisconnectedState"), peer.Output);
+            Assert.True(peer.Exited(5));
+            EngineHost.RunFrames(1);
             Assert.False(host.Manager.isNetworkActive);
             Assert.False(UnityEngine.Networking.NetworkServer.active);
-            Assert.True(peer.Exited(5));
+            Assert.False(host.Manager.LocalPlayer || host.Manager.LocalHost);
             Assert.True(NoExceptions());
         }
 
@@ -197,17 +202,17 @@ namespace Evritro.Tests
         public void Job23_TheClientsAudioClockFollowsTheHosts()
         {
             var host = Build();
-            host.Choose(host: true, isPublic: false);
+            host.Choose(host: true);
             // The host has been running a while longer than the client will have.
             EngineHost.RunFrames(10, 1f);
             var peer = StartPeer("client");
             Assert.True(Until(() => host.LobbyPlayers == "2"), peer.Output);
 
+            // The host measures the client's clock a few round trips and sends it the offset.
             host.Manager.StartMultiplayer();
-            Assert.True(Until(() => host.Manager.TimeSync && host.Manager.TimeSync.ReadyForSyncing));
-            Until(() => false, 1);
+            Assert.True(Until(() => host.Manager.TimeSync && EngineHost.Get<List<double>>(host.Manager.TimeSync, "_latencies").Count >= 3), peer.Output);
             peer.Send("clock");
-            Assert.True(Until(() => peer.Value("clock") != null), peer.Output);
+            Assert.True(Until(() => peer.Value("offset") != null), peer.Output);
             Assert.InRange(peer.Numbers("clock ")[0] - NetworkTimeManager.CurrentTime, -0.3, 0.3);
             Assert.True(peer.Numbers("offset ")[0] > 10);
             Assert.True(NoExceptions());
@@ -216,8 +221,9 @@ namespace Evritro.Tests
         [Fact]
         public void AnUnknownPublicCodeIsReportedOnTheJoinScreen()
         {
-            var client = Build();
-            client.Choose(host: false, isPublic: true);
+            var client = Build(isPublic: true);
+            client.Choose(host: false);
+            EngineHost.RunUntil(() => client.UiState == "MPJoinPublicMenuState", 600);
             client.Type("999999");
             EngineHost.RunFrames(10);
 
@@ -231,7 +237,7 @@ namespace Evritro.Tests
         public void AJoinThatNeverConnectsGivesUpAfterItsTimeout()
         {
             var client = Build();
-            client.Choose(host: false, isPublic: false);
+            client.Choose(host: false);
             // A game heard on the LAN whose host is gone: nothing listens at its address any more.
             client.Ui.MpJoinPrivateMenuState.GameSelected(new MultiplayerSessionInfo(IPAddress.Loopback.ToString(), "1234"));
             EngineHost.RunSeconds(1);
@@ -247,7 +253,7 @@ namespace Evritro.Tests
         public void LosingTheLocalNetworkWhileHostingShowsTheNoNetworkScreen()
         {
             var host = Build();
-            host.Choose(host: true, isPublic: false);
+            host.Choose(host: true);
             EngineHost.RunSeconds(2);
             Assert.True(host.Manager.isNetworkActive);
 
