@@ -92,11 +92,12 @@ namespace Evritro.Peer
             foreach (var digit in code) keys[digit - '0'].onClick.Invoke();
         }
 
-        /// <summary>Taps the first game the private join list shows, if any.</summary>
-        public void TapFirstGame()
+        /// <summary>Taps the first game the private join list shows; false if it shows none.</summary>
+        public bool TapFirstGame()
         {
             var slot = EngineHost.Get<GameObject>(Ui.MpJoinPrivateMenuState, "_multiplayerSlotParent").GetComponentsInChildren<MultiplayerGameSlot>().FirstOrDefault();
             if (slot) slot.OnPointerClick(null);
+            return slot;
         }
 
         /// <summary>The player walks to the portal and through it (the portal asset reports the crossing).</summary>

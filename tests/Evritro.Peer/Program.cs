@@ -1,6 +1,7 @@
 // The other device of the multiplayer tests: builds a device's main scene, plays one role (host or
-// client, private or public), runs frames in real time with a short sleep, does what the test writes
-// to its input (one command a line), and prints what happens, one "<what> <value>" line a change.
+// client, private or public), runs frames with a short sleep (DeviceScene.RunFrame), does what the
+// test writes to its input (one command a line), and prints what happens, one "<what> <value>" line
+// a change.
 // Usage: Evritro.Peer host|client --port N --broadcast N --matchmaker DIR --anchors DIR
 //        [--public] [--code CODE (a client joins this public game)] [--seconds S (then it gives up)]
 using System;
@@ -58,6 +59,7 @@ var watches = new (string name, Func<string> value)[]
     ("unlocks", () => string.Join(",", device.Glyphs.Select(g => g.UnlockedCount))),
 };
 var shown = new string[watches.Length];
+var joining = false;
 
 while (DateTime.UtcNow < deadline)
 {
@@ -87,12 +89,12 @@ while (DateTime.UtcNow < deadline)
     }
 
     DeviceScene.RunFrame();
-    // A client joins the first game its join list shows, or types its code on the public join screen.
-    if (!isHost && code == null && device.UiState == "MPJoinPrivateMenuState") device.TapFirstGame();
-    if (code != null && device.UiState == "MPJoinPublicMenuState")
+    // A client taps the first game its join list shows, or types its code on the public join screen.
+    if (!isHost && !joining && code == null && device.UiState == "MPJoinPrivateMenuState") joining = device.TapFirstGame();
+    if (!joining && code != null && device.UiState == "MPJoinPublicMenuState")
     {
         device.Type(code);
-        code = "";
+        joining = true;
     }
     for (var i = 0; i < watches.Length; i++)
     {

@@ -90,8 +90,9 @@ namespace Evritro.Tests
             Assert.True(peer.Saw("portal " + host.PortalPosition) && peer.Saw("ui PlayState"));
             Assert.Equal("PlayState", host.UiState);
 
-            // The client's position reaches the host's copy of its player, relative to the cave.
+            // The host shows the client's avatar on the cave platform, at the client's position.
             var remote = UnityEngine.Object.FindObjectsOfType<NetworkPlayer>().Single(p => !p.isLocalPlayer);
+            Assert.Equal(host.Setup.CavePlatform.transform, EngineHost.Get<GameObject>(remote, "_remoteVisualize").transform.parent);
             var platform = host.Setup.CavePlatform.transform.position;
             Assert.True(Until(() => Vector3.Distance(EngineHost.Get<Vector3>(remote, "_syncedCavePosition"), Vector3.zero - platform) < 0.01f));
 
@@ -162,7 +163,7 @@ namespace Evritro.Tests
             var game = client.Manager.ActiveGameList.Single();
             Assert.Equal(IPAddress.Loopback.ToString(), game.ip);
 
-            client.TapFirstGame();
+            Assert.True(client.TapFirstGame());
             Assert.True(Until(() => client.UiState == "MPClientLobbyState" && client.LobbyPlayers == "2" && peer.Saw("players 2")), peer.Output);
             Assert.Equal(game.gameId, client.Manager.GetGameId());
             Assert.Equal(game.gameId, EngineHost.Get<TMPro.TMP_Text>(client.Ui.MpClientLobbyState, "_roomId").text);
