@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's Android Java bridge (AndroidJavaObject, AndroidJavaClass): a
 // plain object model. Setters and putExtra keep their values, getters return the same child object
-// each time, acquire/release hold a lock until released, and startActivity is written to the log.
+// each time, acquire/release hold a lock until released, and they and startActivity are written to the log.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,8 +31,8 @@ namespace UnityEngine
             string key = method + "(" + string.Join(", ", args) + ")";
             switch (method)
             {
-                case "acquire": m_Fields["Held"] = true; return null;
-                case "release": m_Fields["Held"] = false; return null;
+                case "acquire":
+                case "release": m_Fields["Held"] = method == "acquire"; Debug.Write("Android", $"{method} {this}"); return null;
                 case "startActivity": Debug.Write("Android", $"startActivity {string.Join(", ", args)}"); return null;
             }
             if ((method.StartsWith("set") || method.StartsWith("put")) && args.Length > 0)

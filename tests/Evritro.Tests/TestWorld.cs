@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -16,8 +17,8 @@ using UnityEngine;
 
 namespace Evritro.Tests
 {
-    /// <summary>Empties the world and puts the device settings back: ARCore installed, the expansion
-    /// file present, an empty bundle cache.</summary>
+    /// <summary>Empties the world and puts the device settings back: ARCore installed and tracking, the
+    /// expansion file present, an empty bundle cache, a full-screen portrait safe area.</summary>
     internal static class TestWorld
     {
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "evritro-tests");
@@ -31,6 +32,32 @@ namespace Evritro.Tests
             GooglePlayDownloader.ExpansionFolder = Directory.CreateDirectory(Path.Combine(Root, "obb")).FullName;
             File.WriteAllText(Path.Combine(GooglePlayDownloader.ExpansionFolder, "main.1.com.evritro.ar.obb"), "");
             Caching.Folder = Path.Combine(Root, "cache");
+            SimulatedDevice.SessionFailure = SessionStatus.None;
+            Screen.safeArea = new Rect(0, 0, Screen.width = 1080, Screen.height = 1920);
+        }
+
+        /// <summary>Sets a serialized field, as the scene does; chains.</summary>
+        public static T With<T>(this T target, string field, object value) => EngineHost.Set(target, field, value);
+
+        /// <summary>EngineHost.Build that hands back what the build made.</summary>
+        public static T Build<T>(Func<T> build)
+        {
+            T made = default;
+            EngineHost.Build(() => made = build());
+            return made;
+        }
+
+        /// <summary>Sends a message that the engine sends from its rendering (e.g. OnRenderImage).</summary>
+        public static void Message(object target, string name, params object[] args)
+            => target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+
+        /// <summary>A state's behaviour as the Animator makes it: a copy of the controller's asset
+        /// (which gets no messages itself) with the asset's serialized fields.</summary>
+        public static T StateBehaviour<T>(params (string field, object value)[] fields) where T : StateMachineBehaviour
+        {
+            var asset = (T)Activator.CreateInstance(typeof(T), true);
+            foreach (var (field, value) in fields) EngineHost.Set(asset, field, value);
+            return UnityEngine.Object.Instantiate(asset);
         }
 
         public static bool Logged(string line) => EngineHost.LogLines.Contains(line);

@@ -1,0 +1,172 @@
+using System.Linq;
+using Temple.GameEvents;
+using UnityEngine;
+using Xunit;
+
+namespace Evritro.Tests
+{
+    /// <summary>Job 35: the visual helpers in src/*.cs (hover, throw, stars and comets wait for their fields).</summary>
+    public class VisualHelperTests
+    {
+        public VisualHelperTests() => TestWorld.Reset();
+
+        private static T On<T>(string name, Material material) where T : MonoBehaviour
+        {
+            var go = new GameObject(name);
+            go.AddComponent<MeshFilter>();
+            go.AddComponent<MeshRenderer>().sharedMaterial = material;
+            return go.AddComponent<T>();
+        }
+
+        [Fact]
+        public void AmbientLasersBuildOneQuadPerParticleAndDriveTheirShaderEachFrame()
+        {
+            var material = new Material(Shader.Find("AmbientLasers"));
+            var lasers = TestWorld.Build(() => On<AmbientLasers>("Lasers", material).With("_particleCount", 3));
+            EngineHost.RunFrames(2);
+
+            var mesh = lasers.GetComponent<MeshFilter>().sharedMesh;
+            Assert.Equal(12, mesh.vertices.Length);
+            Assert.Equal(new Vector3(100, 100, 100), mesh.bounds.size);
+            foreach (var quad in Enumerable.Range(0, 3).Select(i => mesh.vertices.Skip(i * 4).Take(4).ToArray()))
+            {
+                Assert.Equal(new[] { new Vector2(1, 1), new Vector2(1, -1), new Vector2(-1, -1), new Vector2(-1, 1) }, quad.Select(v => (Vector2)v));
+                Assert.Single(quad.Select(v => v.z).Distinct());
+            }
+            Assert.Equal(3, mesh.tangents.Distinct().Count());
+            Assert.Equal(Time.time, material.GetFloat("_ControlledTime"));
+            Assert.Equal(1080f / 1920f, material.GetFloat("_AspectRatio"));
+        }
+
+        [Fact]
+        public void SurfaceParticlesRenderTheBodyIntoAPositionBufferAndFeedItToThePoints()
+        {
+            var drawPositions = Shader.Find("DrawPositions");
+            Material blit = new Material(Shader.Find("Blit")), pointsMaterial = new Material(Shader.Find("Points"));
+            SkinnedMeshRenderer body = null;
+            Camera camera = null;
+            PositionUpdater updater = null;
+            PointsRenderer points = null;
+            EngineHost.Build(() =>
+            {
+                body = new GameObject("Body").AddComponent<SkinnedMeshRenderer>();
+                camera = new GameObject("PositionsCamera").AddComponent<Camera>();
+                updater = camera.gameObject.AddComponent<PositionUpdater>();
+                camera.gameObject.SetActive(false);
+                points = new GameObject("Points").AddComponent<PointsRenderer>().With("_material", pointsMaterial).With("_transform", body.transform);
+                new GameObject("SurfaceParticles").AddComponent<SurfaceParticlesGPU>().With("_mesh", body).With("_rootJoint", body.transform)
+                    .With("_drawPositionsShader", drawPositions).With("_camera", camera).With("_blitMaterial", blit)
+                    .With("_positionsUpdater", updater).With("_pointsRenderer", points).With("_dim", 8);
+            });
+            EngineHost.RunFrames(1);
+
+            var buffer = camera.targetTexture;
+            Assert.True(camera.gameObject.activeSelf);
+            Assert.Equal((8, 8, RenderTextureFormat.ARGBFloat), (buffer.width, buffer.height, buffer.format));
+            Assert.Same(drawPositions, body.sharedMaterial.shader);
+            Assert.Same(buffer, blit.GetTexture("_MainTex"));
+            Assert.Same(pointsMaterial, points.GetComponent<MeshRenderer>().sharedMaterial);
+            Assert.NotNull(points.GetComponent<MeshFilter>().sharedMesh);
+
+            TestWorld.Message(updater, "OnRenderImage", null, null);
+            EngineHost.RunFrames(1);
+            Assert.Same(buffer, EngineHost.Get<Material>(updater, "_material").GetTexture("_PositionsSource"));
+            Assert.Same(updater.GetBuffer(0), pointsMaterial.GetTexture("_Positions"));
+            Assert.Same(updater.GetBuffer(2), pointsMaterial.GetTexture("_PositionsOld"));
+        }
+
+        [Fact]
+        public void WarpPulseScalesTheWormholeAndRunsTheFieldOfViewAlongItsCurveOnSpace()
+        {
+            var camera = TestWorld.Build(() =>
+            {
+                var wormhole = new GameObject("Wormhole").transform;
+                var go = new GameObject("Camera");
+                go.AddComponent<WarpPulse>().With("Wormhole", wormhole).With("FocalLength", AnimationCurve.Linear(0, 30, 1, 90));
+                return go.AddComponent<Camera>();
+            });
+            EngineHost.RunFrames(1);
+            Assert.Equal(60f, camera.fieldOfView);
+
+            Input.SimulateKey(KeyCode.Space, true);
+            EngineHost.RunFrames(1);
+            Assert.Equal(30f, camera.fieldOfView);
+            Assert.Equal(new Vector3(10, 10, 10), GameObject.Find("Wormhole").transform.localScale);
+            EngineHost.RunSeconds(1f);
+            Assert.Equal(60f, camera.fieldOfView, 1);
+            EngineHost.RunSeconds(1.5f);
+            Assert.Equal(90f, camera.fieldOfView, 0);
+        }
+
+        [Fact]
+        public void WalkForwardSetsItsTriggerAndWalksAheadOnlyOnceActivated()
+        {
+            var walker = TestWorld.Build(() =>
+            {
+                var go = new GameObject("Walker");
+                go.AddComponent<Animator>();
+                go.transform.rotation = Quaternion.Euler(0, 90, 0);
+                return go.AddComponent<WalkForward>().With("_setAnimTrigger", "Walk").With("_speed", 2f);
+            });
+            Assert.True(walker.GetComponent<Animator>().GetBool(Animator.StringToHash("Walk")));
+            EngineHost.RunFrames(10);
+            Assert.Equal(Vector3.zero, walker.transform.position);
+
+            walker.Activate();
+            EngineHost.RunSeconds(0.5f);
+            Assert.Equal(1f, walker.transform.position.x, 3);
+        }
+
+        [Fact]
+        public void RotateToUserTurnsItsTransformTowardTheRaisedOneWhileActive()
+        {
+            var raise = ScriptableObject.CreateInstance<GameEventTransform>();
+            var head = new Transform[1];
+            var rotator = TestWorld.Build(() =>
+            {
+                head[0] = new GameObject("Head").transform;
+                return new GameObject("Rotator").AddComponent<RotateToUser>().With("InputTransform", head[0]).With("_RaiseRotate", raise);
+            });
+            var user = new GameObject("User").transform;
+            user.position = new Vector3(0, 0, -3);
+            EngineHost.RunFrames(1);
+
+            raise.Raise(null, user);
+            Assert.Equal(-1f, head[0].forward.z, 4);
+            rotator.enabled = false;
+            user.position = new Vector3(3, 0, 0);
+            raise.Raise(null, user);
+            Assert.Equal(-1f, head[0].forward.z, 4);
+        }
+
+        [Fact]
+        public void SquareBoxDistanceTurnsOnDistanceFadeAndSendsItsPositionEachFrame()
+        {
+            var material = new Material(Shader.Find("SquareLaser"));
+            var box = TestWorld.Build(() => On<SquareBoxDistance>("Box", material));
+            EngineHost.RunFrames(1);
+            box.transform.position = new Vector3(1, 2, 3);
+            EngineHost.RunFrames(1);
+
+            Assert.True(material.IsKeywordEnabled("DISTANCE_FADE"));
+            Assert.Equal(new Vector4(1, 2, 3, 0), material.GetVector("_StartPosition"));
+        }
+
+        [Fact]
+        public void EmitParticlesEmitsFiveHundredOnSpace()
+        {
+            var system = TestWorld.Build(() =>
+            {
+                var ps = new GameObject("Burst").AddComponent<ParticleSystem>().With("m_PlayOnAwake", false);
+                ps.gameObject.AddComponent<EmitParticles>().With("ps", ps);
+                return ps;
+            });
+            EngineHost.RunFrames(1);
+            Assert.Equal(0, system.particleCount);
+
+            Input.SimulateKey(KeyCode.Space, true);
+            EngineHost.RunFrames(2);
+            Assert.Equal(500, system.particleCount);
+        }
+    }
+}
