@@ -1,3 +1,4 @@
+using System.Linq;
 using Evritro.Onboarding;
 using GoogleARCore;
 using Temple.GameEvents;
@@ -7,7 +8,7 @@ using Xunit;
 
 namespace Evritro.Tests
 {
-    /// <summary>Job 14: the AR helpers (GenerateARCameraFeed waits for its classes).</summary>
+    /// <summary>Job 14: the AR helpers.</summary>
     public class ARHelperTests
     {
         public ARHelperTests() => TestWorld.Reset();
@@ -124,6 +125,35 @@ namespace Evritro.Tests
             Input.SimulateMouse(new Vector3(6, 100, 0));
             EngineHost.RunFrames(1);
             Assert.Equal(2f, Quaternion.Angle(before, camera.rotation), 2);
+        }
+
+        [Fact]
+        public void GenerateARCameraFeedBuildsOneHiddenFeedCameraWithTheBackgroundMaterialAndKeepsItInStepWithTheMainCamera()
+        {
+            var background = new Material(Shader.Find("ARCore/ARBackground"));
+            Camera main = null;
+            var feed = TestWorld.Build(() =>
+            {
+                main = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+                main.gameObject.AddComponent<ARCoreBackgroundRenderer>().BackgroundMaterial = background;
+                return new GameObject("Wormhole").AddComponent<GenerateARCameraFeed>().With("renderQuality", 0.5f);
+            });
+            EngineHost.RunFrames(1);
+
+            var texture = (RenderTexture)feed.GetCameraFeed();
+            Assert.Equal((540, 960, 16, FilterMode.Bilinear), (texture.width, texture.height, texture.depth, texture.filterMode));
+            var render = GameObject.Find("AR feed render camera").GetComponent<Camera>();
+            Assert.Equal((false, HideFlags.HideInHierarchy), (render.enabled, render.hideFlags));
+            Assert.Equal((CameraClearFlags.SolidColor, 33, texture), (render.clearFlags, render.cullingMask, render.targetTexture));
+            Assert.Same(background, render.GetComponent<ARCoreBackgroundRenderer>().BackgroundMaterial);
+            Assert.Equal(new[] { typeof(Transform), typeof(Camera), typeof(Skybox), typeof(ARCoreBackgroundRenderer) }, render.GetComponents<Component>().Select(c => c.GetType()));
+
+            main.fieldOfView = 40f;
+            main.farClipPlane = 50f;
+            EngineHost.RunFrames(1);
+            Assert.Equal((40f, 50f), (render.fieldOfView, render.farClipPlane));
+            Assert.Same(texture, feed.GetCameraFeed());
+            Assert.Single(Object.FindObjectsOfType<Skybox>());
         }
     }
 }

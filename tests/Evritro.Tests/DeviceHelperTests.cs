@@ -1,4 +1,7 @@
 using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using Evritro.Device;
 using Evritro.Networking;
 using UnityEngine;
@@ -7,8 +10,8 @@ using Xunit;
 
 namespace Evritro.Tests
 {
-    /// <summary>Job 36: the device helpers; job 24: the network helpers (IPManager waits for its
-    /// classes). The development helpers are empty.</summary>
+    /// <summary>Job 36: the device helpers; job 24: the network helpers. The development helpers
+    /// are empty.</summary>
     public class DeviceHelperTests
     {
         public DeviceHelperTests() => TestWorld.Reset();
@@ -105,6 +108,18 @@ namespace Evritro.Tests
             multicast.StopAcquiringLocks();
             EngineHost.RunSeconds(1.1f);
             Assert.Single(EngineHost.LogLines, l => l.StartsWith("Android: release createMulticastLock(unityMulticast)"));
+        }
+
+        [Fact]
+        public void GetIPGivesOneOfThisMachinesAddressesOfTheAskedFamily()
+        {
+            var own = NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address).ToList();
+            foreach (var (family, kind) in new[] { (ADDRESSFAM.IPv4, AddressFamily.InterNetwork), (ADDRESSFAM.IPv6, AddressFamily.InterNetworkV6) })
+            {
+                var address = IPAddress.Parse(IPManager.GetIP(family));
+                Assert.Equal(kind, address.AddressFamily);
+                Assert.Contains(address, own);
+            }
         }
     }
 }

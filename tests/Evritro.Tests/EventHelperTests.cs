@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Evritro.Tests
 {
-    /// <summary>Job 32: the event helpers (AutoRotate waits for its field).</summary>
+    /// <summary>Job 32: the event helpers.</summary>
     public class EventHelperTests
     {
         private readonly GameEvent _event;
@@ -233,6 +233,14 @@ namespace Evritro.Tests
             Assert.Equal(0f, animator.GetLayerWeight(1), 3);
             Assert.Equal(1f, animator.GetLayerWeight(2), 3);
             Assert.Equal(0f, animator.GetLayerWeight(3), 3);
+        }
+
+        [Fact]
+        public void AutoRotateTurnsByItsDegreesPerSecond()
+        {
+            var rotor = TestWorld.Build(() => new GameObject("Rotor").AddComponent<AutoRotate>().With("_rotation", new Vector3(0, 90, 0)).transform);
+            EngineHost.RunFrames(30);
+            Assert.Equal(45f, rotor.eulerAngles.y, 3);
         }
     }
 }

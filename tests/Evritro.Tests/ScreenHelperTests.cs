@@ -15,6 +15,28 @@ namespace Evritro.Tests
         public ScreenHelperTests() => TestWorld.Reset();
 
         [Fact]
+        public void UIAnimationsHideSlidesAndFadesThePanelOutThenDeactivatesItAndShowBringsItBackFirstThenTakesInput()
+        {
+            var panel = TestWorld.Build(() => new GameObject("Panel", typeof(RectTransform)).AddComponent<CanvasGroup>());
+            var rect = (RectTransform)panel.transform;
+
+            UIAnimations.HideDown(panel);
+            Assert.False(panel.interactable);
+            EngineHost.RunSeconds(0.15f);
+            Assert.True(panel.gameObject.activeSelf);
+            Assert.InRange(panel.alpha, 0.01f, 0.99f);
+            EngineHost.RunSeconds(0.15f);
+            Assert.False(panel.gameObject.activeSelf);
+            Assert.Equal((0f, new Vector2(0, -200)), (panel.alpha, rect.anchoredPosition));
+
+            UIAnimations.Show(panel);
+            Assert.True(panel.gameObject.activeSelf);
+            Assert.Equal((0f, Vector2.zero, false), (panel.alpha, rect.anchoredPosition, panel.interactable));
+            EngineHost.RunSeconds(0.3f);
+            Assert.Equal((1f, true), (panel.alpha, panel.interactable));
+        }
+
+        [Fact]
         public void SafeAreaPanelAnchorsToTheSafeAreaAndReappliesItOnlyWhenItChanges()
         {
             Screen.width = 1000;

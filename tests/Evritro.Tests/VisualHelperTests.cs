@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Evritro.Tests
 {
-    /// <summary>Job 35: the visual helpers in src/*.cs (hover, throw, stars and comets wait for their fields).</summary>
+    /// <summary>Job 35: the visual helpers in src/*.cs.</summary>
     public class VisualHelperTests
     {
         public VisualHelperTests() => TestWorld.Reset();
@@ -167,6 +167,95 @@ namespace Evritro.Tests
             Input.SimulateKey(KeyCode.Space, true);
             EngineHost.RunFrames(2);
             Assert.Equal(500, system.particleCount);
+        }
+
+        [Fact]
+        public void HoverAndRotateBobsWithinItsAmplitudeAroundWhereItStartedAndSpinsAtItsSpeed()
+        {
+            var rock = TestWorld.Build(() =>
+            {
+                var go = new GameObject("Rock");
+                go.transform.localPosition = new Vector3(2, 0, 3);
+                return go.AddComponent<HoverAndRotate>().With("_spinSpeedRange", new Vector2(10, 10))
+                    .With("_hoverAmplitudeRange", Vector2.one).With("_hoverFrequencyRange", Vector2.one).transform;
+            });
+            rock.localPosition = new Vector3(9, 9, 9);
+
+            var heights = Enumerable.Range(0, 377).Select(_ =>
+            {
+                EngineHost.RunFrames(1);
+                Assert.Equal((2f, 3f), (rock.localPosition.x, rock.localPosition.z));
+                return rock.localPosition.y;
+            }).ToList();
+            Assert.Equal(1f, heights.Max(), 3);
+            Assert.Equal(-1f, heights.Min(), 3);
+            Assert.Equal(10f * 377 / 60, Quaternion.Angle(Quaternion.identity, rock.rotation), 1);
+        }
+
+        [Fact]
+        public void TranslateStarDrawsItsLineBetweenTheRaisedTransformsOnTheCometEvent()
+        {
+            GameEventTransform current = ScriptableObject.CreateInstance<GameEventTransform>(), target = ScriptableObject.CreateInstance<GameEventTransform>();
+            var comet = ScriptableObject.CreateInstance<GameEvent>();
+            var line = TestWorld.Build(() =>
+            {
+                var go = new GameObject("Star");
+                var lr = go.AddComponent<LineRenderer>();
+                go.AddComponent<TranslateStar>().With("lr", lr).With("_OnCurrentTransform", current).With("_OnTargetTransform", target).With("_TranslateComet", comet);
+                return lr;
+            });
+            Transform from = new GameObject("From").transform, to = new GameObject("To").transform;
+            from.position = new Vector3(1, 2, 3);
+            to.position = new Vector3(4, 5, 6);
+            EngineHost.RunFrames(1);
+
+            current.Raise(null, from);
+            target.Raise(null, to);
+            Assert.Equal(Vector3.zero, line.GetPosition(1));
+            comet.Raise(null);
+            Assert.Equal(new[] { from.position, to.position }, new[] { line.GetPosition(0), line.GetPosition(1) });
+        }
+
+        [Fact]
+        public void ThrowObjectThrowsOneCopyPerClickTwoUnitsAheadPushedByItsForceInItsOwnAxes()
+        {
+            var ball = EngineHost.CreatePrefab("Ball");
+            ball.AddComponent<Rigidbody>();
+            TestWorld.Build(() =>
+            {
+                var go = new GameObject("Thrower") { layer = 9 };
+                go.transform.SetPositionAndRotation(new Vector3(1, 0, 0), Quaternion.Euler(0, 90, 0));
+                var thrower = go.AddComponent<ThrowObject>();
+                thrower.objectToThrow = ball;
+                thrower.force = new Vector3(0, 0, 100);
+                return thrower;
+            });
+            EngineHost.RunFrames(1);
+            Input.SimulateKey(KeyCode.Mouse0, true);
+            EngineHost.RunFrames(3);
+
+            var thrown = Assert.Single(Object.FindObjectsOfType<Rigidbody>());
+            Assert.True(thrown.transform.position == new Vector3(3, 0, 0));
+            Assert.True(thrown.velocity.normalized == Vector3.right);
+            Assert.Equal(9, thrown.gameObject.layer);
+        }
+
+        [Fact]
+        public void MovementLimiterLetsItsTransformMoveOnlyUpAndDown()
+        {
+            var rig = TestWorld.Build(() =>
+            {
+                var target = new GameObject("Rig").transform;
+                target.position = new Vector3(1, 2, 3);
+                new GameObject("Limiter").AddComponent<MovementLimiter>().m_MoveTransform = target;
+                return target;
+            });
+            EngineHost.RunFrames(1);
+
+            rig.SetPositionAndRotation(new Vector3(5, 6, 7), Quaternion.Euler(0, 45, 0));
+            EngineHost.RunFrames(1);
+            Assert.Equal(new Vector3(1, 6, 3), rig.position);
+            Assert.Equal(Quaternion.identity, rig.rotation);
         }
     }
 }
