@@ -76,7 +76,7 @@ namespace UnityEngine
                 if (!go.activeInHierarchy) continue;
                 if (type.IsInstanceOfType(go)) result.Add(go);
                 foreach (var c in go.ComponentList)
-                    if (type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)) result.Add(c);
+                    if (type.IsInstanceOfType(c)) result.Add(c);
             }
             foreach (var so in World.ScriptableObjects)
                 if (type.IsInstanceOfType(so) && !so.m_Destroyed) result.Add(so);

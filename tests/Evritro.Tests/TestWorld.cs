@@ -21,7 +21,7 @@ namespace Evritro.Tests
     /// expansion file present, an empty bundle cache, a full-screen portrait safe area.</summary>
     internal static class TestWorld
     {
-        public static readonly string Root = Path.Combine(Path.GetTempPath(), "evritro-tests");
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "evritro-tests-" + System.Environment.ProcessId);
 
         public static void Reset()
         {
