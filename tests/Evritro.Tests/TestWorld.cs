@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -17,7 +18,7 @@ using UnityEngine;
 namespace Evritro.Tests
 {
     /// <summary>Empties the world and puts the device settings back: ARCore installed, the expansion
-    /// file present, an empty bundle cache.</summary>
+    /// file present, an empty bundle cache, a tracking AR device with an empty cloud-anchor registry.</summary>
     internal static class TestWorld
     {
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "evritro-tests");
@@ -31,6 +32,11 @@ namespace Evritro.Tests
             GooglePlayDownloader.ExpansionFolder = Directory.CreateDirectory(Path.Combine(Root, "obb")).FullName;
             File.WriteAllText(Path.Combine(GooglePlayDownloader.ExpansionFolder, "main.1.com.evritro.ar.obb"), "");
             Caching.Folder = Path.Combine(Root, "cache");
+            SimulatedDevice.SessionFailure = SessionStatus.None;
+            SimulatedDevice.HostingResponse = GoogleARCore.CrossPlatform.CloudServiceResponse.Success;
+            SimulatedDevice.CloudAnchorFolder = Path.Combine(Root, "cloud-anchors");
+            // A new run of the app: the intro video plays again.
+            typeof(Evritro.UI.States.IntroSequenceState).GetField("_introPlayCount", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
         }
 
         public static bool Logged(string line) => EngineHost.LogLines.Contains(line);

@@ -1,0 +1,314 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Evritro.AR;
+using Evritro.AR.ARCore;
+using Evritro.Analytics;
+using Evritro.CMS;
+using Evritro.Device;
+using Evritro.Environment;
+using Evritro.GameElements;
+using Evritro.GameElements.Glyphs;
+using Evritro.GameEvents;
+using Evritro.GamePhase;
+using Evritro.Networking;
+using Evritro.Onboarding;
+using Evritro.UI;
+using Evritro.UI.States;
+using Evritro.VisualEffects;
+using GoogleARCore;
+using Temple.GameEvents;
+using Temple.SceneLoader;
+using Temple.UI;
+using TMPro;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Evritro.Tests
+{
+    /// <summary>The main scene (MainSceneStart with the phases as children, the AR manager, the portal
+    /// pair, the dimensions, the screens) and the four environment scenes, as the boot's loader loads
+    /// them, joined by the project's assets: the ARSceneSetup and the event assets (by name, Ev).</summary>
+    internal sealed class MainScene : IDisposable
+    {
+        public static readonly Type[] AllPhases =
+        {
+            typeof(IntroPhase), typeof(ScanEnvironmentPhase), typeof(PlacePortalPhase), typeof(SyncAnchorPhase),
+            typeof(OutsideCavePhase), typeof(InsideCavePhase), typeof(Universe1Phase), typeof(BackToRealWorldPhase)
+        };
+
+        private readonly Dictionary<string, ScriptableObject> _events = new Dictionary<string, ScriptableObject>();
+        private readonly ContentServer _content;
+        private readonly SceneLoader _loader;
+        private readonly GameObject _arCorePrefab, _playerPrefab, _previewPrefab, _sharingPrefab;
+        private readonly GlyphAnimationSettings _glyphSettings;
+
+        public readonly ARSceneSetup Setup = ScriptableObject.CreateInstance<ARSceneSetup>();
+        public readonly GlyphSetup[] Glyphs = new GlyphSetup[6];
+
+        // The objects of the last load.
+        public MainSceneStart SceneStart;
+        public ARManager Ar;
+        public UIStateMachine Ui;
+        public Portal Portal;
+        public RaiseOnClick PlacementTap;
+        public readonly List<GlyphStateSwitcher> GlyphObjects = new List<GlyphStateSwitcher>();
+
+        public Camera Camera => Ar.GetActiveCamera();
+
+        /// <summary>With content, the boot's content manager downloads the bundles from a content server;
+        /// without, it is still downloading.</summary>
+        public MainScene(bool content = false, params Type[] phases)
+        {
+            if (phases.Length == 0) phases = AllPhases;
+            _arCorePrefab = ArCorePrefab();
+            _playerPrefab = EngineHost.CreatePrefab("Player");
+            var torch = Child(_playerPrefab.transform, "Torch", typeof(BoxCollider));
+            torch.tag = "TorchBeam";
+            Wire(_playerPrefab.AddComponent<ARPlayer>(), ("_onSwitchedDimension", Ev<GameEventBool>("DimensionSwitch")),
+                ("_torchlight", Wire(torch.AddComponent<PlayerTorch>(), ("_gazeCollider", torch.GetComponent<BoxCollider>()))));
+            _previewPrefab = EngineHost.CreatePrefab("PortalPreview");
+            Wire(_previewPrefab.AddComponent<PortalPlacementPreview>());
+            _sharingPrefab = EngineHost.CreatePrefab("Sharing");
+            _sharingPrefab.AddComponent<Sharing.Sharing>();
+            Wire(Setup, ("_playerPrefab", _playerPrefab), ("_anchorCubePrefab", EngineHost.CreatePrefab("AnchorCube")),
+                ("_onDimensionSwitch", Ev<GameEventBool>("DimensionSwitch")));
+            var sfx = EngineHost.CreatePrefab("ChargeSfx");
+            sfx.AddComponent<AudioSource>();
+            _glyphSettings = Wire(ScriptableObject.CreateInstance<GlyphAnimationSettings>(), ("_chargeSfxPrefab", sfx),
+                ("_chargeParticleSystemPrefab", EngineHost.CreatePrefab("ChargeParticles").AddComponent<ParticleSystem>()));
+            for (int i = 0; i < Glyphs.Length; i++)
+            {
+                Glyphs[i] = Wire(ScriptableObject.CreateInstance<GlyphSetup>(), ("_raiseUnlocked", Ev<GameEventGlyphSetup>("GlyphUnlocked")));
+                Glyphs[i].name = "Glyph" + i;
+            }
+
+            EngineHost.RegisterScene("Main", () => BuildMain(phases));
+            EngineHost.RegisterScene("Cave", BuildCave);
+            EngineHost.RegisterScene("Universe1", BuildUniverse1);
+            EngineHost.RegisterScene("Universe2", BuildUniverse2);
+            EngineHost.RegisterScene("Credits", BuildCredits);
+            _loader = TestWorld.Loader("LoadMain", "Main", "Cave", "Universe1", "Universe2", "Credits");
+
+            // The boot's part: the content manager, kept across scene loads.
+            if (content) _content = new ContentServer();
+            AssetBundleManager manager = null;
+            EngineHost.Build(() => manager = Object.Instantiate(TestWorld.ManagerPrefab(_content?.Url ?? "")));
+            EngineHost.RunFrames(1);
+            if (!content) return;
+            manager.LoadBundlesAsync();
+            EngineHost.RunUntil(() => manager.GetStatus().Completed, 600);
+        }
+
+        public void Dispose() => _content?.Dispose();
+
+        /// <summary>Loads the scenes as the boot's loader does and runs the frames in which the scene starts.</summary>
+        public MainScene Load()
+        {
+            _loader.LoadScenes();
+            EngineHost.RunFrames(3);
+            return this;
+        }
+
+        /// <summary>The project's event asset of that name.</summary>
+        public T Ev<T>(string name) where T : ScriptableObject =>
+            (T)(_events.TryGetValue(name, out var e) ? e : _events[name] = ScriptableObject.CreateInstance<T>());
+
+        /// <summary>Records every value the event raises.</summary>
+        public List<T> Record<T>(GameEventGeneric<T> gameEvent)
+        {
+            var values = new List<T>();
+            gameEvent.AddAction(Setup, (sender, value) => values.Add(value));
+            return values;
+        }
+
+        public static bool NoException() => !EngineHost.LogLines.Any(l => l.StartsWith("Exception:"));
+
+        /// <summary>Moves the AR camera (the device) to the position in steps of 2 cm per frame.</summary>
+        public void Walk(Vector3 to)
+        {
+            var eye = Camera.transform;
+            while (eye.position != to)
+            {
+                eye.position = Vector3.MoveTowards(eye.position, to, 0.02f);
+                EngineHost.RunFrames(1);
+            }
+        }
+
+        private static GameObject ArCorePrefab()
+        {
+            var prefab = EngineHost.CreatePrefab("ARCore");
+            var camera = Child(prefab.transform, "First Person Camera", typeof(Camera), typeof(ARCoreBackgroundRenderer));
+            camera.transform.localRotation = Quaternion.Euler(45f, 0f, 0f);
+            camera.GetComponent<ARCoreBackgroundRenderer>().BackgroundMaterial = new Material(Shader.Find("ARCore/ARBackground"));
+            var session = prefab.AddComponent<ARCoreSession>();
+            session.SessionConfig = ScriptableObject.CreateInstance<ARCoreSessionConfig>();
+            Wire(prefab.AddComponent<ARCoreHandler>(), ("_firstPersonCamera", camera.GetComponent<Camera>()), ("_arCoreSession", session));
+            return prefab;
+        }
+
+        private void BuildMain(Type[] phases)
+        {
+            Ar = Wire(new GameObject("ARManager").AddComponent<ARManager>(), ("_arCoreRootPrefab", _arCorePrefab.GetComponent<ARCoreHandler>()),
+                ("_raiseCloudAnchorResolved", Ev<GameEventBool>("AnchorResolved")), ("_raiseArErrorOccurred", Ev<GameEventString>("ArError")),
+                ("_resolveCloudAnchorError", "RESOLVE FAILED"), ("_createCloudAnchorError", "HOSTING FAILED"));
+
+            var outer = new GameObject("OuterCavePortal");
+            Portal = Child(outer.transform, "Portal", typeof(Portal)).GetComponent<Portal>();
+            var outerPortal = Wire(outer.AddComponent<OuterCavePortal>(), ("_portal", Portal), ("_onDimensionSwitch", Ev<GameEventBool>("DimensionSwitch")));
+            var dimensions = new GameObject("Dimensions").AddComponent<DimensionSetup>();
+            Dimension Dim(string name, int layer)
+            {
+                var dimension = Child(dimensions.transform, name, typeof(Dimension)).GetComponent<Dimension>();
+                dimension.layer = layer;
+                return dimension;
+            }
+            Wire(dimensions, ("_outerCaveDimension", Dim("Outer", 8)), ("_innerCaveDimension", Dim("Inner", 9)), ("_portalEffect", Portal));
+
+            SceneStart = Wire(new GameObject("MainSceneStart").AddComponent<MainSceneStart>(), ("_arSceneSetup", Setup), ("_arManager", Ar),
+                ("_dimensionSetup", dimensions), ("_outerCavePortal", outerPortal), ("_innerCavePortal", new GameObject("InnerCavePortal").AddComponent<InnerCavePortal>()));
+            foreach (var type in phases)
+                Wire(Child(SceneStart.transform, type.Name, type).GetComponent(type), PhaseFields(type));
+
+            new GameObject("Analytics").AddComponent<FireBaseManager>();
+            new GameObject("Network").AddComponent<EvritroNetworkManager>();
+            Wire(new GameObject("SceneReloader").AddComponent<SceneReloader>(), ("_arSceneSetup", Setup), ("_sceneLoader", _loader));
+
+            Ui = Wire(new GameObject("UI").AddComponent<UIStateMachine>(), ("_sharingPrefab", _sharingPrefab));
+            foreach (var f in typeof(UIStateMachine).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => typeof(UIState).IsAssignableFrom(f.FieldType) && f.IsDefined(typeof(SerializeField))))
+                f.SetValue(Ui, Wire(Child(Ui.transform, f.Name, f.FieldType).GetComponent(f.FieldType), StateFields(f.FieldType)));
+            PlacementTap = Wire(Child(Ui.PlayspaceState.transform, "TapArea", typeof(RaiseOnClick)).GetComponent<RaiseOnClick>(),
+                ("_raiseOnClick", Ev<GameEvent>("PlacementClicked")));
+        }
+
+        private (string, object)[] PhaseFields(Type phase) => phase.Name switch
+        {
+            nameof(IntroPhase) => new (string, object)[] { ("_onStopPhase", Ev<GameEventMultiPlayerState>("OnboardingStart")) },
+            nameof(ScanEnvironmentPhase) => new (string, object)[] { ("_onCancelPhase", Ev<GameEvent>("Cancel")), ("_startPortalPlacement", Ev<GameEvent>("StartPlacement")) },
+            nameof(PlacePortalPhase) => new (string, object)[]
+            {
+                ("_onCancelPhase", Ev<GameEvent>("Cancel")), ("_onPortalPlacementClicked", Ev<GameEvent>("PlacementClicked")),
+                ("_portalPositionChosen", Ev<GameEventPose>("PortalPose")), ("_lookingAtScannedArea", Ev<GameEventBool>("LookingAtArea")),
+                ("_cloudAnchorResolved", Ev<GameEventBool>("AnchorResolved")), ("_portalPlacementPreviewPrefab", _previewPrefab)
+            },
+            nameof(SyncAnchorPhase) => new (string, object)[] { ("_onCloudAnchorResolved", Ev<GameEventBool>("AnchorResolved")), ("_portalPositionChosen", Ev<GameEventPose>("PortalPose")) },
+            nameof(OutsideCavePhase) => new (string, object)[] { ("_onStopPhase", Ev<GameEventBool>("DimensionSwitch")) },
+            nameof(InsideCavePhase) => new (string, object)[]
+            {
+                ("_onGlyphUnlocked", Ev<GameEventGlyphSetup>("GlyphUnlocked")), ("_onStopPhase", Ev<GameEvent>("RequestUniverse1")),
+                ("_requestTransitionToUniverse1", Ev<GameEvent>("RequestUniverse1")), ("_playerEnteredCave", Ev<GameEvent>("EnteredCave")),
+                ("_spawnSolrivex", Ev<GameEvent>("SpawnSolrivex"))
+            },
+            nameof(Universe1Phase) => new (string, object)[] { ("_transitionToUniverse1", Ev<GameEvent>("ToUniverse1")), ("_onTransitionToUniverse2", Ev<GameEvent>("ToUniverse2")) },
+            _ => new (string, object)[] { ("_onStart", Ev<GameEvent>("BackToRealWorld")) }
+        };
+
+        private (string, object)[] StateFields(Type state) => state.Name switch
+        {
+            nameof(ScanState) => new (string, object)[] { ("_arSceneSetup", Setup), ("_onNextState", Ev<GameEvent>("StartPlacement")), ("_onboardingStart", Ev<GameEventMultiPlayerState>("OnboardingStart")) },
+            nameof(PlayspaceState) => new (string, object)[] { ("_arSceneSetup", Setup), ("_onNextState", Ev<GameEventPose>("PortalPose")) },
+            nameof(PlayState) => new (string, object)[]
+            {
+                ("_onswitchDimensionPhase", Ev<GameEventBool>("DimensionSwitch")), ("_onCaveEntered", Ev<GameEvent>("EnteredCave")),
+                ("_onGlyphyUnlocked", Ev<GameEventGlyphSetup>("GlyphUnlocked")), ("_onRequestToUniverse1", Ev<GameEvent>("RequestUniverse1"))
+            },
+            _ => new (string, object)[0]
+        };
+
+        private void BuildCave()
+        {
+            var cave = new GameObject("Cave");
+            Transform At(string name, Vector3 position)
+            {
+                var t = Child(cave.transform, name).transform;
+                t.localPosition = position;
+                return t;
+            }
+            Wire(cave.AddComponent<CaveEnvironment>(), ("_arSceneSetup", Setup), ("_caveSettings", ScriptableObject.CreateInstance<CaveSettings>()),
+                ("_portalEnterFrontPosition", At("PortalFront", new Vector3(0, 0, 1))), ("_portalEnterBackPosition", At("PortalBack", new Vector3(0, 0, -1))),
+                ("_onGlyphUnlocked", Ev<GameEventGlyphSetup>("GlyphUnlocked")), ("_onTransitionToUniverse1", Ev<GameEvent>("ToUniverse1")),
+                ("_cavePlatform", Primitive(cave.transform, "PlatformMesh")),
+                ("_cameraGlitchTransition", Child(cave.transform, "Glitch", typeof(CameraGlitchTransition)).GetComponent<CameraGlitchTransition>()));
+            GlyphObjects.Clear();
+            foreach (var glyph in Glyphs)
+            {
+                var go = Primitive(cave.transform, glyph.name);
+                go.AddComponent<BoxCollider>();
+                go.AddComponent<GlyphTorchlightDetector>();
+                GlyphObjects.Add(Wire(go.AddComponent<GlyphStateSwitcher>(), ("_glyphSetup", glyph),
+                    ("_renderers", new[] { go.GetComponent<MeshRenderer>() }), ("_animationSettings", _glyphSettings)));
+            }
+            Wire(new GameObject("CavePlatform").AddComponent<CavePlatform>(), ("_arSceneSetup", Setup));
+        }
+
+        private void BuildUniverse1()
+        {
+            var universe = new GameObject("Universe1");
+            var wormhole = Child(universe.transform, "Wormhole");
+            wormhole.SetActive(false);
+            var clouds = Child(universe.transform, "Clouds", typeof(Animation)).GetComponent<Animation>();
+            clouds.AddClip(new AnimationClip(), "Clouds");
+            Wire(universe.AddComponent<Universe1Environment>(), ("_arSceneSetup", Setup), ("_wormholeScenario", wormhole.AddComponent<WormholeScenario>()),
+                ("_animationSlider", Wire(Child(universe.transform, "Slider", typeof(AnimationSlider)).GetComponent<AnimationSlider>())),
+                ("_cloudsAnim", clouds), ("_onTransitionToUniverse2", Ev<GameEvent>("ToUniverse2")));
+        }
+
+        private void BuildUniverse2()
+        {
+            var universe = new GameObject("Universe2");
+            Wire(universe.AddComponent<Universe2Environment>(), ("_arSceneSetup", Setup),
+                ("_blackholeMeshRenderer", Primitive(universe.transform, "Blackhole").GetComponent<MeshRenderer>()), ("_onBackToRealWorld", Ev<GameEvent>("BackToRealWorld")));
+        }
+
+        private void BuildCredits()
+        {
+            var credits = new GameObject("Credits");
+            Wire(credits.AddComponent<CreditsEnvironment>(), ("_arSceneSetup", Setup), ("_tiltBrush", Primitive(credits.transform, "TiltBrush").transform),
+                ("_arCameraFeed", Child(credits.transform, "Feed", typeof(GenerateARCameraFeed)).GetComponent<GenerateARCameraFeed>()));
+        }
+
+        private static GameObject Primitive(Transform parent, string name)
+        {
+            var go = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            go.name = name;
+            go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        private static GameObject Child(Transform parent, string name, params Type[] components)
+        {
+            var go = new GameObject(name);
+            if (parent) go.transform.SetParent(parent, false);
+            foreach (var type in components) go.AddComponent(type);
+            return go;
+        }
+
+        /// <summary>Sets the named serialized fields, then fills the rest as the scene does: an empty array
+        /// or list, an event asset of its own for each event field, and for a component a child object
+        /// for each part of the engine or libraries (GameObject, Transform, CanvasGroup, Button, text,
+        /// AudioSource, Light, ...) and each HidableElement.</summary>
+        public static T Wire<T>(T target, params (string field, object value)[] fields) where T : Object
+        {
+            foreach (var (field, value) in fields) EngineHost.Set(target, field, value);
+            for (var type = target.GetType(); type.Assembly != typeof(Object).Assembly; type = type.BaseType)
+                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var t = f.FieldType;
+                    if (f.GetValue(target) != null || !f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
+                    if (t.IsArray) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
+                    else if (typeof(IList).IsAssignableFrom(t)) f.SetValue(target, Activator.CreateInstance(t));
+                    else if (t.Name.StartsWith("GameEvent")) f.SetValue(target, ScriptableObject.CreateInstance(t));
+                    else if (target is Component c && (t == typeof(GameObject) || t == typeof(HidableElement)
+                             || typeof(Component).IsAssignableFrom(t) && t.Assembly == typeof(Object).Assembly && (!t.IsAbstract || t == typeof(TMP_Text))))
+                    {
+                        if (t == typeof(TMP_Text)) t = typeof(TextMeshProUGUI);
+                        var part = Child(c.transform, f.Name, t == typeof(CanvasGroup) ? new[] { typeof(RectTransform), t } : t == typeof(GameObject) || t == typeof(Transform) ? new Type[0] : new[] { t });
+                        f.SetValue(target, t == typeof(GameObject) ? part : (object)part.GetComponent(t));
+                    }
+                }
+            return target;
+        }
+    }
+}
