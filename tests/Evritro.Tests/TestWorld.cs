@@ -18,7 +18,8 @@ using UnityEngine;
 namespace Evritro.Tests
 {
     /// <summary>Empties the world and puts the device settings back: ARCore installed and tracking, the
-    /// expansion file present, an empty bundle cache, a full-screen portrait safe area.</summary>
+    /// expansion file present, an empty bundle cache, an empty cloud-anchor registry, a full-screen
+    /// portrait safe area.</summary>
     internal static class TestWorld
     {
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "evritro-tests-" + System.Environment.ProcessId);
@@ -34,6 +35,10 @@ namespace Evritro.Tests
             Caching.Folder = Path.Combine(Root, "cache");
             SimulatedDevice.SessionFailure = SessionStatus.None;
             Screen.safeArea = new Rect(0, 0, Screen.width = 1080, Screen.height = 1920);
+            SimulatedDevice.HostingResponse = GoogleARCore.CrossPlatform.CloudServiceResponse.Success;
+            SimulatedDevice.CloudAnchorFolder = Path.Combine(Root, "cloud-anchors");
+            // A new run of the app: the intro video plays again.
+            typeof(Evritro.UI.States.IntroSequenceState).GetField("_introPlayCount", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
         }
 
         /// <summary>Sets a serialized field, as the scene does; chains.</summary>
