@@ -29,8 +29,8 @@ namespace UnityEngine
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
         public static bool runInBackground { get; set; }
 
-        /// <summary>The host's setting: whether the user grants what the app asks for (the stand-in
-        /// grants). A request is answered on the next frame.</summary>
+        /// <summary>The host's setting: whether the user has granted what the app asks for. A request
+        /// is answered on the next frame, and the user grants it.</summary>
         public static bool userAuthorizationGranted { get; set; } = true;
 
         public static bool HasUserAuthorization(UserAuthorization mode) => userAuthorizationGranted;
@@ -38,7 +38,7 @@ namespace UnityEngine
         public static AsyncOperation RequestUserAuthorization(UserAuthorization mode)
         {
             var op = new AsyncOperation();
-            EngineHost.NextFrame(op.Complete);
+            EngineHost.NextFrame(() => { userAuthorizationGranted = true; op.Complete(); });
             return op;
         }
 

@@ -31,6 +31,8 @@ namespace Evritro.Tests
             GooglePlayDownloader.ExpansionFolder = Directory.CreateDirectory(Path.Combine(Root, "obb")).FullName;
             File.WriteAllText(Path.Combine(GooglePlayDownloader.ExpansionFolder, "main.1.com.evritro.ar.obb"), "");
             Caching.Folder = Path.Combine(Root, "cache");
+            Application.userAuthorizationGranted = true;
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         }
 
         public static bool Logged(string line) => EngineHost.LogLines.Contains(line);

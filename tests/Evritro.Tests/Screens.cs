@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using Evritro.Analytics;
+using Evritro.AR;
+using Evritro.AR.ARCore;
+using Evritro.CMS;
+using Evritro.Device;
+using Evritro.Networking;
+using Evritro.Onboarding;
+using Evritro.UI;
+using GoogleARCore;
+using Temple.GameEvents;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.Networking.Match;
+using Object = UnityEngine.Object;
+
+namespace Evritro.Tests
+{
+    /// <summary>The main scene's screens as the scene joins them: the state machine with every state, each
+    /// state's panels under its root canvas (inactive until shown) and its own event assets; the AR manager
+    /// and scene registry; a network manager on free loopback ports; analytics; the content manager; the
+    /// reloader. Serialized fields of the game's own components are filled by type, the way the scene
+    /// points them at their children.</summary>
+    internal sealed class Screens
+    {
+        private static readonly Assembly Game = typeof(UIStateMachine).Assembly;
+
+        public UIStateMachine Machine;
+        public EvritroNetworkManager Network;
+        public AssetBundleManager Content;
+        public ARSceneSetup Setup;
+        public FireBaseManager Analytics;
+        public Camera Camera;
+
+        /// <summary>Builds the scene and runs its first frame (every Start, so the states are initialised)
+        /// until analytics is ready. The content manager downloads from contentUrl once asked.</summary>
+        public static Screens Build(string contentUrl = null)
+        {
+            var s = new Screens();
+            ARManager ar = null;
+            OuterCavePortal outer = null;
+            InnerCavePortal inner = null;
+            NetworkMatch.registryFolder = Path.Combine(TestWorld.Root, "matches");
+            EngineHost.Build(() =>
+            {
+                s.Setup = EngineHost.Set(ScriptableObject.CreateInstance<ARSceneSetup>(), "_onDimensionSwitch", ScriptableObject.CreateInstance<GameEventBool>());
+                var ui = new GameObject("UI");
+                ui.AddComponent<RectTransform>();
+                s.Machine = Wire(ui.AddComponent<UIStateMachine>(), s.Setup);
+                Field<AudioSource>(s.Machine, "_uiAudioSource").clip = new AudioClip();
+                foreach (var state in ui.GetComponentsInChildren<UIState>(true))
+                    Field<GameObject>(state, "_rootCanvas").SetActive(false);
+                EngineHost.Set(s.Machine.MpJoinPrivateMenuState, "_maxGames", 4);
+
+                var handler = EngineHost.CreatePrefab("ARCore").AddComponent<ARCoreHandler>();
+                EngineHost.Set(handler, "_firstPersonCamera", Child<Camera>(handler.gameObject));
+                EngineHost.Set(handler, "_planeVisualisation", Child<Transform>(handler.gameObject).gameObject);
+                var session = handler.gameObject.AddComponent<ARCoreSession>();
+                session.SessionConfig = ScriptableObject.CreateInstance<ARCoreSessionConfig>();
+                EngineHost.Set(handler, "_arCoreSession", session);
+                ar = Wire(EngineHost.Set(new GameObject("AR").AddComponent<ARManager>(), "_arCoreRootPrefab", handler), s.Setup);
+                outer = Wire(new GameObject("Portal").AddComponent<OuterCavePortal>(), s.Setup);
+                inner = new GameObject("Inner").AddComponent<InnerCavePortal>();
+
+                s.Network = new GameObject("Network").AddComponent<EvritroNetworkManager>();
+                s.Network.networkPort = FreePort();
+                s.Network.GetComponent<EvritroNetworkDiscovery>().broadcastPort = FreePort();
+                var host = EngineHost.CreatePrefab("HostCommunication");
+                host.AddComponent<NetworkIdentity>();
+                EngineHost.Set(host.AddComponent<HostCommunication>(), "_arSceneSetup", s.Setup);
+                // The player object's own part is the networking's; here it is a bare networked object.
+                s.Network.playerPrefab = EngineHost.CreatePrefab("Player");
+                s.Network.playerPrefab.AddComponent<NetworkIdentity>();
+                s.Network.spawnPrefabs.Add(host);
+                EngineHost.Set(s.Network, "_hostCommunicationPrefab", host);
+                EngineHost.Set(s.Network, "_maxSecondsSpentLookingForOtherHosts", 0.2f);
+
+                s.Analytics = new GameObject("Analytics").AddComponent<FireBaseManager>();
+                s.Content = Object.Instantiate(TestWorld.ManagerPrefab(contentUrl));
+                var reloader = new GameObject("Reloader").AddComponent<SceneReloader>();
+                EngineHost.Set(reloader, "_arSceneSetup", s.Setup);
+                EngineHost.Set(reloader, "_sceneLoader", TestWorld.Loader("Reload", "Main"));
+            });
+
+            // What the main scene's start does before any screen shows.
+            s.Setup.Initialize(ar, null, outer, inner);
+            ar.StartArSession();
+            s.Camera = ar.GetActiveCamera();
+            // A new run of the app: the intro has not played yet.
+            EngineHost.Set(s.Machine.IntroSequenceState, "_introPlayCount", 0);
+            EngineHost.RunFrames(1);
+            // Firebase reports ready through a task continuation on the thread pool.
+            if (!SpinWait.SpinUntil(() => EngineHost.Get<bool>(s.Analytics, "_fireBaseReady"), 5000))
+                throw new TimeoutException("Firebase did not become ready.");
+            return s;
+        }
+
+        /// <summary>A new object in the scene holding the component, its fields filled as the scene's are.</summary>
+        public T Add<T>() where T : Component
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.AddComponent<RectTransform>();
+            return Wire(go.GetComponent<T>() ?? go.AddComponent<T>(), Setup);
+        }
+
+        public bool Is(UIState state) => Machine.IsCurrentState(state);
+
+        /// <summary>Requests the state and runs the frames of its show.</summary>
+        public void Go(UIState state)
+        {
+            Machine.TransitionToState(state);
+            EngineHost.RunSeconds(0.3f);
+        }
+
+        /// <summary>Presses a button: runs its handler and the frames of the screens' fades.</summary>
+        public static void Press(Action handler)
+        {
+            handler();
+            EngineHost.RunSeconds(0.3f);
+        }
+
+        /// <summary>Whether the screen or panel is up: active and fully shown.</summary>
+        public static bool Shown(Component c)
+        {
+            var group = c.GetComponent<CanvasGroup>();
+            return c.gameObject.activeInHierarchy && (group == null || group.alpha == 1f);
+        }
+
+        public void Point(bool atFloor) => Camera.transform.rotation = Quaternion.Euler(atFloor ? 45f : 0f, 0f, 0f);
+
+        public static string Text(object target, string name) => Field<TMPro.TMP_Text>(target, name).text;
+
+        /// <summary>A serialized field of a game object; a component field of GameObject type gives its object.</summary>
+        public static T Field<T>(object target, string name)
+        {
+            var value = EngineHost.Get<object>(target, name);
+            return typeof(T) == typeof(GameObject) && value is Component c ? (T)(object)c.gameObject : (T)value;
+        }
+
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        private static T Child<T>(GameObject parent) where T : Component
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.transform.SetParent(parent.transform, false);
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+
+        /// <summary>Fills the unset serialized fields: an event asset of its own for each event field, the
+        /// shared scene registry, and a child object for each component (under the root canvas, if there is
+        /// one), itself filled the same way when it is the game's own.</summary>
+        private static T Wire<T>(T target, ARSceneSetup setup) where T : Component
+        {
+            var parent = target.transform;
+            var fields = new List<FieldInfo>();
+            for (var t = target.GetType(); t.Assembly == Game; t = t.BaseType)
+                fields.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
+            foreach (var f in fields.Where(f => f.IsPublic || f.IsDefined(typeof(SerializeField))))
+            {
+                if (f.GetValue(target) is object set && !(set is Object o && !o)) continue;
+                object value = Make(f.FieldType, f.Name, parent, setup);
+                if (value == null) continue;
+                f.SetValue(target, value);
+                if (f.Name == "_rootCanvas") parent = ((Component)value).transform;
+            }
+            return target;
+        }
+
+        private static object Make(Type type, string name, Transform parent, ARSceneSetup setup)
+        {
+            if (type == typeof(ARSceneSetup)) return setup;
+            if (typeof(ScriptableObject).IsAssignableFrom(type)) return ScriptableObject.CreateInstance(type);
+            if (type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()))
+            {
+                var keys = Array.CreateInstance(type.GetElementType(), 10);
+                for (int i = 0; i < keys.Length; i++) keys.SetValue(Make(type.GetElementType(), name + i, parent, setup), i);
+                return keys;
+            }
+            if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
+
+            var go = name.EndsWith("Prefab") ? EngineHost.CreatePrefab(name) : new GameObject(name);
+            go.AddComponent<RectTransform>();
+            if (!name.EndsWith("Prefab")) go.transform.SetParent(parent, false);
+            if (name == "_sharingPrefab") Wire(go.AddComponent<Sharing.Sharing>(), setup);
+            if (name == "_multiplayerSlotPrefab") Wire(go.AddComponent<MultiplayerGameSlot>(), setup);
+            if (type == typeof(GameObject)) return go;
+            // Panels are hidden until a screen shows them.
+            if (type == typeof(HidableElement)) go.SetActive(false);
+            if (type.IsAbstract) type = type.Assembly.GetTypes().First(t => !t.IsAbstract && type.IsAssignableFrom(t));
+            var c = go.GetComponent(type) ?? go.AddComponent(type);
+            return type.Assembly == Game ? Wire(c, setup) : c;
+        }
+    }
+}
