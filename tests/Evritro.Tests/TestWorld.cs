@@ -39,6 +39,8 @@ namespace Evritro.Tests
             SimulatedDevice.CloudAnchorFolder = Path.Combine(Root, "cloud-anchors");
             // A new run of the app: the intro video plays again.
             typeof(Evritro.UI.States.IntroSequenceState).GetField("_introPlayCount", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
+            Application.userAuthorizationGranted = true;
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         }
 
         /// <summary>Sets a serialized field, as the scene does; chains.</summary>
