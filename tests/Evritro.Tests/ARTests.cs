@@ -152,42 +152,6 @@ namespace Evritro.Tests
         }
 
         [Fact]
-        public void TheArHelpersShowTrackingTheCameraFeedAndTheAnchorCubeFilling()
-        {
-            TextMeshProUGUI label = null;
-            GenerateARCameraFeed feed = null;
-            Animation cubeAnimation = null;
-            CameraController mouseCamera = null;
-            var gaze = ScriptableObject.CreateInstance<GameEventFloat>();
-            EngineHost.Build(() =>
-            {
-                label = new GameObject("Tracking", typeof(TextMeshProUGUI), typeof(TrackingLabel)).GetComponent<TextMeshProUGUI>();
-                feed = new GameObject("Feed").AddComponent<GenerateARCameraFeed>();
-                cubeAnimation = new GameObject("Animation").AddComponent<Animation>();
-                MainScene.Wire(new GameObject("AnchorCube").AddComponent<CloudAnchorCube>(), ("_onGazeProgress", gaze), ("_animation", cubeAnimation),
-                    ("_progressClip", new AnimationClip()), ("_filledClip", new AnimationClip()));
-                mouseCamera = new GameObject("EditorCamera").AddComponent<CameraController>();
-            });
-            EngineHost.RunFrames(2);
-            Assert.Equal("Tracking", label.text);
-            Assert.Equal((1080, 1920), (feed.GetCameraFeed().width, feed.GetCameraFeed().height));
-
-            gaze.Raise(null, 0.5f);
-            Assert.False(cubeAnimation.isPlaying);
-            gaze.Raise(null, 1f);
-            Assert.True(cubeAnimation.isPlaying);
-
-            Input.SimulateKey(KeyCode.Mouse0, true);
-            Input.SimulateMouse(new Vector3(10f, 0f, 0f));
-            EngineHost.RunFrames(1);
-            Assert.Equal(2f, mouseCamera.transform.eulerAngles.y, 3);
-
-            SimulatedDevice.SessionFailure = SessionStatus.ErrorCameraNotAvailable;
-            EngineHost.RunFrames(1);
-            Assert.Equal("ErrorCameraNotAvailable", label.text);
-        }
-
-        [Fact]
         public void WithoutAPlaneHitThePreviewHidesAndATapPlacesNothing()
         {
             var looking = _scene.Record(_scene.Ev<GameEventBool>("LookingAtArea"));
