@@ -36,6 +36,9 @@ namespace UnityEngine
         /// <summary>True from a (scheduled) play until Stop or the scheduled end time.</summary>
         public bool isPlaying => m_StartTime >= 0 && AudioSettings.dspTime < m_EndTime;
 
+        /// <summary>Seconds played since the (scheduled) start; 0 before it and when not playing.</summary>
+        public float time => isPlaying && AudioSettings.dspTime > m_StartTime ? (float)(AudioSettings.dspTime - m_StartTime) : 0f;
+
         public void Play() => PlayScheduled(AudioSettings.dspTime);
 
         public void PlayScheduled(double time)

@@ -165,7 +165,7 @@ namespace UnityEngine
             if (s_Defer > 0) return;
             var created = Deferred.ToList();
             Deferred.Clear();
-            foreach (var go in created)
+            foreach (var go in created.Where(g => !g.IsAsset))
                 foreach (var b in go.ComponentList.OfType<MonoBehaviour>().ToList()) Wake(b);
         }
 
