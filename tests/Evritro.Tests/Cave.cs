@@ -260,7 +260,15 @@ namespace Evritro.Tests
             var x = 2f * i - Glyphs.Length + 1;
             var go = Scene.Go(glyph.name, cave, new Vector3(x, 1.5f, 3));
             go.AddComponent<BoxCollider>().isTrigger = true;
-            go.AddComponent<GlyphTorchlightDetector>();
+            if (glyph.AssetBundleLyricsId == AssetBundleLyrics.LyricsId.None) go.AddComponent<GlyphTorchlightDetector>();
+            else
+            {
+                var zone = Scene.Go("Zone", go);
+                zone.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, Vector3.one * 10) };
+                zone.AddComponent<BoxCollider>();
+                Scene.Add<ScribbleDetector>(go, ("_boundRenderer", Scene.Add<MeshRenderer>(zone)), ("_arSceneSetup", Setup),
+                    ("_startExperienceEvent", Scene.Ev<GameEventPose>("PortalPlaced")));
+            }
             Switchers.Add(Scene.Add<GlyphStateSwitcher>(go, ("_glyphSetup", glyph), ("_animationSettings", GlyphSettings),
                 ("_renderers", new[] { Scene.Add<MeshRenderer>(Scene.Go("Painting", go)) })));
 
@@ -278,11 +286,13 @@ namespace Evritro.Tests
                 ("_laserTarget", Scene.Go("Target", holder, new Vector3(0, 0, 1)).transform)));
         }
 
-        /// <summary>What the placement phase does for the cave once the portal stands.</summary>
-        public void PlacePortal()
+        /// <summary>What the placement phase does for the cave: the player spawned, the cave shown and
+        /// the chosen pose raised.</summary>
+        public void PlacePortal(Pose pose = default)
         {
-            Cave.OnPortalWasPlaced();
             Setup.SpawnPlayer();
+            Cave.OnPortalWasPlaced();
+            Scene.Ev<GameEventPose>("PortalPlaced").Raise(null, pose);
             EngineHost.RunFrames(2);
         }
 

@@ -34,9 +34,8 @@ namespace Evritro.Tests
             Assert.Equal("BeamLoop clip", s.Loop(AudioLayer.BeamLoop, 0).clip.name);
             Assert.Same(s.Outer.Portal.transform, s.Loop(AudioLayer.Claps, 0).transform.parent);
 
-            s.PlacePortal();
             var start = NetworkTimeManager.CurrentTime + 1;
-            Scene.Ev<GameEventPose>("PortalPlaced").Raise(null, PortalPose);
+            s.PlacePortal(PortalPose);
             var claps = s.Loop(AudioLayer.Claps, 0);
             Assert.Equal(PortalPose.position, s.Music.transform.position);
             Assert.False(claps.mute);
