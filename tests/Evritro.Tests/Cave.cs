@@ -69,13 +69,22 @@ namespace Evritro.Tests
             return go;
         }
 
-        public static T Add<T>(object owner, params (string field, object value)[] fields) where T : Component
+        public static T Add<T>(object owner, params (string field, object value)[] fields) where T : Component => (T)Add(typeof(T), owner, fields);
+
+        public static Component Add(Type type, object owner, params (string field, object value)[] fields)
         {
             var go = owner as GameObject ?? ((Component)owner).gameObject;
-            var c = go.AddComponent<T>();
+            var c = go.AddComponent(type);
             Set(c, go, fields);
-            if (c is Renderer r) r.sharedMaterial = new Material(Shader.Find("Standard")) { name = go.name };
+            Dress(go);
             return c;
+        }
+
+        /// <summary>Gives each renderer of the object that has none the material the editor would.</summary>
+        private static void Dress(GameObject go)
+        {
+            foreach (var r in go.GetComponents<Renderer>().Where(r => r.sharedMaterial == null))
+                r.sharedMaterial = new Material(Shader.Find("Standard")) { name = go.name };
         }
 
         public static T So<T>(params (string field, object value)[] fields) where T : ScriptableObject
@@ -89,7 +98,7 @@ namespace Evritro.Tests
         {
             var prefab = EngineHost.CreatePrefab(name);
             foreach (var c in components) prefab.AddComponent(c);
-            if (prefab.GetComponent<Renderer>() is Renderer r) r.sharedMaterial = new Material(Shader.Find("Standard"));
+            Dress(prefab);
             return prefab;
         }
 
@@ -119,7 +128,7 @@ namespace Evritro.Tests
             if (type == typeof(GameObject)) return child;
             if (type == typeof(Transform)) return child.transform;
             var c = child.AddComponent(type);
-            if (c is Renderer r) r.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
+            Dress(child);
             return c;
         }
     }
@@ -158,7 +167,7 @@ namespace Evritro.Tests
             foreach (var (g, i) in Glyphs.Select((g, i) => (g, i))) g.name = "Glyph" + i;
             var sfx = Scene.Prefab("Sfx", typeof(AudioSource));
             sfx.GetComponent<AudioSource>().clip = new AudioClip { name = "sfx" };
-            var particles = Scene.Prefab("Particles", typeof(ParticleSystem), typeof(ParticleSystemRenderer));
+            var particles = Scene.Prefab("Particles", typeof(ParticleSystem));
             GlyphSettings = Scene.So<GlyphAnimationSettings>(("_chargeSfxPrefab", sfx), ("_laserPewSfxPrefab", sfx), ("_caveFigureFadeSfxPrefab", sfx),
                 ("_chargeParticleSystemPrefab", particles.GetComponent<ParticleSystem>()), ("_spiralParticleSystemPrefab", particles.GetComponent<ParticleSystem>()),
                 ("_laserStartParticleSystemPrefab", particles.GetComponent<ParticleSystem>()), ("_laserEndParticleSystemPrefab", particles.GetComponent<ParticleSystem>()),

@@ -1,0 +1,192 @@
+using System.Linq;
+using Evritro.GameElements;
+using Evritro.GameElements.Humanoids;
+using Evritro.GameElements.Solrivex;
+using Temple.GameEvents;
+using UnityEngine;
+using Xunit;
+
+namespace Evritro.Tests
+{
+    /// <summary>Jobs 30 and 31: the rocks, Solrivex and the two cave finales.</summary>
+    public class FinaleTests
+    {
+        private readonly CaveScene _s = new CaveScene();
+        private Transform[] _rocks;
+        private SolrivexTrailController _trail;
+        private Transform Main => _trail.transform.GetChild(0);
+
+        /// <summary>The player's gaze, the collider the gaze triggers wait for.</summary>
+        private static Collider Gaze()
+        {
+            var gaze = new GameObject("Gaze") { tag = "Gaze" };
+            return gaze.AddComponent<BoxCollider>();
+        }
+
+        private static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.01f, $"{expected} != {actual}");
+
+        private GazeTrigger GazeTarget(GameObject parent)
+        {
+            var go = Scene.Go("GazeTarget", parent);
+            return Scene.Add<GazeTrigger>(go, ("_collider", go.AddComponent<BoxCollider>()));
+        }
+
+        private FloatingRockController RockController(GameObject finale)
+        {
+            var go = Scene.Go("Rocks", finale);
+            return Scene.Add<FloatingRockController>(go, ("_magicRocks", CaveScene.Rocks<FloatingRockController.MagicRock>(go, out _rocks)),
+                ("_onRaiseMagicRock", Scene.Ev("RaiseRock")), ("_onMagicRockRaised", Scene.Ev<GameEventInt>("RockRaised")),
+                ("_requestTransitionToUniverse1", Scene.Ev("RequestU1")), ("_gazeCollider", go.AddComponent<BoxCollider>()), ("_gazeAcceleration", 1f),
+                ("_laserWaypoint", CaveScene.Waypoints(go, new Vector3(0, 3, 6), new Vector3(0, 10, 6))));
+        }
+
+        private static ParticleSystem BeamParticle() => Scene.Prefab("ToBeam", typeof(ParticleSystem), typeof(BoxCollider), typeof(GazeTrigger), typeof(AudioSource)).GetComponent<ParticleSystem>();
+
+        private static ParticleSystem Explosion() => Scene.Prefab("Explode", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+
+        [Fact]
+        public void SolrivexVisitsAFigureAwaitsAGlanceRaisesARockAndFliesIntoTheLaser()
+        {
+            FloatingRockController rocks = null;
+            HumanoidLookAt lookAt = null;
+            GazeTrigger glance = null;
+            _s.LoadCave(cave =>
+            {
+                var finale = Scene.Go("Finale", cave);
+                rocks = RockController(finale);
+                _trail = CaveScene.Solrivex(finale);
+                lookAt = Scene.Add<HumanoidLookAt>(Main);
+                glance = GazeTarget(Main.gameObject);
+                Scene.Add<CaveSolrivexFlowController>(finale, ("_floatingRockController", rocks), ("_solrivexTrailController", _trail),
+                    ("_onTransitionToUniverse", Scene.Ev("ToUniverse1")), ("_onCaveFigureSpawned", CaveScene.FigureSpawned),
+                    ("_solrivexTransform", Main), ("_solrivexLookAt", lookAt), ("_solrivexGazeTrigger", glance),
+                    ("_solrivexCaveWaypoints", new[] { CaveScene.Waypoints(finale, new Vector3(3, 0, 5), new Vector3(0, 0, 5)) }),
+                    ("_solrivexLaserWaypoint", CaveScene.Waypoints(finale, new Vector3(0, 0, 4), new Vector3(0, 6, 4))));
+            });
+            _s.PlacePortal();
+            Assert.False(Main.gameObject.activeSelf);
+            var raised = Scene.Heard(Scene.Ev<GameEventInt>("RockRaised"));
+            var figure = Scene.Go("Dancer", _s.Cave, new Vector3(2, 0, 3)).transform;
+            CaveScene.FigureSpawned.Raise(null, figure);
+
+            EngineHost.RunSeconds(3);
+            Assert.True(Main.gameObject.activeSelf);
+            Near(figure.position + figure.position.normalized * 3, Main.position);
+            Assert.Same(figure, lookAt.LookAtTarget);
+            Assert.True(EngineHost.Get<bool>(lookAt, "_lookAtEnabled"));
+            EngineHost.RunSeconds(6);
+            Assert.False(EngineHost.Get<bool>(lookAt, "_lookAtEnabled"));
+            Near(new Vector3(0, 0, 5), Main.position);
+            Assert.True(glance.IsActive);
+            Assert.Empty(raised);
+
+            glance.SendMessage("OnTriggerEnter", Gaze());
+            EngineHost.RunSeconds(2.5f);
+            Assert.Equal(new[] { 1 }, raised);
+            Assert.InRange(_rocks[0].localPosition.y, 1f, 1.5f);
+            Assert.Equal(0f, _rocks[1].localPosition.y);
+            Assert.True(Main.GetComponentInChildren<Animator>().GetBool(Animator.StringToHash("tRaiseRock")));
+            Assert.False(glance.IsActive);
+            EngineHost.RunSeconds(14);
+            Near(new Vector3(0, 6, 4), Main.position);
+            Scene.NoExceptions();
+        }
+
+        [Fact]
+        public void TheEighthFiguresBeamFliesToTheLastRockAndTheRocksGazeSendsSolrivexIntoTheLaser()
+        {
+            FloatingRockController rocks = null;
+            CaveFigureFlowController flow = null;
+            _s.LoadCave(cave =>
+            {
+                var finale = Scene.Go("Finale", cave);
+                rocks = RockController(finale);
+                _trail = CaveScene.Solrivex(finale);
+                flow = Scene.Add<CaveFigureFlowController>(finale, ("_floatingRockController", rocks), ("_onCaveFigureSpawned", CaveScene.FigureSpawned),
+                    ("_onRockRaised", Scene.Ev<GameEventInt>("RockRaised")), ("_onRequestTransitionToUniverse1", Scene.Ev("RequestU1")),
+                    ("_onTransitionToUniverse1", Scene.Ev("ToUniverse1")), ("_onRaiseRock", Scene.Ev("RaiseRock")),
+                    ("_toBeamParticlePrefab", BeamParticle()), ("_explodeParticlePrefab", Explosion()),
+                    ("_beamWaypoint", CaveScene.Waypoints(finale, new Vector3(0, 0, 4), new Vector3(0, 6, 4))),
+                    ("_solrivexTrailController", _trail), ("_solrivexTransform", Main));
+            });
+            _s.PlacePortal();
+            var raised = Scene.Heard(Scene.Ev<GameEventInt>("RockRaised"));
+            var requests = Scene.Count(Scene.Ev("RequestU1"));
+            var floor = _rocks.Select(r => r.position).ToArray();
+            for (var i = 0; i < 8; i++)
+            {
+                CaveScene.FigureSpawned.Raise(null, Scene.Go("Figure" + i, _s.Cave, new Vector3(i - 4, 0, 2)).transform);
+                EngineHost.RunSeconds(2);
+            }
+            EngineHost.RunSeconds(12);
+            Assert.Equal(new[] { 1, 2, 3 }, raised);
+            var explosions = flow.GetComponentsInChildren<ParticleSystem>().Where(p => p.name == "Explode(Clone)").Select(p => p.transform.position).ToArray();
+            Assert.Equal(3, explosions.Length);
+            foreach (var (rock, explosion) in floor.Zip(explosions)) Near(rock, explosion);
+            Assert.True(_trail.SpawnedTrail);
+            Assert.True(Main.gameObject.activeSelf);
+
+            rocks.SendMessage("OnTriggerEnter", Gaze());
+            EngineHost.RunSeconds(1.2f);
+            Assert.Equal(1, requests());
+            Assert.True(Main.GetComponentInChildren<Animator>().GetBool(Animator.StringToHash("tRaiseRock")));
+            EngineHost.RunSeconds(3);
+            Assert.All(_rocks, r => Assert.False(r.gameObject.activeSelf));
+
+            Scene.Ev("ToUniverse1").Raise(null);
+            EngineHost.RunSeconds(3.6f);
+            Near(new Vector3(0, 6, 4), Main.position);
+            Assert.Equal(0.1f, Main.localScale.x, 3);
+            Scene.NoExceptions();
+        }
+
+        [Fact]
+        public void TheMaskFinaleFillsTheMaskSummonsSolrivexRaisesTheRocksAndLeaves()
+        {
+            MaskRockController rocks = null;
+            GazeTrigger maskGaze = null;
+            Renderer mask = null;
+            _s.LoadCave(cave =>
+            {
+                var finale = Scene.Go("Mask", cave);
+                var rockGroup = Scene.Go("MaskRocks", finale);
+                rocks = Scene.Add<MaskRockController>(rockGroup, ("_magicRocks", CaveScene.Rocks<MaskRockController.MagicRock>(rockGroup, out _rocks)),
+                    ("_onMagicRockRaised", Scene.Ev<GameEventInt>("RockRaised")),
+                    ("_laserWaypoint", CaveScene.Waypoints(rockGroup, new Vector3(0, 3, 6), new Vector3(0, 10, 6))));
+                _trail = CaveScene.Solrivex(finale);
+                maskGaze = GazeTarget(finale);
+                mask = Scene.Add<MeshRenderer>(Scene.Go("UngaBunga", finale, new Vector3(0, 2, 6)));
+                Scene.Add<MaskFlowController>(finale, ("_rockController", rocks), ("_onCaveFigureSpawned", CaveScene.FigureSpawned),
+                    ("_requestTransitionToUniverse1", Scene.Ev("RequestU1")), ("_raiseMaskGazeComplete", Scene.Ev("MaskGazeComplete")),
+                    ("_toBeamParticlePrefab", BeamParticle()), ("_toBeamParticleTarget", mask.transform), ("_explodeParticlePrefab", Explosion()),
+                    ("_beamWaypoint", CaveScene.Waypoints(finale, new Vector3(0, 0, 4), new Vector3(0, 6, 4))), ("_solrivexTrailController", _trail),
+                    ("_solrivexTransform", Main), ("_maskRenderer", mask), ("_maskGazeTrigger", maskGaze), ("_maskGazePhaseSpeed", 0.5f));
+            });
+            _s.PlacePortal();
+            var raised = Scene.Heard(Scene.Ev<GameEventInt>("RockRaised"));
+            var requests = Scene.Count(Scene.Ev("RequestU1"));
+            var completions = Scene.Count(Scene.Ev("MaskGazeComplete"));
+            for (var i = 0; i < 8; i++) CaveScene.FigureSpawned.Raise(null, Scene.Go("Figure" + i, _s.Cave, new Vector3(i - 4, 0, 3)).transform);
+
+            EngineHost.RunSeconds(10);
+            Assert.Equal(1f, mask.sharedMaterial.GetFloat("_MaskReveal"));
+            Assert.True(Main.gameObject.activeSelf);
+            Assert.Single(EngineHost.LogLines, l => l.EndsWith("SOLRIVEX_UNLOCKED"));
+            Assert.True(maskGaze.IsActive);
+
+            maskGaze.SendMessage("OnTriggerEnter", Gaze());
+            EngineHost.RunSeconds(2.5f);
+            Assert.Equal(1, completions());
+            Assert.False(maskGaze.IsActive);
+            EngineHost.RunSeconds(11);
+            Assert.Equal(new[] { 1, 2, 3 }, raised);
+            Assert.Equal(0, requests());
+            EngineHost.RunSeconds(4.5f);
+            Assert.Equal(1, requests());
+            EngineHost.RunSeconds(3.5f);
+            Assert.All(_rocks, r => Assert.False(r.gameObject.activeSelf));
+            Near(new Vector3(0, 6, 4), Main.position);
+            Scene.NoExceptions();
+        }
+    }
+}
