@@ -21,6 +21,7 @@ using Temple.GameEvents;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
+using static Evritro.Tests.Scene;
 
 namespace Evritro.Tests
 {
@@ -94,6 +95,8 @@ namespace Evritro.Tests
             return so;
         }
 
+        public static ParticleSystem Particles(string name, params Type[] components) => Prefab(name, components.Prepend(typeof(ParticleSystem)).ToArray()).GetComponent<ParticleSystem>();
+
         public static GameObject Prefab(string name, params Type[] components)
         {
             var prefab = EngineHost.CreatePrefab(name);
@@ -133,10 +136,8 @@ namespace Evritro.Tests
         }
     }
 
-    /// <summary>The main scene's AR pieces (AR manager with its ARCore root, dimensions, the two portal
-    /// halves, the cave platform, the player prefab), joined through ARSceneSetup.Initialize and started
-    /// as MainSceneStart does; then the cave scene, loaded additively, with its glyphs and their figure
-    /// holders.</summary>
+    /// <summary>The main scene's AR pieces joined through ARSceneSetup.Initialize and started as
+    /// MainSceneStart does; the cave scene, loaded additively, with its glyphs and figure holders.</summary>
     internal sealed class CaveScene
     {
         public readonly ARSceneSetup Setup;
@@ -151,49 +152,48 @@ namespace Evritro.Tests
         public readonly List<CaveFigureHolder> Holders = new List<CaveFigureHolder>();
         public Camera Camera => Ar.GetActiveCamera();
 
-        public static GameEventGlyphSetup GlyphUnlocked => Scene.Ev<GameEventGlyphSetup>("GlyphUnlocked");
-        public static GameEventBool DimensionSwitch => Scene.Ev<GameEventBool>("DimensionSwitch");
-        public static GameEventTransform FigureSpawned => Scene.Ev<GameEventTransform>("FigureSpawned");
+        public static GameEventGlyphSetup GlyphUnlocked => Ev<GameEventGlyphSetup>("GlyphUnlocked");
+        public static GameEventBool DimensionSwitch => Ev<GameEventBool>("DimensionSwitch");
+        public static GameEventTransform FigureSpawned => Ev<GameEventTransform>("FigureSpawned");
 
-        /// <summary>glyphs: the glyph assets (the last one a scribble's when scribble is set); music: the
-        /// music object and its content, read from the Resources defaults unless a server is given.</summary>
+        /// <summary>The last glyph is a scribble's if scribble is set; content comes from the Resources
+        /// defaults unless a server is given.</summary>
         public CaveScene(int glyphs = 1, bool music = false, string contentUrl = null, bool scribble = false)
         {
-            Scene.Reset();
-            Glyphs = Enumerable.Range(0, glyphs).Select(i => Scene.So<GlyphSetup>(
-                ("_raiseUnlocked", scribble && i == glyphs - 1 ? Scene.Ev<GameEventGlyphSetup>("ScribbleUnlocked") : GlyphUnlocked),
-                ("_raiseGazeStart", Scene.Ev("GlyphGazeStart")), ("_raiseGazeComplete", Scene.Ev("GlyphGazeComplete")),
+            Reset();
+            Glyphs = Enumerable.Range(0, glyphs).Select(i => So<GlyphSetup>(
+                ("_raiseUnlocked", scribble && i == glyphs - 1 ? Ev<GameEventGlyphSetup>("ScribbleUnlocked") : GlyphUnlocked),
+                ("_raiseGazeStart", Ev("GlyphGazeStart")), ("_raiseGazeComplete", Ev("GlyphGazeComplete")),
                 ("_lyricsId", scribble && i == glyphs - 1 ? AssetBundleLyrics.LyricsId.Lyrics1 : AssetBundleLyrics.LyricsId.None))).ToArray();
-            foreach (var (g, i) in Glyphs.Select((g, i) => (g, i))) g.name = "Glyph" + i;
-            var sfx = Scene.Prefab("Sfx", typeof(AudioSource));
+            for (var i = 0; i < glyphs; i++) Glyphs[i].name = "Glyph" + i;
+            var sfx = Prefab("Sfx", typeof(AudioSource));
             sfx.GetComponent<AudioSource>().clip = new AudioClip { name = "sfx" };
-            var particles = Scene.Prefab("Particles", typeof(ParticleSystem));
-            GlyphSettings = Scene.So<GlyphAnimationSettings>(("_chargeSfxPrefab", sfx), ("_laserPewSfxPrefab", sfx), ("_caveFigureFadeSfxPrefab", sfx),
-                ("_chargeParticleSystemPrefab", particles.GetComponent<ParticleSystem>()), ("_spiralParticleSystemPrefab", particles.GetComponent<ParticleSystem>()),
-                ("_laserStartParticleSystemPrefab", particles.GetComponent<ParticleSystem>()), ("_laserEndParticleSystemPrefab", particles.GetComponent<ParticleSystem>()),
-                ("_restoreWaitTime", 20f));
-            Setup = Scene.So<ARSceneSetup>(("_onDimensionSwitch", DimensionSwitch), ("_playerPrefab", PlayerPrefab()));
+            var ps = Particles("Particles");
+            GlyphSettings = So<GlyphAnimationSettings>(("_chargeSfxPrefab", sfx), ("_laserPewSfxPrefab", sfx), ("_caveFigureFadeSfxPrefab", sfx),
+                ("_chargeParticleSystemPrefab", ps), ("_spiralParticleSystemPrefab", ps), ("_laserStartParticleSystemPrefab", ps),
+                ("_laserEndParticleSystemPrefab", ps), ("_restoreWaitTime", 20f));
+            Setup = So<ARSceneSetup>(("_onDimensionSwitch", DimensionSwitch), ("_playerPrefab", PlayerPrefab()));
 
             EngineHost.Build(() =>
             {
                 var arRoot = EngineHost.CreatePrefab("ARCore");
-                var camera = Scene.Go("Camera", arRoot, new Vector3(0, 1.5f, 0));
-                Scene.Add<ARCoreBackgroundRenderer>(camera);
-                Scene.Add<ARCoreHandler>(arRoot, ("_firstPersonCamera", Scene.Add<Camera>(camera)),
-                    ("_arCoreSession", Scene.Add<ARCoreSession>(arRoot, ("SessionConfig", Scene.So<ARCoreSessionConfig>()))));
-                Ar = Scene.Add<ARManager>(Scene.Go("AR"), ("_arCoreRootPrefab", arRoot.GetComponent<ARCoreHandler>()));
+                var camera = Go("Camera", arRoot, new Vector3(0, 1.5f, 0));
+                Add<ARCoreBackgroundRenderer>(camera);
+                Add<ARCoreHandler>(arRoot, ("_firstPersonCamera", Add<Camera>(camera)),
+                    ("_arCoreSession", Add<ARCoreSession>(arRoot, ("SessionConfig", So<ARCoreSessionConfig>()))));
+                Ar = Add<ARManager>(Go("AR"), ("_arCoreRootPrefab", arRoot.GetComponent<ARCoreHandler>()));
 
-                var portal = Scene.Add<Portal>(Scene.Go("Portal"));
-                var dimensions = Scene.Go("Dimensions");
-                Scene.Add<DimensionSetup>(dimensions, ("_portalEffect", portal),
-                    ("_outerCaveDimension", Scene.Add<Dimension>(Scene.Go("Real", dimensions), ("layer", 8))),
-                    ("_innerCaveDimension", Scene.Add<Dimension>(Scene.Go("Cave", dimensions), ("layer", 9))));
-                Outer = Scene.Add<OuterCavePortal>(Scene.Go("OuterPortal"), ("_portal", portal), ("_onDimensionSwitch", DimensionSwitch));
+                var portal = Add<Portal>(Go("Portal"));
+                var dimensions = Go("Dimensions");
+                Add<DimensionSetup>(dimensions, ("_portalEffect", portal),
+                    ("_outerCaveDimension", Add<Dimension>(Go("Real", dimensions), ("layer", 8))),
+                    ("_innerCaveDimension", Add<Dimension>(Go("Cave", dimensions), ("layer", 9))));
+                Outer = Add<OuterCavePortal>(Go("OuterPortal"), ("_portal", portal), ("_onDimensionSwitch", DimensionSwitch));
                 portal.transform.SetParent(Outer.transform);
-                Scene.Go("InnerPortal").AddComponent<InnerCavePortal>();
-                Platform = Scene.Add<CavePlatform>(Scene.Go("CavePlatform"), ("_arSceneSetup", Setup));
-                Scene.Add<FireBaseManager>(Scene.Go("Firebase"));
-                Scene.Add<TorchlightDimmers>(Scene.Go("Dimmers"));
+                Go("InnerPortal").AddComponent<InnerCavePortal>();
+                Platform = Add<CavePlatform>(Go("CavePlatform"), ("_arSceneSetup", Setup));
+                Add<FireBaseManager>(Go("Firebase"));
+                Add<TorchlightDimmers>(Go("Dimmers"));
 
                 var content = Object.Instantiate(TestWorld.ManagerPrefab(contentUrl ?? ""));
                 EngineHost.Set(content.GetComponent<AssetBundleDownloader>(), "_isEnabled", contentUrl != null);
@@ -213,52 +213,52 @@ namespace Evritro.Tests
         private GameObject PlayerPrefab()
         {
             var player = EngineHost.CreatePrefab("Player");
-            var torch = Scene.Go("Torch", player);
+            var torch = Go("Torch", player);
             torch.tag = "TorchBeam";
-            Scene.Add<ARPlayer>(player, ("_onSwitchedDimension", DimensionSwitch),
-                ("_torchlight", Scene.Add<PlayerTorch>(torch, ("_gazeCollider", torch.AddComponent<BoxCollider>()))));
+            Add<ARPlayer>(player, ("_onSwitchedDimension", DimensionSwitch),
+                ("_torchlight", Add<PlayerTorch>(torch, ("_gazeCollider", torch.AddComponent<BoxCollider>()))));
             return player;
         }
 
         private MusicManager BuildMusic()
         {
-            var go = Scene.Go("Music");
+            var go = Go("Music");
             var clips = Enum.GetValues<AudioLayer>().Select(l => new AudioLayerClip
             {
                 Layer = l, Clip = new AudioClip { name = l + " clip" }, LoadFromAsset = l != AudioLayer.BeamLoop,
                 UnlockGlyphLayers = l == AudioLayer.Keys ? Glyphs.Take(1).ToList() : new List<GlyphSetup>()
             }).ToArray();
-            var music = Scene.Add<MusicManager>(go, ("_layerClips", clips), ("_arSceneSetup", Setup), ("_laserBeamClip", AudioLayer.BeamLoop),
-                ("_loopAudioSourcePrefab", Scene.Prefab("Loop", typeof(AudioSource))),
-                ("_onStartLoop", Scene.Ev<GameEventPose>("PortalPlaced")), ("_onSwitchDimension", DimensionSwitch),
-                ("_onGlyphUnlocked", GlyphUnlocked), ("_onStartMusicRequest", Scene.Ev("StartMusic")), ("_musicTrackStart", Scene.Ev("TrackStart")));
+            var music = Add<MusicManager>(go, ("_layerClips", clips), ("_arSceneSetup", Setup), ("_laserBeamClip", AudioLayer.BeamLoop),
+                ("_loopAudioSourcePrefab", Prefab("Loop", typeof(AudioSource))),
+                ("_onStartLoop", Ev<GameEventPose>("PortalPlaced")), ("_onSwitchDimension", DimensionSwitch),
+                ("_onGlyphUnlocked", GlyphUnlocked), ("_onStartMusicRequest", Ev("StartMusic")), ("_musicTrackStart", Ev("TrackStart")));
             go.AddComponent<BeatNotification>();
             return music;
         }
 
         public AudioSource Loop(AudioLayer layer, int source) => EngineHost.Get<AudioSource[]>(Music, "_loopAudioSources")[(int)layer * 2 + source];
 
-        /// <summary>Loads the cave scene additively (as the main scene's loader does) and runs the frames
-        /// in which the cave registers, hides itself and its scene is unloaded. extra adds to the cave.</summary>
+        /// <summary>Loads the cave scene additively and runs the frames in which the cave registers, hides
+        /// itself and its scene is unloaded; extra adds to the cave.</summary>
         public void LoadCave(Action<GameObject> extra = null)
         {
             EngineHost.RegisterScene("Cave", () =>
             {
-                var root = Scene.Go("Cave");
-                var beam = Scene.Go("Beam", root, new Vector3(0, 0, 4));
-                Scene.Go("BeamCore", beam);
-                Scene.Add<LaserBeamLevelController>(beam);
-                var platform = Scene.Go("Platform", root);
-                Scene.Add<MeshRenderer>(platform);
-                var glitch = Scene.Go("Glitch", root);
+                var root = Go("Cave");
+                var beam = Go("Beam", root, new Vector3(0, 0, 4));
+                Go("BeamCore", beam);
+                Add<LaserBeamLevelController>(beam);
+                var platform = Go("Platform", root);
+                Add<MeshRenderer>(platform);
+                var glitch = Go("Glitch", root);
                 glitch.AddComponent<GenerateARCameraFeed>();
                 for (var i = 0; i < Glyphs.Length; i++) AddGlyph(root, Glyphs[i], i);
                 extra?.Invoke(root);
-                Cave = Scene.Add<CaveEnvironment>(root, ("_arSceneSetup", Setup), ("_caveSettings", Scene.So<CaveSettings>()), ("_beamRoot", beam.transform),
-                    ("_onGlyphUnlocked", GlyphUnlocked), ("_onTiltBrushUnlocked", Scene.Ev<GameEventGlyphSetup>("ScribbleUnlocked")),
-                    ("_onMagicRockRaised", Scene.Ev<GameEventInt>("RockRaised")), ("_onTransitionToUniverse1", Scene.Ev("ToUniverse1")),
+                Cave = Add<CaveEnvironment>(root, ("_arSceneSetup", Setup), ("_caveSettings", So<CaveSettings>()), ("_beamRoot", beam.transform),
+                    ("_onGlyphUnlocked", GlyphUnlocked), ("_onTiltBrushUnlocked", Ev<GameEventGlyphSetup>("ScribbleUnlocked")),
+                    ("_onMagicRockRaised", Ev<GameEventInt>("RockRaised")), ("_onTransitionToUniverse1", Ev("ToUniverse1")),
                     ("_cavePlatform", platform), ("_scribbleActivators", root.GetComponentsInChildren<ScribbleActivator>(true)),
-                    ("_cameraGlitchTransition", Scene.Add<CameraGlitchTransition>(glitch, ("duration", 2f), ("cooldownFraction", 0.25f))));
+                    ("_cameraGlitchTransition", Add<CameraGlitchTransition>(glitch, ("duration", 2f), ("cooldownFraction", 0.25f))));
             });
             SceneManager.LoadScene("Cave", LoadSceneMode.Additive);
             EngineHost.RunFrames(3);
@@ -267,53 +267,52 @@ namespace Evritro.Tests
         private void AddGlyph(GameObject cave, GlyphSetup glyph, int i)
         {
             var x = 2f * i - Glyphs.Length + 1;
-            var go = Scene.Go(glyph.name, cave, new Vector3(x, 1.5f, 3));
+            var go = Go(glyph.name, cave, new Vector3(x, 1.5f, 3));
             go.AddComponent<BoxCollider>().isTrigger = true;
             if (glyph.AssetBundleLyricsId == AssetBundleLyrics.LyricsId.None) go.AddComponent<GlyphTorchlightDetector>();
             else
             {
-                var zone = Scene.Go("Zone", go);
+                var zone = Go("Zone", go);
                 zone.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, Vector3.one * 10) };
                 zone.AddComponent<BoxCollider>();
-                Scene.Add<ScribbleDetector>(go, ("_boundRenderer", Scene.Add<MeshRenderer>(zone)), ("_arSceneSetup", Setup),
-                    ("_startExperienceEvent", Scene.Ev<GameEventPose>("PortalPlaced")));
+                Add<ScribbleDetector>(go, ("_boundRenderer", Add<MeshRenderer>(zone)), ("_arSceneSetup", Setup),
+                    ("_startExperienceEvent", Ev<GameEventPose>("PortalPlaced")));
             }
-            Switchers.Add(Scene.Add<GlyphStateSwitcher>(go, ("_glyphSetup", glyph), ("_animationSettings", GlyphSettings),
-                ("_renderers", new[] { Scene.Add<MeshRenderer>(Scene.Go("Painting", go)) })));
+            Switchers.Add(Add<GlyphStateSwitcher>(go, ("_glyphSetup", glyph), ("_animationSettings", GlyphSettings),
+                ("_renderers", new[] { Add<MeshRenderer>(Go("Painting", go)) })));
 
-            var holder = Scene.Go("Holder" + i, cave, new Vector3(x, 0, 2));
+            var holder = Go("Holder" + i, cave, new Vector3(x, 0, 2));
             var figure = EngineHost.CreatePrefab("Figure" + i);
             var animator = figure.AddComponent<Animator>();
             var agent = figure.AddComponent<UnityEngine.AI.NavMeshAgent>();
-            Scene.Add<CaveFigure>(figure, ("_glyphAnimationSettings", GlyphSettings), ("_animator", animator),
-                ("_particleController", Scene.Add<CaveFigureParticleController>(figure)),
-                ("_navigation", Scene.Add<CaveFigureAgentWandering>(figure, ("_agent", agent), ("_animator", animator))),
-                ("_audioEffects", Scene.Add<CaveFigureAudioEffects>(figure)));
-            Holders.Add(Scene.Add<CaveFigureHolder>(holder, ("_onUnlock", GlyphUnlocked), ("_caveFigureSpawned", FigureSpawned),
+            Add<CaveFigure>(figure, ("_glyphAnimationSettings", GlyphSettings), ("_animator", animator),
+                ("_particleController", Add<CaveFigureParticleController>(figure)),
+                ("_navigation", Add<CaveFigureAgentWandering>(figure, ("_agent", agent), ("_animator", animator))),
+                ("_audioEffects", Add<CaveFigureAudioEffects>(figure)));
+            Holders.Add(Add<CaveFigureHolder>(holder, ("_onUnlock", GlyphUnlocked), ("_caveFigureSpawned", FigureSpawned),
                 ("_optionalCaveFigureSpawnedOverride", null), ("_glyph", glyph), ("_caveFigurePrefab", figure),
                 ("_glyphAnimationSettings", GlyphSettings), ("_doDance", CaveFigureHolder.Dance.B),
-                ("_laserTarget", Scene.Go("Target", holder, new Vector3(0, 0, 1)).transform)));
+                ("_laserTarget", Go("Target", holder, new Vector3(0, 0, 1)).transform)));
         }
 
-        /// <summary>What the placement phase does for the cave: the player spawned, the cave shown and
-        /// the chosen pose raised.</summary>
+        /// <summary>What the placement phase does: the player spawned, the cave shown, the pose raised.</summary>
         public void PlacePortal(Pose pose = default)
         {
             Setup.SpawnPlayer();
             Cave.OnPortalWasPlaced();
-            Scene.Ev<GameEventPose>("PortalPlaced").Raise(null, pose);
+            Ev<GameEventPose>("PortalPlaced").Raise(null, pose);
             EngineHost.RunFrames(2);
         }
 
-        /// <summary>A Solrivex figure with its delayed copies, as the cave finales hold it.</summary>
+        /// <summary>Solrivex with his delayed copies, as the cave finales hold him.</summary>
         public static SolrivexTrailController Solrivex(GameObject parent)
         {
-            var trail = Scene.Prefab("SolrivexTrail", typeof(Animator));
-            Scene.Add<MeshRenderer>(Scene.Go("Body", trail));
-            var root = Scene.Go("Solrivex", parent);
-            var main = Scene.Go("Main", root, new Vector3(0, 1, 6));
-            Scene.Go("Rig", main).AddComponent<Animator>();
-            return Scene.Add<SolrivexTrailController>(root, ("_solrivexMain", main), ("_solrivexMainRenderer", Scene.Add<MeshRenderer>(main)),
+            var trail = Prefab("SolrivexTrail", typeof(Animator));
+            Add<MeshRenderer>(Go("Body", trail));
+            var root = Go("Solrivex", parent);
+            var main = Go("Main", root, new Vector3(0, 1, 6));
+            Go("Rig", main).AddComponent<Animator>();
+            return Add<SolrivexTrailController>(root, ("_solrivexMain", main), ("_solrivexMainRenderer", Add<MeshRenderer>(main)),
                 ("_solrivexTrailPrefab", trail));
         }
 
@@ -322,14 +321,14 @@ namespace Evritro.Tests
         {
             SolrivexWaypoint next = null;
             foreach (var p in points.Reverse())
-                next = Scene.Add<SolrivexWaypoint>(Scene.Go("Waypoint", parent, p), ("_nextWaypoint", next));
+                next = Add<SolrivexWaypoint>(Go("Waypoint", parent, p), ("_nextWaypoint", next));
             return next;
         }
 
         /// <summary>Three rocks on the cave floor, as a rock controller's entries.</summary>
         public static T[] Rocks<T>(GameObject parent, out Transform[] rocks) where T : new()
         {
-            rocks = Enumerable.Range(0, 3).Select(i => Scene.Add<MeshRenderer>(Scene.Go("Rock" + i, parent, new Vector3(i - 1, 0, 5))).transform).ToArray();
+            rocks = Enumerable.Range(0, 3).Select(i => Add<MeshRenderer>(Go("Rock" + i, parent, new Vector3(i - 1, 0, 5))).transform).ToArray();
             return rocks.Select(r => EngineHost.Set(new T(), "_rockTransform", r)).ToArray();
         }
     }

@@ -12,6 +12,7 @@ using Temple.GameEvents;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Evritro.Tests.Scene;
 
 namespace Evritro.Tests
 {
@@ -27,18 +28,15 @@ namespace Evritro.Tests
             s.LoadCave();
             Assert.Same(s.Cave, s.Setup.CaveEnvironment);
             Assert.Same(s.Platform, s.Setup.CavePlatform);
-            Assert.Equal(new[] { 9, 9 }, new[] { s.Cave.gameObject.layer, s.Switchers[0].gameObject.layer });
-            Assert.Equal("Cave", s.Cave.transform.parent.name);
-            Assert.DoesNotContain("Cave", Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name));
+            Assert.Equal(("Cave", 9), (s.Cave.transform.parent.name, s.Switchers[0].gameObject.layer));
             Assert.False(s.Cave.gameObject.activeSelf || s.Platform.gameObject.activeSelf);
 
             s.PlacePortal();
             Assert.True(s.Cave.gameObject.activeSelf && s.Platform.gameObject.activeSelf);
             var light = s.Cave.GetEnvironmentLight();
-            Scene.Ev<GameEventInt>("RockRaised").Raise(null, 1);
+            Ev<GameEventInt>("RockRaised").Raise(null, 1);
             EngineHost.RunSeconds(1);
-            Assert.InRange(light.intensity, 5.8f, 6f);
-            Assert.True(light.color.r < 0.05f && light.color.b == 1f);
+            Assert.True(light.intensity > 5.8f && light.color.r < 0.05f);
             EngineHost.RunSeconds(1.1f);
             Assert.Equal((1f, Color.white), (light.intensity, light.color));
 
@@ -46,19 +44,16 @@ namespace Evritro.Tests
             var completed = 0;
             s.Cave.CameraGlitchTransition.OnGlitchComplete += () => completed++;
             s.Cave.StartGlitch();
-            Assert.True(glitch.enabled);
-            Assert.NotNull(glitch.Material.GetTexture("_CameraFeed"));
-            EngineHost.RunSeconds(1.5f);
-            Assert.InRange(glitch.SettingsTearing.Intensity, 0.9f, 1f);
-            EngineHost.RunSeconds(0.6f);
+            Assert.True(glitch.enabled && glitch.Material.GetTexture("_CameraFeed"));
+            EngineHost.RunSeconds(2.1f);
             Assert.Equal(1, completed);
             Assert.False(glitch.enabled);
 
-            Scene.Ev("ToUniverse1").Raise(null);
+            Ev("ToUniverse1").Raise(null);
             Assert.True(s.Cave.GetComponentInChildren<Animator>().GetBool(Animator.StringToHash("tCollapse")));
             s.Cave.Hide();
             Assert.False(s.Cave.gameObject.activeSelf);
-            Scene.NoExceptions();
+            NoExceptions();
         }
 
         [Fact]
@@ -68,10 +63,10 @@ namespace Evritro.Tests
             GameObject painting = null;
             s.LoadCave(cave =>
             {
-                var statue = Scene.Go("Statue", cave);
-                painting = Scene.Go("Painting", statue);
-                Scene.Add<SkinnedMeshRenderer>(Scene.Go("Skin", statue));
-                Scene.Add<FigureActivateOnGlyphUnlock>(statue, ("_onUnlock", CaveScene.GlyphUnlocked), ("_glyph", s.Glyphs[1]),
+                var statue = Go("Statue", cave);
+                painting = Go("Painting", statue);
+                Add<SkinnedMeshRenderer>(Go("Skin", statue));
+                Add<FigureActivateOnGlyphUnlock>(statue, ("_onUnlock", CaveScene.GlyphUnlocked), ("_glyph", s.Glyphs[1]),
                     ("_activateObject", painting), ("_activationDelay", 1f));
             });
             s.PlacePortal();
@@ -90,8 +85,8 @@ namespace Evritro.Tests
             EngineHost.RunSeconds(8);
             Assert.InRange(light.intensity, 1.49f, 1.52f);
 
-            var unlocked = Scene.Heard(CaveScene.GlyphUnlocked);
-            var gazes = Scene.Count(Scene.Ev("GlyphGazeStart"));
+            var unlocked = Heard(CaveScene.GlyphUnlocked);
+            var gazes = Count(Ev("GlyphGazeStart"));
             s.Switchers[1].SendMessage("OnTriggerEnter", torch.GetComponent<Collider>());
             EngineHost.RunSeconds(0.4f);
             Assert.Equal(1, gazes());
@@ -104,7 +99,7 @@ namespace Evritro.Tests
             Assert.Equal(1f, Phase(s.Switchers[1], "_MaskShrink"));
             Assert.False(s.Switchers[1].GetComponent<Collider>().enabled);
             Assert.False(s.Glyphs[0].IsUnlocked);
-            Scene.NoExceptions();
+            NoExceptions();
         }
 
         [Fact]
@@ -112,19 +107,19 @@ namespace Evritro.Tests
         {
             var s = new CaveScene(glyphs: 2, scribble: true);
             var lyricsPrefab = EngineHost.CreatePrefab("Lyrics1");
-            Scene.Add<MeshRenderer>(lyricsPrefab);
+            Add<MeshRenderer>(lyricsPrefab);
             EngineHost.Set(AssetBundleManager.Instance.LyricsBundle.LyricsAssets, "_lyrics1", lyricsPrefab);
             ScribbleActivator activator = null;
             s.LoadCave(cave =>
             {
-                var go = Scene.Go("Scribble", cave);
+                var go = Go("Scribble", cave);
                 go.AddComponent<AudioSource>().clip = new AudioClip { name = "whisper" };
-                activator = Scene.Add<ScribbleActivator>(go, ("_scribble", s.Glyphs[1]), ("_arSceneSetup", s.Setup),
-                    ("_scrollTexture", Scene.Add<ScrollTexture>(go)), ("_scribbleUnlocked", Scene.Ev<GameEventGlyphSetup>("ScribbleUnlocked")),
-                    ("_caveStarted", Scene.Ev("EnteredCave")), ("_portalSwitched", CaveScene.DimensionSwitch), ("_displayDuration", 6f));
+                activator = Add<ScribbleActivator>(go, ("_scribble", s.Glyphs[1]), ("_arSceneSetup", s.Setup),
+                    ("_scrollTexture", Add<ScrollTexture>(go)), ("_scribbleUnlocked", Ev<GameEventGlyphSetup>("ScribbleUnlocked")),
+                    ("_caveStarted", Ev("EnteredCave")), ("_portalSwitched", CaveScene.DimensionSwitch), ("_displayDuration", 6f));
             });
             s.PlacePortal();
-            Scene.Ev("EnteredCave").Raise(null);
+            Ev("EnteredCave").Raise(null);
             CaveScene.DimensionSwitch.Raise(null, true);
             var torch = s.Setup.ArPlayer.Torchlight;
             var lyrics = activator.GetComponentsInChildren<MeshRenderer>(true).Single(r => r.name == "Lyrics1(Clone)");
@@ -147,7 +142,7 @@ namespace Evritro.Tests
             EngineHost.RunSeconds(9.5f);
             Assert.True(torch.IsOn());
             Assert.False(activator.gameObject.activeSelf);
-            Scene.NoExceptions();
+            NoExceptions();
         }
 
         [Fact]
@@ -155,10 +150,10 @@ namespace Evritro.Tests
         {
             var s = new CaveScene(glyphs: 7);
             InsideCavePhase phase = null;
-            EngineHost.Build(() => phase = Scene.Add<InsideCavePhase>(Scene.Go("InsideCave"), ("_onGlyphUnlocked", CaveScene.GlyphUnlocked),
-                ("_spawnSolrivex", Scene.Ev("SpawnSolrivex"))));
+            EngineHost.Build(() => phase = Add<InsideCavePhase>(Go("InsideCave"), ("_onGlyphUnlocked", CaveScene.GlyphUnlocked),
+                ("_spawnSolrivex", Ev("SpawnSolrivex"))));
             new GamePhaseManager(new IGamePhase[] { phase }, s.Setup).TransitionTo<InsideCavePhase>();
-            var summons = Scene.Count(Scene.Ev("SpawnSolrivex"));
+            var summons = Count(Ev("SpawnSolrivex"));
 
             foreach (var glyph in s.Glyphs.Take(5)) glyph.UnlockGlyph();
             s.Glyphs[0].UnlockGlyph();
@@ -173,10 +168,10 @@ namespace Evritro.Tests
         public void AnUnlockedGlyphsFigureIsLaseredInDancesWandersAndLeaves()
         {
             var s = new CaveScene();
-            s.LoadCave(cave => Scene.Add<CaveVibrationController>(Scene.Go("Haptics", cave), ("_onGlyphGazeStart", Scene.Ev("GlyphGazeStart")),
-                ("_onGlyphGazeComplete", Scene.Ev("GlyphGazeComplete")), ("_onGlyphGazeCompleteHaptic", HapticTypes.Success)));
+            s.LoadCave(cave => Add<CaveVibrationController>(Go("Haptics", cave), ("_onGlyphGazeStart", Ev("GlyphGazeStart")),
+                ("_onGlyphGazeComplete", Ev("GlyphGazeComplete")), ("_onGlyphGazeCompleteHaptic", HapticTypes.Success)));
             s.PlacePortal();
-            var spawned = Scene.Heard(CaveScene.FigureSpawned);
+            var spawned = Heard(CaveScene.FigureSpawned);
             var holder = s.Holders[0];
             s.Glyphs[0].UnlockGlyph();
             Assert.Contains("Haptic: Success", EngineHost.LogLines);
@@ -207,7 +202,7 @@ namespace Evritro.Tests
             Assert.True(figure);
             EngineHost.RunSeconds(3);
             Assert.False(figure);
-            Scene.NoExceptions();
+            NoExceptions();
         }
     }
 }

@@ -5,6 +5,7 @@ using Evritro.GameElements.Solrivex;
 using Temple.GameEvents;
 using UnityEngine;
 using Xunit;
+using static Evritro.Tests.Scene;
 
 namespace Evritro.Tests
 {
@@ -27,22 +28,20 @@ namespace Evritro.Tests
 
         private GazeTrigger GazeTarget(GameObject parent)
         {
-            var go = Scene.Go("GazeTarget", parent);
-            return Scene.Add<GazeTrigger>(go, ("_collider", go.AddComponent<BoxCollider>()));
+            var go = Go("GazeTarget", parent);
+            return Add<GazeTrigger>(go, ("_collider", go.AddComponent<BoxCollider>()));
         }
 
         private FloatingRockController RockController(GameObject finale)
         {
-            var go = Scene.Go("Rocks", finale);
-            return Scene.Add<FloatingRockController>(go, ("_magicRocks", CaveScene.Rocks<FloatingRockController.MagicRock>(go, out _rocks)),
-                ("_onRaiseMagicRock", Scene.Ev("RaiseRock")), ("_onMagicRockRaised", Scene.Ev<GameEventInt>("RockRaised")),
-                ("_requestTransitionToUniverse1", Scene.Ev("RequestU1")), ("_gazeCollider", go.AddComponent<BoxCollider>()), ("_gazeAcceleration", 1f),
+            var go = Go("Rocks", finale);
+            return Add<FloatingRockController>(go, ("_magicRocks", CaveScene.Rocks<FloatingRockController.MagicRock>(go, out _rocks)),
+                ("_onRaiseMagicRock", Ev("RaiseRock")), ("_onMagicRockRaised", Ev<GameEventInt>("RockRaised")),
+                ("_requestTransitionToUniverse1", Ev("RequestU1")), ("_gazeCollider", go.AddComponent<BoxCollider>()), ("_gazeAcceleration", 1f),
                 ("_laserWaypoint", CaveScene.Waypoints(go, new Vector3(0, 3, 6), new Vector3(0, 10, 6))));
         }
 
-        private static ParticleSystem BeamParticle() => Scene.Prefab("ToBeam", typeof(ParticleSystem), typeof(BoxCollider), typeof(GazeTrigger), typeof(AudioSource)).GetComponent<ParticleSystem>();
-
-        private static ParticleSystem Explosion() => Scene.Prefab("Explode", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+        private static ParticleSystem BeamParticle() => Particles("ToBeam", typeof(BoxCollider), typeof(GazeTrigger), typeof(AudioSource));
 
         [Fact]
         public void SolrivexVisitsAFigureAwaitsAGlanceRaisesARockAndFliesIntoTheLaser()
@@ -52,21 +51,21 @@ namespace Evritro.Tests
             GazeTrigger glance = null;
             _s.LoadCave(cave =>
             {
-                var finale = Scene.Go("Finale", cave);
+                var finale = Go("Finale", cave);
                 rocks = RockController(finale);
                 _trail = CaveScene.Solrivex(finale);
-                lookAt = Scene.Add<HumanoidLookAt>(Main);
+                lookAt = Add<HumanoidLookAt>(Main);
                 glance = GazeTarget(Main.gameObject);
-                Scene.Add<CaveSolrivexFlowController>(finale, ("_floatingRockController", rocks), ("_solrivexTrailController", _trail),
-                    ("_onTransitionToUniverse", Scene.Ev("ToUniverse1")), ("_onCaveFigureSpawned", CaveScene.FigureSpawned),
+                Add<CaveSolrivexFlowController>(finale, ("_floatingRockController", rocks), ("_solrivexTrailController", _trail),
+                    ("_onTransitionToUniverse", Ev("ToUniverse1")), ("_onCaveFigureSpawned", CaveScene.FigureSpawned),
                     ("_solrivexTransform", Main), ("_solrivexLookAt", lookAt), ("_solrivexGazeTrigger", glance),
                     ("_solrivexCaveWaypoints", new[] { CaveScene.Waypoints(finale, new Vector3(3, 0, 5), new Vector3(0, 0, 5)) }),
                     ("_solrivexLaserWaypoint", CaveScene.Waypoints(finale, new Vector3(0, 0, 4), new Vector3(0, 6, 4))));
             });
             _s.PlacePortal();
             Assert.False(Main.gameObject.activeSelf);
-            var raised = Scene.Heard(Scene.Ev<GameEventInt>("RockRaised"));
-            var figure = Scene.Go("Dancer", _s.Cave, new Vector3(2, 0, 3)).transform;
+            var raised = Heard(Ev<GameEventInt>("RockRaised"));
+            var figure = Go("Dancer", _s.Cave, new Vector3(2, 0, 3)).transform;
             CaveScene.FigureSpawned.Raise(null, figure);
 
             EngineHost.RunSeconds(3);
@@ -89,7 +88,7 @@ namespace Evritro.Tests
             Assert.False(glance.IsActive);
             EngineHost.RunSeconds(14);
             Near(new Vector3(0, 6, 4), Main.position);
-            Scene.NoExceptions();
+            NoExceptions();
         }
 
         [Fact]
@@ -99,23 +98,23 @@ namespace Evritro.Tests
             CaveFigureFlowController flow = null;
             _s.LoadCave(cave =>
             {
-                var finale = Scene.Go("Finale", cave);
+                var finale = Go("Finale", cave);
                 rocks = RockController(finale);
                 _trail = CaveScene.Solrivex(finale);
-                flow = Scene.Add<CaveFigureFlowController>(finale, ("_floatingRockController", rocks), ("_onCaveFigureSpawned", CaveScene.FigureSpawned),
-                    ("_onRockRaised", Scene.Ev<GameEventInt>("RockRaised")), ("_onRequestTransitionToUniverse1", Scene.Ev("RequestU1")),
-                    ("_onTransitionToUniverse1", Scene.Ev("ToUniverse1")), ("_onRaiseRock", Scene.Ev("RaiseRock")),
-                    ("_toBeamParticlePrefab", BeamParticle()), ("_explodeParticlePrefab", Explosion()),
+                flow = Add<CaveFigureFlowController>(finale, ("_floatingRockController", rocks), ("_onCaveFigureSpawned", CaveScene.FigureSpawned),
+                    ("_onRockRaised", Ev<GameEventInt>("RockRaised")), ("_onRequestTransitionToUniverse1", Ev("RequestU1")),
+                    ("_onTransitionToUniverse1", Ev("ToUniverse1")), ("_onRaiseRock", Ev("RaiseRock")),
+                    ("_toBeamParticlePrefab", BeamParticle()), ("_explodeParticlePrefab", Particles("Explode")),
                     ("_beamWaypoint", CaveScene.Waypoints(finale, new Vector3(0, 0, 4), new Vector3(0, 6, 4))),
                     ("_solrivexTrailController", _trail), ("_solrivexTransform", Main));
             });
             _s.PlacePortal();
-            var raised = Scene.Heard(Scene.Ev<GameEventInt>("RockRaised"));
-            var requests = Scene.Count(Scene.Ev("RequestU1"));
+            var raised = Heard(Ev<GameEventInt>("RockRaised"));
+            var requests = Count(Ev("RequestU1"));
             var floor = _rocks.Select(r => r.position).ToArray();
             for (var i = 0; i < 8; i++)
             {
-                CaveScene.FigureSpawned.Raise(null, Scene.Go("Figure" + i, _s.Cave, new Vector3(i - 4, 0, 2)).transform);
+                CaveScene.FigureSpawned.Raise(null, Go("Figure" + i, _s.Cave, new Vector3(i - 4, 0, 2)).transform);
                 EngineHost.RunSeconds(2);
             }
             EngineHost.RunSeconds(12);
@@ -133,11 +132,11 @@ namespace Evritro.Tests
             EngineHost.RunSeconds(3);
             Assert.All(_rocks, r => Assert.False(r.gameObject.activeSelf));
 
-            Scene.Ev("ToUniverse1").Raise(null);
+            Ev("ToUniverse1").Raise(null);
             EngineHost.RunSeconds(3.6f);
             Near(new Vector3(0, 6, 4), Main.position);
             Assert.Equal(0.1f, Main.localScale.x, 3);
-            Scene.NoExceptions();
+            NoExceptions();
         }
 
         [Fact]
@@ -148,25 +147,25 @@ namespace Evritro.Tests
             Renderer mask = null;
             _s.LoadCave(cave =>
             {
-                var finale = Scene.Go("Mask", cave);
-                var rockGroup = Scene.Go("MaskRocks", finale);
-                rocks = Scene.Add<MaskRockController>(rockGroup, ("_magicRocks", CaveScene.Rocks<MaskRockController.MagicRock>(rockGroup, out _rocks)),
-                    ("_onMagicRockRaised", Scene.Ev<GameEventInt>("RockRaised")),
+                var finale = Go("Mask", cave);
+                var rockGroup = Go("MaskRocks", finale);
+                rocks = Add<MaskRockController>(rockGroup, ("_magicRocks", CaveScene.Rocks<MaskRockController.MagicRock>(rockGroup, out _rocks)),
+                    ("_onMagicRockRaised", Ev<GameEventInt>("RockRaised")),
                     ("_laserWaypoint", CaveScene.Waypoints(rockGroup, new Vector3(0, 3, 6), new Vector3(0, 10, 6))));
                 _trail = CaveScene.Solrivex(finale);
                 maskGaze = GazeTarget(finale);
-                mask = Scene.Add<MeshRenderer>(Scene.Go("UngaBunga", finale, new Vector3(0, 2, 6)));
-                Scene.Add<MaskFlowController>(finale, ("_rockController", rocks), ("_onCaveFigureSpawned", CaveScene.FigureSpawned),
-                    ("_requestTransitionToUniverse1", Scene.Ev("RequestU1")), ("_raiseMaskGazeComplete", Scene.Ev("MaskGazeComplete")),
-                    ("_toBeamParticlePrefab", BeamParticle()), ("_toBeamParticleTarget", mask.transform), ("_explodeParticlePrefab", Explosion()),
+                mask = Add<MeshRenderer>(Go("UngaBunga", finale, new Vector3(0, 2, 6)));
+                Add<MaskFlowController>(finale, ("_rockController", rocks), ("_onCaveFigureSpawned", CaveScene.FigureSpawned),
+                    ("_requestTransitionToUniverse1", Ev("RequestU1")), ("_raiseMaskGazeComplete", Ev("MaskGazeComplete")),
+                    ("_toBeamParticlePrefab", BeamParticle()), ("_toBeamParticleTarget", mask.transform), ("_explodeParticlePrefab", Particles("Explode")),
                     ("_beamWaypoint", CaveScene.Waypoints(finale, new Vector3(0, 0, 4), new Vector3(0, 6, 4))), ("_solrivexTrailController", _trail),
                     ("_solrivexTransform", Main), ("_maskRenderer", mask), ("_maskGazeTrigger", maskGaze), ("_maskGazePhaseSpeed", 0.5f));
             });
             _s.PlacePortal();
-            var raised = Scene.Heard(Scene.Ev<GameEventInt>("RockRaised"));
-            var requests = Scene.Count(Scene.Ev("RequestU1"));
-            var completions = Scene.Count(Scene.Ev("MaskGazeComplete"));
-            for (var i = 0; i < 8; i++) CaveScene.FigureSpawned.Raise(null, Scene.Go("Figure" + i, _s.Cave, new Vector3(i - 4, 0, 3)).transform);
+            var raised = Heard(Ev<GameEventInt>("RockRaised"));
+            var requests = Count(Ev("RequestU1"));
+            var completions = Count(Ev("MaskGazeComplete"));
+            for (var i = 0; i < 8; i++) CaveScene.FigureSpawned.Raise(null, Go("Figure" + i, _s.Cave, new Vector3(i - 4, 0, 3)).transform);
 
             EngineHost.RunSeconds(10);
             Assert.Equal(1f, mask.sharedMaterial.GetFloat("_MaskReveal"));
@@ -186,7 +185,7 @@ namespace Evritro.Tests
             EngineHost.RunSeconds(3.5f);
             Assert.All(_rocks, r => Assert.False(r.gameObject.activeSelf));
             Near(new Vector3(0, 6, 4), Main.position);
-            Scene.NoExceptions();
+            NoExceptions();
         }
     }
 }

@@ -10,6 +10,7 @@ using Evritro.VisualEffects;
 using UnityEngine;
 using UnityEngine.Audio;
 using Xunit;
+using static Evritro.Tests.Scene;
 
 namespace Evritro.Tests
 {
@@ -65,8 +66,8 @@ namespace Evritro.Tests
             var inside = EngineHost.Get<AudioMixerSnapshot>(s.Music, "_insideCaveMix");
             Assert.Same(inside, EngineHost.Get<AudioMixerSnapshot>(inside, "Current"));
 
-            var trackStarts = Scene.Count(Scene.Ev("TrackStart"));
-            Scene.Ev("StartMusic").Raise(null);
+            var trackStarts = Count(Ev("TrackStart"));
+            Ev("StartMusic").Raise(null);
             EngineHost.RunSeconds(1.5f);
             Assert.InRange(claps.volume, 0.45f, 0.55f);
             Assert.True(EngineHost.RunUntil(() => trackStarts() == 1));
@@ -75,7 +76,7 @@ namespace Evritro.Tests
             Assert.InRange(track.time, 0f, 0.05f);
             Assert.All(Loops(s), l => Assert.False(l.isPlaying));
             Assert.Equal(0f, claps.volume);
-            Scene.NoExceptions();
+            NoExceptions();
         }
 
         [Fact]
@@ -94,7 +95,7 @@ namespace Evritro.Tests
             var beats = new List<double>();
             BeatNotification.AddListener(b => beats.Add(NetworkTimeManager.SyncedTime));
 
-            Scene.Ev<GameEventPose>("PortalPlaced").Raise(null, PortalPose);
+            Ev<GameEventPose>("PortalPlaced").Raise(null, PortalPose);
             EngineHost.RunSeconds(2);
             Assert.Empty(beats);
             var hostStart = NetworkTimeManager.SyncedTime + 1;
@@ -116,18 +117,18 @@ namespace Evritro.Tests
             ParticleSystem burst = null;
             EngineHost.Build(() =>
             {
-                var fx = Scene.Go("Effects");
-                Scene.Add<OnBeatGlobals>(fx);
-                pulse = Scene.Add<LaserAudioPulse>(Scene.Go("Laser", fx)).GetComponentInChildren<LineRenderer>();
-                lasers = new[] { Scene.Add<LineRenderer>(Scene.Go("A", fx)), Scene.Add<LineRenderer>(Scene.Go("B", fx)) };
+                var fx = Go("Effects");
+                Add<OnBeatGlobals>(fx);
+                pulse = Add<LaserAudioPulse>(Go("Laser", fx)).GetComponentInChildren<LineRenderer>();
+                lasers = new[] { Add<LineRenderer>(Go("A", fx)), Add<LineRenderer>(Go("B", fx)) };
                 var patterns = lasers.Select(l => EngineHost.Set(new CaveBackgroundLasers.LaserPattern(), "_lasers", new[] { l })).ToArray();
-                Scene.Add<CaveBackgroundLasers>(fx, ("_allLasers", lasers), ("_laserPatterns", patterns),
+                Add<CaveBackgroundLasers>(fx, ("_allLasers", lasers), ("_laserPatterns", patterns),
                     ("_laserDimmedColor", Color.black), ("_laserPulseColorStart", Color.red), ("_laserPulseColorEnd", Color.red));
-                burst = Scene.Add<BeatEmission>(fx).GetComponentInChildren<ParticleSystem>();
+                burst = Add<BeatEmission>(fx).GetComponentInChildren<ParticleSystem>();
             });
             var beats = 0;
             BeatNotification.AddListener(b => beats++);
-            Scene.Ev<GameEventPose>("PortalPlaced").Raise(null, PortalPose);
+            Ev<GameEventPose>("PortalPlaced").Raise(null, PortalPose);
 
             EngineHost.RunUntil(() => beats == 1);
             EngineHost.RunFrames(1);
@@ -143,7 +144,7 @@ namespace Evritro.Tests
             Input.SimulateKey(KeyCode.Space, true);
             EngineHost.RunFrames(1);
             Assert.True(burst.particleCount > 0);
-            Scene.NoExceptions();
+            NoExceptions();
         }
 
         [Fact]
@@ -153,7 +154,7 @@ namespace Evritro.Tests
             var beats = new List<(BeatType type, double time)>();
             BeatNotification.AddListener(b => beats.Add((b, NetworkTimeManager.SyncedTime)));
             var start = NetworkTimeManager.CurrentTime + 1;
-            Scene.Ev<GameEventPose>("PortalPlaced").Raise(null, PortalPose);
+            Ev<GameEventPose>("PortalPlaced").Raise(null, PortalPose);
 
             EngineHost.RunUntil(() => beats.Count == 17);
             Assert.Equal(new[] { Strong, BeatType.Beat, BeatType.Beat, BeatType.Beat, BeatType.Beat | BeatType.Bar },
@@ -164,9 +165,9 @@ namespace Evritro.Tests
             Assert.All(beats.Select((b, i) => b.time - (start + i * 0.6)), late => Assert.InRange(late, 0, 0.02));
 
             var songBeat = 0;
-            Scene.Ev("TrackStart").AddAction(s.Music, sender => songBeat = beats.Count - 1);
+            Ev("TrackStart").AddAction(s.Music, sender => songBeat = beats.Count - 1);
             var songStart = NetworkTimeManager.CurrentTime + 3;
-            Scene.Ev("StartMusic").Raise(null);
+            Ev("StartMusic").Raise(null);
             EngineHost.RunUntil(() => songBeat > 0 && beats.Count == songBeat + 5);
             Assert.Equal(Strong, beats[songBeat].type);
             Assert.Equal(BeatType.Beat | BeatType.Bar, beats[songBeat + 4].type);
