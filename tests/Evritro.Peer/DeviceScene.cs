@@ -100,12 +100,17 @@ namespace Evritro.Peer
             return slot;
         }
 
-        /// <summary>The player walks to the portal and through it (the portal asset reports the crossing).</summary>
+        /// <summary>The player walks through the portal to half a metre beyond it, 2 cm a frame.</summary>
         public void WalkThroughPortal()
         {
-            var anchor = Setup.ScenePose.position;
-            Camera.transform.position = new Vector3(anchor.x, Camera.transform.position.y, anchor.z);
-            Portal.SwitchDimensions();
+            var eye = Camera.transform;
+            var to = Setup.ScenePose.position + Setup.ScenePose.forward * 0.5f;
+            to.y = eye.position.y;
+            while (eye.position != to)
+            {
+                eye.position = Vector3.MoveTowards(eye.position, to, 0.02f);
+                RunFrame();
+            }
         }
 
         public T Event<T>(string name) where T : ScriptableObject

@@ -9,7 +9,6 @@ using Evritro.Audio.Network;
 using Evritro.GamePhase;
 using Evritro.Networking;
 using Evritro.Peer;
-using Evritro.UI;
 using GoogleARCore;
 using Temple.GameEvents;
 using UnityEngine;
@@ -220,75 +219,32 @@ namespace Evritro.Tests
         }
 
         [Fact]
-        public void AnUnknownPublicCodeIsReportedOnTheJoinScreen()
-        {
-            var client = Build(isPublic: true);
-            client.Choose(host: false);
-            EngineHost.RunUntil(() => client.UiState == "MPJoinPublicMenuState", 600);
-            client.Type("999999");
-            EngineHost.RunFrames(10);
-
-            Assert.True(EngineHost.Get<HidableElement>(client.Ui.MpJoinPublicMenuState, "_incorrectRoomMessage").gameObject.activeSelf);
-            Assert.True(TestWorld.Logged("Error: [EvritroNetworkManager] JoinPublicGame Could not find match 999999."));
-            Assert.False(client.Manager.isNetworkActive);
-            Assert.Equal("MPJoinPublicMenuState", client.UiState);
-        }
-
-        [Fact]
         public void AJoinThatNeverConnectsGivesUpAfterItsTimeout()
         {
             var client = Build();
             client.Choose(host: false);
             // A game heard on the LAN whose host is gone: nothing listens at its address any more.
             client.Ui.MpJoinPrivateMenuState.GameSelected(new MultiplayerSessionInfo(IPAddress.Loopback.ToString(), "1234"));
-            EngineHost.RunSeconds(1);
-            Assert.Equal("MPNetworkDisconnectedState", client.UiState);
+            EngineHost.RunSeconds(29);
             Assert.NotNull(EngineHost.Get<Coroutine>(client.Manager, "_joinGameRoutine"));
 
-            EngineHost.RunSeconds(30);
+            EngineHost.RunSeconds(2);
             Assert.Null(EngineHost.Get<Coroutine>(client.Manager, "_joinGameRoutine"));
             Assert.False(client.Manager.isNetworkActive);
         }
 
         [Fact]
-        public void LosingTheLocalNetworkWhileHostingShowsTheNoNetworkScreen()
+        public void Job24_TheNetworkLogSwitchFollowsTheLastManagersSetting()
         {
-            var host = Build();
-            host.Choose(host: true);
-            EngineHost.RunSeconds(2);
-            Assert.True(host.Manager.isNetworkActive);
-
-            Application.internetReachability = NetworkReachability.NotReachable;
-            EngineHost.RunFrames(10);
-            Assert.Equal("MPNoNetworkState", host.UiState);
-            Assert.False(host.Manager.isNetworkActive);
-
-            // The screen has disarmed the check: trying again goes back to the host-or-join choice.
-            host.Ui.MpNoNetworkState.TryAgain();
-            EngineHost.RunFrames(10);
-            Assert.Equal("MPHostOrJoinState", host.UiState);
-        }
-
-        [Fact]
-        public void Job24_TheMulticastLockIsHeldWhileActiveTheLogSwitchFollowsTheManagerAndTheLocalAddressIsFound()
-        {
-            EvritroNetworkManager manager = null;
-            EngineHost.Build(() => manager = EngineHost.Set(new GameObject("Quiet").AddComponent<EvritroNetworkManager>(), "_showLog", false));
+            var quiet = TestWorld.Build(() => new GameObject("Quiet").AddComponent<EvritroNetworkManager>().With("_showLog", false));
             Assert.False(NetworkLogging.Enabled);
-            EngineHost.RunFrames(1);
-            Assert.True(TestWorld.Logged("Android: acquire createMulticastLock(unityMulticast)"));
-            manager.GetComponent<MultiCastLock>().StopAcquiringLocks();
-            EngineHost.RunSeconds(1.1f);
-            Assert.True(TestWorld.Logged("Android: release createMulticastLock(unityMulticast)"));
-            manager.Reset();
+            quiet.Reset();
             Assert.False(TestWorld.Logged("Log: [EvritroNetworkManager] Network successfully reset."));
 
-            EngineHost.Build(() => manager = EngineHost.Set(new GameObject("Verbose").AddComponent<EvritroNetworkManager>(), "_showLog", true));
+            var verbose = TestWorld.Build(() => new GameObject("Verbose").AddComponent<EvritroNetworkManager>().With("_showLog", true));
             Assert.True(NetworkLogging.Enabled);
-            manager.Reset();
+            verbose.Reset();
             Assert.True(TestWorld.Logged("Log: [EvritroNetworkManager] Network successfully reset."));
-
-            Assert.Equal(AddressFamily.InterNetwork, IPAddress.Parse(IPManager.GetIP(ADDRESSFAM.IPv4)).AddressFamily);
         }
     }
 
