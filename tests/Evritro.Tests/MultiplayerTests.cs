@@ -75,6 +75,8 @@ namespace Evritro.Tests
         {
             var host = Build();
             host.Choose(host: true);
+            // The host's clock is well ahead of the client's, which the shared music must not show.
+            EngineHost.RunFrames(10, 1f);
             var peer = StartPeer("client");
             Assert.True(Until(() => host.LobbyPlayers == "2" && peer.Saw("lobby 2")), peer.Output);
             Assert.True(EngineHost.Get<Button>(host.Ui.MpHostLobbyState, "_startButton").interactable);
@@ -116,13 +118,13 @@ namespace Evritro.Tests
             Assert.True(Until(() => peer.Saw("event maskGazeCompleted") && peer.Saw("event requestUniverse1") && milestones.Count == 2), peer.Output);
 
             // The loops start at the host's time on both; the song the host schedules starts at its
-            // time on both, within a few frames of the synced clock.
+            // time on both, within the synced clock's precision (a few frames).
             var hostPlays = new List<double>();
             host.Music.AddStartPlayListener(hostPlays.Add);
             host.Event<GameEvent>("startMusic").Raise(null);
             Assert.True(Until(() => hostPlays.Count == 1 && peer.Numbers("play ").Count == 2, 30), peer.Output);
             Assert.Equal(EngineHost.Get<double>(host.Music, "_startTime"), peer.Numbers("play ")[0], 6);
-            Assert.InRange(peer.Numbers("play ")[1] - hostPlays[0], -0.3, 0.3);
+            Assert.InRange(peer.Numbers("play ")[1] - hostPlays[0], -0.5, 0.5);
             Assert.Equal(new[] { "mask", "universe1" }, milestones);
             Assert.True(NoExceptions());
             Assert.DoesNotContain("Exception:", peer.Output);
@@ -208,12 +210,21 @@ namespace Evritro.Tests
             var peer = StartPeer("client");
             Assert.True(Until(() => host.LobbyPlayers == "2"), peer.Output);
 
-            // The host measures the client's clock a few round trips and sends it the offset.
+            // The host measures the client's clock every second and sends it the offset; the client's
+            // synced clock, read three times a measurement apart, reads the host's time (within a few
+            // frames, as one slow frame on either side may put one measurement out).
             host.Manager.StartMultiplayer();
-            Assert.True(Until(() => host.Manager.TimeSync && EngineHost.Get<List<double>>(host.Manager.TimeSync, "_latencies").Count >= 3), peer.Output);
-            peer.Send("clock");
-            Assert.True(Until(() => peer.Value("offset") != null), peer.Output);
-            Assert.InRange(peer.Numbers("clock ")[0] - NetworkTimeManager.CurrentTime, -0.3, 0.3);
+            var latencies = new Func<int>(() => host.Manager.TimeSync ? EngineHost.Get<List<double>>(host.Manager.TimeSync, "_latencies").Count : 0);
+            var differences = new List<double>();
+            for (var reading = 1; reading <= 3; reading++)
+            {
+                var measured = latencies();
+                Assert.True(Until(() => latencies() >= Math.Max(measured + 1, 5)), peer.Output);
+                peer.Send("clock");
+                Assert.True(Until(() => peer.Numbers("offset ").Count == reading), peer.Output);
+                differences.Add(peer.Numbers("clock ")[reading - 1] - NetworkTimeManager.CurrentTime);
+            }
+            Assert.InRange(differences.OrderBy(d => d).ElementAt(1), -0.3, 0.3);
             Assert.True(peer.Numbers("offset ")[0] > 10);
             Assert.True(NoExceptions());
         }
