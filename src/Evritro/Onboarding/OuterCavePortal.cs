@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Temple.GameEvents;
 using UnityEngine;
 
@@ -6,19 +5,17 @@ namespace Evritro.Onboarding
 {
     /// <summary>
     /// The outer half of the cave portal: the ring frame and the Portal that switches between the
-    /// real world and the cave. It grows open when shown, and raises the dimension switch whenever
-    /// the Portal's state changes, as when the player walks through it.
+    /// real world and the cave. It raises the dimension switch whenever the Portal's state changes,
+    /// as when the player walks through it.
     /// </summary>
-    public class OuterCavePortal : MonoBehaviour
+    public class OuterCavePortal : CavePortalHalf
     {
         [SerializeField] private Portal _portal;
         [SerializeField] private GameObject _frame;
-        [SerializeField] private float _openDuration = 1f;
 
         [Header("Raise Events")] [SerializeField]
         private GameEventBool _onDimensionSwitch;
 
-        private Vector3 _openScale;
         private bool _dimensionSwitched;
 
         public Portal Portal => _portal;
@@ -27,26 +24,6 @@ namespace Evritro.Onboarding
         public void SetActive(bool isActive)
         {
             gameObject.SetActive(isActive);
-        }
-
-        /// <summary>
-        /// Jumps the opening to its end.
-        /// </summary>
-        public void CompleteVisuals()
-        {
-            DOTween.Kill(this, true);
-        }
-
-        private void Awake()
-        {
-            _openScale = transform.localScale;
-        }
-
-        private void OnEnable()
-        {
-            DOTween.Kill(this);
-            transform.localScale = Vector3.zero;
-            DOVirtual.Float(0f, 1f, _openDuration, t => transform.localScale = _openScale * t).SetId(this);
         }
 
         private void LateUpdate()
