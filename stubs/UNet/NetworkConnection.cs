@@ -102,6 +102,9 @@ namespace UnityEngine.Networking
         {
             if (m_Connecting != null)
             {
+                // A connect on this machine is answered at once: waiting for it ends it on the next
+                // frame, however busy the machine is.
+                ((IAsyncResult)m_Connecting).AsyncWaitHandle.WaitOne(1000);
                 if (!m_Connecting.IsCompleted) return;
                 var failed = m_Connecting.Exception != null || m_Connecting.IsCanceled;
                 m_Connecting = null;
