@@ -191,16 +191,9 @@ namespace Evritro.Peer
             EngineHost.Set(_content, "_lyricsBundle", new AssetBundleLyrics());
 
             // The screens.
-            Ui = Add(new GameObject("UI").AddComponent<UIStateMachine>());
-            EngineHost.Set(Ui, "_sharingPrefab", Prefab<Sharing.Sharing>("Sharing").gameObject);
-            Fill(Ui);
+            Ui = Add(SceneParts.Screens(Setup));
             EngineHost.Set(Ui.MpHostLobbyState, "_publicConnectTimeout", publicAfter);
             EngineHost.Set(Ui.MpJoinPrivateMenuState, "_publicConnectTimeout", publicAfter);
-            EngineHost.Set(Ui.MpJoinPrivateMenuState, "_maxGames", 4);
-            EngineHost.Set(Ui.MpJoinPrivateMenuState, "_multiplayerSlotPrefab", Prefab<MultiplayerGameSlot>("GameSlot").gameObject);
-            var keypad = Child(Ui.MpJoinPublicMenuState.gameObject, "Keypad").AddComponent<GameCodePanel>();
-            EngineHost.Set(keypad, "_digitKeys", Enumerable.Range(0, 10).Select(i => Child(keypad.gameObject, "Key" + i).AddComponent<Button>()).ToArray());
-            EngineHost.Set(Ui.MpJoinPublicMenuState, "_gameCodePanel", keypad);
             EngineHost.Set(Ui.MpHostScan, "_onNextState", Event<GameEvent>("startPortalPlacement"));
             EngineHost.Set(Ui.MpHostScan, "_onboardingStart", Event<GameEventMultiPlayerState>("onboardingStart"));
             EngineHost.Set(Ui.MpClientScan1, "_onboardingStart", Event<GameEventMultiPlayerState>("onboardingStart"));
@@ -216,14 +209,7 @@ namespace Evritro.Peer
             EngineHost.Set(Ui.PlayState, "_onGlyphyUnlocked", Event<GameEventGlyphSetup>("glyphUnlocked"));
 
             // The AR session: the ARCore root prefab with the device camera, and the manager.
-            var arCore = Prefab<ARCoreHandler>("ARCore");
-            var camera = Child(arCore.gameObject, "Camera").AddComponent<Camera>();
-            camera.transform.localRotation = Quaternion.Euler(60f, 0f, 0f);
-            camera.gameObject.AddComponent<ARCoreBackgroundRenderer>();
-            var session = Child(arCore.gameObject, "Session").AddComponent<ARCoreSession>();
-            session.SessionConfig = ScriptableObject.CreateInstance<ARCoreSessionConfig>();
-            EngineHost.Set(arCore, "_firstPersonCamera", camera);
-            EngineHost.Set(arCore, "_arCoreSession", session);
+            var arCore = SceneParts.ArCorePrefab(60f);
             var arManager = Add(new GameObject("ARManager").AddComponent<ARManager>());
             EngineHost.Set(arManager, "_arCoreRootPrefab", arCore);
             EngineHost.Set(arManager, "_raiseCloudAnchorResolved", cloudAnchorResolved);

@@ -13,6 +13,7 @@ using Evritro.CMS;
 using Evritro.Device;
 using Evritro.Networking;
 using Evritro.Onboarding;
+using Evritro.Peer;
 using Evritro.UI;
 using GoogleARCore;
 using Temple.GameEvents;
@@ -30,8 +31,6 @@ namespace Evritro.Tests
     /// points them at their children.</summary>
     internal sealed class Screens
     {
-        private static readonly Assembly Game = typeof(UIStateMachine).Assembly;
-
         public UIStateMachine Machine;
         public EvritroNetworkManager Network;
         public AssetBundleManager Content;
@@ -51,22 +50,11 @@ namespace Evritro.Tests
             EngineHost.Build(() =>
             {
                 s.Setup = EngineHost.Set(ScriptableObject.CreateInstance<ARSceneSetup>(), "_onDimensionSwitch", ScriptableObject.CreateInstance<GameEventBool>());
-                var ui = new GameObject("UI");
-                ui.AddComponent<RectTransform>();
-                s.Machine = Wire(ui.AddComponent<UIStateMachine>(), s.Setup);
+                s.Machine = SceneParts.Screens(s.Setup);
                 Field<AudioSource>(s.Machine, "_uiAudioSource").clip = new AudioClip();
-                foreach (var state in ui.GetComponentsInChildren<UIState>(true))
-                    Field<GameObject>(state, "_rootCanvas").SetActive(false);
-                EngineHost.Set(s.Machine.MpJoinPrivateMenuState, "_maxGames", 4);
-
-                var handler = EngineHost.CreatePrefab("ARCore").AddComponent<ARCoreHandler>();
-                EngineHost.Set(handler, "_firstPersonCamera", Child<Camera>(handler.gameObject));
-                EngineHost.Set(handler, "_planeVisualisation", Child<Transform>(handler.gameObject).gameObject);
-                var session = handler.gameObject.AddComponent<ARCoreSession>();
-                session.SessionConfig = ScriptableObject.CreateInstance<ARCoreSessionConfig>();
-                EngineHost.Set(handler, "_arCoreSession", session);
-                ar = Wire(EngineHost.Set(new GameObject("AR").AddComponent<ARManager>(), "_arCoreRootPrefab", handler), s.Setup);
-                outer = Wire(new GameObject("Portal").AddComponent<OuterCavePortal>(), s.Setup);
+                var handler = SceneParts.ArCorePrefab(0f);
+                ar = SceneParts.Wire(EngineHost.Set(new GameObject("AR").AddComponent<ARManager>(), "_arCoreRootPrefab", handler), s.Setup);
+                outer = SceneParts.Wire(new GameObject("Portal").AddComponent<OuterCavePortal>(), s.Setup);
                 inner = new GameObject("Inner").AddComponent<InnerCavePortal>();
 
                 s.Network = new GameObject("Network").AddComponent<EvritroNetworkManager>();
@@ -107,7 +95,7 @@ namespace Evritro.Tests
         {
             var go = new GameObject(typeof(T).Name);
             go.AddComponent<RectTransform>();
-            return Wire(go.GetComponent<T>() ?? go.AddComponent<T>(), Setup);
+            return SceneParts.Wire(go.GetComponent<T>() ?? go.AddComponent<T>(), Setup);
         }
 
         public bool Is(UIState state) => Machine.IsCurrentState(state);
@@ -151,58 +139,6 @@ namespace Evritro.Tests
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             return port;
-        }
-
-        private static T Child<T>(GameObject parent) where T : Component
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.transform.SetParent(parent.transform, false);
-            return go.GetComponent<T>() ?? go.AddComponent<T>();
-        }
-
-        /// <summary>Fills the unset serialized fields: an event asset of its own for each event field, the
-        /// shared scene registry, and a child object for each component (under the root canvas, if there is
-        /// one), itself filled the same way when it is the game's own.</summary>
-        private static T Wire<T>(T target, ARSceneSetup setup) where T : Component
-        {
-            var parent = target.transform;
-            var fields = new List<FieldInfo>();
-            for (var t = target.GetType(); t.Assembly == Game; t = t.BaseType)
-                fields.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
-            foreach (var f in fields.Where(f => f.IsPublic || f.IsDefined(typeof(SerializeField))))
-            {
-                if (f.GetValue(target) is object set && !(set is Object o && !o)) continue;
-                object value = Make(f.FieldType, f.Name, parent, setup);
-                if (value == null) continue;
-                f.SetValue(target, value);
-                if (f.Name == "_rootCanvas") parent = ((Component)value).transform;
-            }
-            return target;
-        }
-
-        private static object Make(Type type, string name, Transform parent, ARSceneSetup setup)
-        {
-            if (type == typeof(ARSceneSetup)) return setup;
-            if (typeof(ScriptableObject).IsAssignableFrom(type)) return ScriptableObject.CreateInstance(type);
-            if (type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()))
-            {
-                var keys = Array.CreateInstance(type.GetElementType(), 10);
-                for (int i = 0; i < keys.Length; i++) keys.SetValue(Make(type.GetElementType(), name + i, parent, setup), i);
-                return keys;
-            }
-            if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
-
-            var go = name.EndsWith("Prefab") ? EngineHost.CreatePrefab(name) : new GameObject(name);
-            go.AddComponent<RectTransform>();
-            if (!name.EndsWith("Prefab")) go.transform.SetParent(parent, false);
-            if (name == "_sharingPrefab") Wire(go.AddComponent<Sharing.Sharing>(), setup);
-            if (name == "_multiplayerSlotPrefab") Wire(go.AddComponent<MultiplayerGameSlot>(), setup);
-            if (type == typeof(GameObject)) return go;
-            // Panels are hidden until a screen shows them.
-            if (type == typeof(HidableElement)) go.SetActive(false);
-            if (type.IsAbstract) type = type.Assembly.GetTypes().First(t => !t.IsAbstract && type.IsAssignableFrom(t));
-            var c = go.GetComponent(type) ?? go.AddComponent(type);
-            return type.Assembly == Game ? Wire(c, setup) : c;
         }
     }
 }

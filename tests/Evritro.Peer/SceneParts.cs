@@ -1,0 +1,104 @@
+// The parts of the main scene that the tests' scenes and the device's scene build alike: the ARCore
+// root prefab, and the screens with every state and its panels.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Evritro.AR;
+using Evritro.AR.ARCore;
+using Evritro.Networking;
+using Evritro.UI;
+using GoogleARCore;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Evritro.Peer
+{
+    public static class SceneParts
+    {
+        private static readonly Assembly Game = typeof(UIStateMachine).Assembly;
+
+        /// <summary>The ARCore root prefab: the session and the device camera, at that height, tilted
+        /// down by that pitch, with its background renderer, and the plane visualisation.</summary>
+        public static ARCoreHandler ArCorePrefab(float pitch, float height = 0f)
+        {
+            var prefab = EngineHost.CreatePrefab("ARCore");
+            var camera = Child(prefab, "First Person Camera").AddComponent<Camera>();
+            camera.transform.localPosition = new Vector3(0f, height, 0f);
+            camera.transform.localRotation = Quaternion.Euler(pitch, 0f, 0f);
+            camera.gameObject.AddComponent<ARCoreBackgroundRenderer>().BackgroundMaterial = new Material(Shader.Find("ARCore/ARBackground"));
+            var session = prefab.AddComponent<ARCoreSession>();
+            session.SessionConfig = ScriptableObject.CreateInstance<ARCoreSessionConfig>();
+            var handler = prefab.AddComponent<ARCoreHandler>();
+            EngineHost.Set(handler, "_firstPersonCamera", camera);
+            EngineHost.Set(handler, "_planeVisualisation", Child(prefab, "Planes"));
+            return EngineHost.Set(handler, "_arCoreSession", session);
+        }
+
+        /// <summary>The state machine with every state, each state's panels under its root canvas (the
+        /// canvas inactive until the state shows, the panels until a screen shows them) and its own
+        /// event assets; at most four games in the join list.</summary>
+        public static UIStateMachine Screens(ARSceneSetup setup)
+        {
+            var ui = new GameObject("UI");
+            ui.AddComponent<RectTransform>();
+            var machine = Wire(ui.AddComponent<UIStateMachine>(), setup);
+            foreach (var state in ui.GetComponentsInChildren<UIState>(true))
+                EngineHost.Get<Component>(state, "_rootCanvas").gameObject.SetActive(false);
+            EngineHost.Set(machine.MpJoinPrivateMenuState, "_maxGames", 4);
+            return machine;
+        }
+
+        /// <summary>Fills the unset serialized fields: an event asset of its own for each event field, the
+        /// shared scene registry, and a child object for each component (under the root canvas, if there is
+        /// one), itself filled the same way when it is the game's own.</summary>
+        public static T Wire<T>(T target, ARSceneSetup setup) where T : Component
+        {
+            var parent = target.transform;
+            var fields = new List<FieldInfo>();
+            for (var t = target.GetType(); t.Assembly == Game; t = t.BaseType)
+                fields.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
+            foreach (var f in fields.Where(f => f.IsPublic || f.IsDefined(typeof(SerializeField))))
+            {
+                if (f.GetValue(target) is object set && !(set is Object o && !o)) continue;
+                object value = Make(f.FieldType, f.Name, parent, setup);
+                if (value == null) continue;
+                f.SetValue(target, value);
+                if (f.Name == "_rootCanvas") parent = ((Component)value).transform;
+            }
+            return target;
+        }
+
+        private static object Make(Type type, string name, Transform parent, ARSceneSetup setup)
+        {
+            if (type == typeof(ARSceneSetup)) return setup;
+            if (typeof(ScriptableObject).IsAssignableFrom(type)) return ScriptableObject.CreateInstance(type);
+            if (type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()))
+            {
+                var keys = Array.CreateInstance(type.GetElementType(), 10);
+                for (int i = 0; i < keys.Length; i++) keys.SetValue(Make(type.GetElementType(), name + i, parent, setup), i);
+                return keys;
+            }
+            if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
+
+            var go = name.EndsWith("Prefab") ? EngineHost.CreatePrefab(name) : new GameObject(name);
+            go.AddComponent<RectTransform>();
+            if (!name.EndsWith("Prefab")) go.transform.SetParent(parent, false);
+            if (name == "_sharingPrefab") Wire(go.AddComponent<Sharing.Sharing>(), setup);
+            if (name == "_multiplayerSlotPrefab") Wire(go.AddComponent<MultiplayerGameSlot>(), setup);
+            if (type == typeof(GameObject)) return go;
+            // Panels are hidden until a screen shows them.
+            if (type == typeof(HidableElement)) go.SetActive(false);
+            if (type.IsAbstract) type = type.Assembly.GetTypes().First(t => !t.IsAbstract && type.IsAssignableFrom(t));
+            var c = go.GetComponent(type) ?? go.AddComponent(type);
+            return type.Assembly == Game ? Wire(c, setup) : c;
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+    }
+}
