@@ -15,6 +15,7 @@ using Evritro.GameEvents;
 using Evritro.GamePhase;
 using Evritro.Networking;
 using Evritro.Onboarding;
+using Evritro.Peer;
 using Evritro.UI;
 using Evritro.UI.States;
 using Evritro.VisualEffects;
@@ -42,7 +43,7 @@ namespace Evritro.Tests
         private readonly Dictionary<string, ScriptableObject> _events = new Dictionary<string, ScriptableObject>();
         private readonly ContentServer _content;
         private readonly SceneLoader _loader;
-        private readonly GameObject _arCorePrefab, _playerPrefab, _previewPrefab, _sharingPrefab;
+        private readonly GameObject _arCorePrefab, _playerPrefab, _previewPrefab;
         private readonly GlyphAnimationSettings _glyphSettings;
 
         public readonly ARSceneSetup Setup = ScriptableObject.CreateInstance<ARSceneSetup>();
@@ -63,7 +64,7 @@ namespace Evritro.Tests
         public MainScene(bool content = false, params Type[] phases)
         {
             if (phases.Length == 0) phases = AllPhases;
-            _arCorePrefab = ArCorePrefab();
+            _arCorePrefab = SceneParts.ArCorePrefab(45f).gameObject;
             _playerPrefab = EngineHost.CreatePrefab("Player");
             var torch = Child(_playerPrefab.transform, "Torch", typeof(BoxCollider));
             torch.tag = "TorchBeam";
@@ -71,8 +72,6 @@ namespace Evritro.Tests
                 ("_torchlight", Wire(torch.AddComponent<PlayerTorch>(), ("_gazeCollider", torch.GetComponent<BoxCollider>()))));
             _previewPrefab = EngineHost.CreatePrefab("PortalPreview");
             Wire(_previewPrefab.AddComponent<PortalPlacementPreview>());
-            _sharingPrefab = EngineHost.CreatePrefab("Sharing");
-            _sharingPrefab.AddComponent<Sharing.Sharing>();
             Wire(Setup, ("_playerPrefab", _playerPrefab), ("_anchorCubePrefab", EngineHost.CreatePrefab("AnchorCube")),
                 ("_onDimensionSwitch", Ev<GameEventBool>("DimensionSwitch")));
             var sfx = EngineHost.CreatePrefab("ChargeSfx");
@@ -137,18 +136,6 @@ namespace Evritro.Tests
             }
         }
 
-        private static GameObject ArCorePrefab()
-        {
-            var prefab = EngineHost.CreatePrefab("ARCore");
-            var camera = Child(prefab.transform, "First Person Camera", typeof(Camera), typeof(ARCoreBackgroundRenderer));
-            camera.transform.localRotation = Quaternion.Euler(45f, 0f, 0f);
-            camera.GetComponent<ARCoreBackgroundRenderer>().BackgroundMaterial = new Material(Shader.Find("ARCore/ARBackground"));
-            var session = prefab.AddComponent<ARCoreSession>();
-            session.SessionConfig = ScriptableObject.CreateInstance<ARCoreSessionConfig>();
-            Wire(prefab.AddComponent<ARCoreHandler>(), ("_firstPersonCamera", camera.GetComponent<Camera>()), ("_arCoreSession", session));
-            return prefab;
-        }
-
         private void BuildMain(Type[] phases)
         {
             Ar = Wire(new GameObject("ARManager").AddComponent<ARManager>(), ("_arCoreRootPrefab", _arCorePrefab.GetComponent<ARCoreHandler>()),
@@ -176,9 +163,9 @@ namespace Evritro.Tests
             new GameObject("Network").AddComponent<EvritroNetworkManager>();
             Wire(new GameObject("SceneReloader").AddComponent<SceneReloader>(), ("_arSceneSetup", Setup), ("_sceneLoader", _loader));
 
-            Ui = Wire(new GameObject("UI").AddComponent<UIStateMachine>(), ("_sharingPrefab", _sharingPrefab));
-            foreach (var f in typeof(UIStateMachine).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => typeof(UIState).IsAssignableFrom(f.FieldType) && f.IsDefined(typeof(SerializeField))))
-                f.SetValue(Ui, Wire(Child(Ui.transform, f.Name, f.FieldType).GetComponent(f.FieldType), StateFields(f.FieldType)));
+            Ui = SceneParts.Screens(Setup);
+            foreach (var state in Ui.GetComponentsInChildren<UIState>(true))
+                foreach (var (field, value) in StateFields(state.GetType())) EngineHost.Set(state, field, value);
             PlacementTap = Wire(Child(Ui.PlayspaceState.transform, "TapArea", typeof(RaiseOnClick)).GetComponent<RaiseOnClick>(),
                 ("_raiseOnClick", Ev<GameEvent>("PlacementClicked")));
         }
@@ -207,8 +194,8 @@ namespace Evritro.Tests
 
         private (string, object)[] StateFields(Type state) => state.Name switch
         {
-            nameof(ScanState) => new (string, object)[] { ("_arSceneSetup", Setup), ("_onNextState", Ev<GameEvent>("StartPlacement")), ("_onboardingStart", Ev<GameEventMultiPlayerState>("OnboardingStart")) },
-            nameof(PlayspaceState) => new (string, object)[] { ("_arSceneSetup", Setup), ("_onNextState", Ev<GameEventPose>("PortalPose")) },
+            nameof(ScanState) => new (string, object)[] { ("_onNextState", Ev<GameEvent>("StartPlacement")), ("_onboardingStart", Ev<GameEventMultiPlayerState>("OnboardingStart")) },
+            nameof(PlayspaceState) => new (string, object)[] { ("_onNextState", Ev<GameEventPose>("PortalPose")) },
             nameof(PlayState) => new (string, object)[]
             {
                 ("_onswitchDimensionPhase", Ev<GameEventBool>("DimensionSwitch")), ("_onCaveEntered", Ev<GameEvent>("EnteredCave")),
