@@ -15,6 +15,7 @@ using Evritro.GameElements.Glyphs;
 using Evritro.GameElements.Solrivex;
 using Evritro.GameEvents;
 using Evritro.Onboarding;
+using Evritro.Peer;
 using Evritro.VisualEffects;
 using GoogleARCore;
 using Temple.GameEvents;
@@ -176,12 +177,7 @@ namespace Evritro.Tests
 
             EngineHost.Build(() =>
             {
-                var arRoot = EngineHost.CreatePrefab("ARCore");
-                var camera = Go("Camera", arRoot, new Vector3(0, 1.5f, 0));
-                Add<ARCoreBackgroundRenderer>(camera);
-                Add<ARCoreHandler>(arRoot, ("_firstPersonCamera", Add<Camera>(camera)),
-                    ("_arCoreSession", Add<ARCoreSession>(arRoot, ("SessionConfig", So<ARCoreSessionConfig>()))));
-                Ar = Add<ARManager>(Go("AR"), ("_arCoreRootPrefab", arRoot.GetComponent<ARCoreHandler>()));
+                Ar = Add<ARManager>(Go("AR"), ("_arCoreRootPrefab", SceneParts.ArCorePrefab(0f, 1.5f)));
 
                 var portal = Add<Portal>(Go("Portal"));
                 var dimensions = Go("Dimensions");
