@@ -221,15 +221,8 @@ namespace Evritro.Peer
             EngineHost.Set(Setup, "_playerPrefab", torch.gameObject);
             EngineHost.Set(Setup, "_anchorCubePrefab", EngineHost.CreatePrefab("AnchorCube"));
             EngineHost.Set(Setup, "_onDimensionSwitch", dimensionSwitch);
-            var outer = Add(new GameObject("OuterCavePortal").AddComponent<OuterCavePortal>());
-            Portal = Child(outer.gameObject, "Portal").AddComponent<Portal>();
-            EngineHost.Set(outer, "_portal", Portal);
-            EngineHost.Set(outer, "_onDimensionSwitch", dimensionSwitch);
-            var inner = Add(new GameObject("InnerCavePortal").AddComponent<InnerCavePortal>());
-            var dimensions = Add(new GameObject("Dimensions").AddComponent<DimensionSetup>());
-            EngineHost.Set(dimensions, "_outerCaveDimension", Child(dimensions.gameObject, "Outer").AddComponent<Dimension>());
-            EngineHost.Set(dimensions, "_innerCaveDimension", Child(dimensions.gameObject, "Inner").AddComponent<Dimension>());
-            EngineHost.Set(dimensions, "_portalEffect", Portal);
+            var dimensions = SceneParts.Portals(dimensionSwitch, out var outer, out var inner);
+            Portal = outer.Portal;
 
             // The game phases, children of the scene's start.
             Main = Add(new GameObject("MainSceneStart").AddComponent<MainSceneStart>());

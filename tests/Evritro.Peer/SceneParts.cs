@@ -1,14 +1,17 @@
 // The parts of the main scene that the tests' scenes and the device's scene build alike: the ARCore
-// root prefab, and the screens with every state and its panels.
+// root prefab, the portal pair with the dimensions, and the screens with every state and its panels.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Evritro.AR;
 using Evritro.AR.ARCore;
+using Evritro.Environment;
 using Evritro.Networking;
+using Evritro.Onboarding;
 using Evritro.UI;
 using GoogleARCore;
+using Temple.GameEvents;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -33,6 +36,28 @@ namespace Evritro.Peer
             EngineHost.Set(handler, "_firstPersonCamera", camera);
             EngineHost.Set(handler, "_planeVisualisation", Child(prefab, "Planes"));
             return EngineHost.Set(handler, "_arCoreSession", session);
+        }
+
+        /// <summary>The portal pair, the outer half with its portal and frame and raising the dimension
+        /// switch, and the two dimensions (layers 8 and 9) that the portal joins.</summary>
+        public static DimensionSetup Portals(GameEventBool dimensionSwitch, out OuterCavePortal outer, out InnerCavePortal inner)
+        {
+            var outerObject = new GameObject("OuterCavePortal");
+            var portal = Child(outerObject, "Portal").AddComponent<Portal>();
+            outer = EngineHost.Set(outerObject.AddComponent<OuterCavePortal>(), "_portal", portal);
+            EngineHost.Set(outer, "_frame", Child(outerObject, "Frame"));
+            EngineHost.Set(outer, "_onDimensionSwitch", dimensionSwitch);
+            inner = new GameObject("InnerCavePortal").AddComponent<InnerCavePortal>();
+            var dimensions = new GameObject("Dimensions").AddComponent<DimensionSetup>();
+            Dimension Dim(string name, int layer)
+            {
+                var dimension = Child(dimensions.gameObject, name).AddComponent<Dimension>();
+                dimension.layer = layer;
+                return dimension;
+            }
+            EngineHost.Set(dimensions, "_outerCaveDimension", Dim("Outer", 8));
+            EngineHost.Set(dimensions, "_innerCaveDimension", Dim("Inner", 9));
+            return EngineHost.Set(dimensions, "_portalEffect", portal);
         }
 
         /// <summary>The state machine with every state, each state's panels under its root canvas (the

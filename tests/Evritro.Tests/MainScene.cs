@@ -142,20 +142,10 @@ namespace Evritro.Tests
                 ("_raiseCloudAnchorResolved", Ev<GameEventBool>("AnchorResolved")), ("_raiseArErrorOccurred", Ev<GameEventString>("ArError")),
                 ("_resolveCloudAnchorError", "RESOLVE FAILED"), ("_createCloudAnchorError", "HOSTING FAILED"));
 
-            var outer = new GameObject("OuterCavePortal");
-            Portal = Child(outer.transform, "Portal", typeof(Portal)).GetComponent<Portal>();
-            var outerPortal = Wire(outer.AddComponent<OuterCavePortal>(), ("_portal", Portal), ("_onDimensionSwitch", Ev<GameEventBool>("DimensionSwitch")));
-            var dimensions = new GameObject("Dimensions").AddComponent<DimensionSetup>();
-            Dimension Dim(string name, int layer)
-            {
-                var dimension = Child(dimensions.transform, name, typeof(Dimension)).GetComponent<Dimension>();
-                dimension.layer = layer;
-                return dimension;
-            }
-            Wire(dimensions, ("_outerCaveDimension", Dim("Outer", 8)), ("_innerCaveDimension", Dim("Inner", 9)), ("_portalEffect", Portal));
-
+            var dimensions = SceneParts.Portals(Ev<GameEventBool>("DimensionSwitch"), out var outerPortal, out var innerPortal);
+            Portal = outerPortal.Portal;
             SceneStart = Wire(new GameObject("MainSceneStart").AddComponent<MainSceneStart>(), ("_arSceneSetup", Setup), ("_arManager", Ar),
-                ("_dimensionSetup", dimensions), ("_outerCavePortal", outerPortal), ("_innerCavePortal", new GameObject("InnerCavePortal").AddComponent<InnerCavePortal>()));
+                ("_dimensionSetup", dimensions), ("_outerCavePortal", outerPortal), ("_innerCavePortal", innerPortal));
             foreach (var type in phases)
                 Wire(Child(SceneStart.transform, type.Name, type).GetComponent(type), PhaseFields(type));
 
