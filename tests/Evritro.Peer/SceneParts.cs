@@ -55,8 +55,8 @@ namespace Evritro.Peer
                 dimension.layer = layer;
                 return dimension;
             }
-            EngineHost.Set(dimensions, "_outerCaveDimension", Dim("Outer", 8));
-            EngineHost.Set(dimensions, "_innerCaveDimension", Dim("Inner", 9));
+            EngineHost.Set(dimensions, "_outerCaveDimension", Dim("Real", 8));
+            EngineHost.Set(dimensions, "_innerCaveDimension", Dim("Cave", 9));
             return EngineHost.Set(dimensions, "_portalEffect", portal);
         }
 

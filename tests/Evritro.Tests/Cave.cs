@@ -175,18 +175,13 @@ namespace Evritro.Tests
                 ("_laserEndParticleSystemPrefab", ps), ("_restoreWaitTime", 20f));
             Setup = So<ARSceneSetup>(("_onDimensionSwitch", DimensionSwitch), ("_playerPrefab", PlayerPrefab()));
 
+            DimensionSetup dimensions = null;
+            InnerCavePortal inner = null;
             EngineHost.Build(() =>
             {
                 Ar = Add<ARManager>(Go("AR"), ("_arCoreRootPrefab", SceneParts.ArCorePrefab(0f, 1.5f)));
 
-                var portal = Add<Portal>(Go("Portal"));
-                var dimensions = Go("Dimensions");
-                Add<DimensionSetup>(dimensions, ("_portalEffect", portal),
-                    ("_outerCaveDimension", Add<Dimension>(Go("Real", dimensions), ("layer", 8))),
-                    ("_innerCaveDimension", Add<Dimension>(Go("Cave", dimensions), ("layer", 9))));
-                Outer = Add<OuterCavePortal>(Go("OuterPortal"), ("_portal", portal), ("_onDimensionSwitch", DimensionSwitch));
-                portal.transform.SetParent(Outer.transform);
-                Go("InnerPortal").AddComponent<InnerCavePortal>();
+                dimensions = SceneParts.Portals(DimensionSwitch, out Outer, out inner);
                 Platform = Add<CavePlatform>(Go("CavePlatform"), ("_arSceneSetup", Setup));
                 Add<FireBaseManager>(Go("Firebase"));
                 Add<TorchlightDimmers>(Go("Dimmers"));
@@ -195,7 +190,7 @@ namespace Evritro.Tests
                 EngineHost.Set(content.GetComponent<AssetBundleDownloader>(), "_isEnabled", contentUrl != null);
                 if (music) Music = BuildMusic();
             });
-            Setup.Initialize(Ar, Object.FindObjectOfType<DimensionSetup>(), Outer, Object.FindObjectOfType<InnerCavePortal>());
+            Setup.Initialize(Ar, dimensions, Outer, inner);
             Ar.StartArSession();
             if (contentUrl == null) LoadContent();
         }
