@@ -7,7 +7,6 @@ using System.Reflection;
 using Evritro.AR;
 using Evritro.AR.ARCore;
 using Evritro.Environment;
-using Evritro.Networking;
 using Evritro.Onboarding;
 using Evritro.UI;
 using GoogleARCore;

@@ -19,7 +19,6 @@ using Evritro.Peer;
 using Evritro.UI;
 using Evritro.UI.States;
 using Evritro.VisualEffects;
-using GoogleARCore;
 using Temple.GameEvents;
 using Temple.SceneLoader;
 using Temple.UI;
