@@ -38,7 +38,7 @@ namespace Evritro.Tests
         [Fact]
         public void TheSessionTracksTheFloorUnderTheReticleAndReportsAnErrorOnce()
         {
-            var errors = _scene.Record(_scene.Ev<GameEventString>("ArError"));
+            var errors = Scene.Heard(_scene.Ev<GameEventString>("ArError"));
             var ar = _scene.Ar;
             Assert.Same(_scene.Camera, Camera.main);
             Assert.False(PlaneVisualisation().activeSelf);
@@ -64,7 +64,7 @@ namespace Evritro.Tests
         {
             HostCommunication host = null;
             EngineHost.Build(() => host = MainScene.Wire(new GameObject("HostCommunication").AddComponent<HostCommunication>(), ("_arSceneSetup", _scene.Setup)));
-            var resolved = _scene.Record(_scene.Ev<GameEventBool>("AnchorResolved"));
+            var resolved = Scene.Heard(_scene.Ev<GameEventBool>("AnchorResolved"));
             var hosted = new List<bool>();
             EngineHost.RunSeconds(3);
 
@@ -85,13 +85,13 @@ namespace Evritro.Tests
             EngineHost.RunFrames(5);
             Assert.Equal(new[] { true }, resolved);
             Near(Reticle, client.GetHostedAnchor().transform.position);
-            Assert.True(MainScene.NoException());
+            Scene.NoExceptions();
         }
 
         [Fact]
         public void FailedHostingOrResolvingShowsTheErrorScreen()
         {
-            var resolved = _scene.Record(_scene.Ev<GameEventBool>("AnchorResolved"));
+            var resolved = Scene.Heard(_scene.Ev<GameEventBool>("AnchorResolved"));
             var hosted = new List<bool>();
             SimulatedDevice.HostingResponse = CloudServiceResponse.ErrorServiceUnreachable;
             EngineHost.RunSeconds(3);
@@ -108,7 +108,7 @@ namespace Evritro.Tests
             Assert.Equal(new[] { false }, resolved);
             Assert.Null(_scene.Ar.GetHostedAnchor());
             Assert.True(_scene.Ui.IsCurrentState(_scene.Ui.GetComponentInChildren<UI.States.ErrorState>()));
-            Assert.True(MainScene.NoException());
+            Scene.NoExceptions();
         }
 
         [Fact]
@@ -116,7 +116,7 @@ namespace Evritro.Tests
         {
             var setup = _scene.Setup;
             var dimensions = setup.DimensionSetup;
-            var switches = _scene.Record(_scene.Ev<GameEventBool>("DimensionSwitch"));
+            var switches = Scene.Heard(_scene.Ev<GameEventBool>("DimensionSwitch"));
             foreach (var environment in new Component[] { setup.CaveEnvironment, setup.CavePlatform, setup.Universe1Environment, setup.Universe2Environment })
                 Assert.Equal((dimensions.InnerCaveDimension.transform, 9), (environment.transform.parent, environment.gameObject.layer));
             Assert.Equal((dimensions.OuterCaveDimension.transform, 8), (setup.CreditsEnvironment.transform.parent, setup.CreditsEnvironment.gameObject.layer));
@@ -148,13 +148,13 @@ namespace Evritro.Tests
             Assert.Equal(new[] { true, false }, switches);
             Near(Reticle + 1.5f * Vector3.back, setup.CavePortal.InnerPortal.transform.position);
             Assert.Equal(8, setup.CavePortal.OuterPortal.Frame.layer);
-            Assert.True(MainScene.NoException());
+            Scene.NoExceptions();
         }
 
         [Fact]
         public void WithoutAPlaneHitThePreviewHidesAndATapPlacesNothing()
         {
-            var looking = _scene.Record(_scene.Ev<GameEventBool>("LookingAtArea"));
+            var looking = Scene.Heard(_scene.Ev<GameEventBool>("LookingAtArea"));
             _scene.Ui.SingleOrMultiState.SinglePlayerMode();
             Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PortalPlacementPreview>(), 600));
             EngineHost.RunFrames(1);
@@ -169,7 +169,7 @@ namespace Evritro.Tests
             Assert.False(_scene.Ar.TryPlaceAnchor());
             Assert.Null(_scene.Setup.ArPlayer);
             Assert.False(_scene.Setup.CavePortal.OuterPortal.gameObject.activeSelf);
-            Assert.True(MainScene.NoException());
+            Scene.NoExceptions();
         }
     }
 }

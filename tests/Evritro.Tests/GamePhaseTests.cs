@@ -39,7 +39,7 @@ namespace Evritro.Tests
             EngineHost.RunFrames(1);
             scene.Ev<GameEventMultiPlayerState>("OnboardingStart").Raise(null, MultiplayerState.SinglePlayer);
             EngineHost.RunFrames(1);
-            Assert.True(MainScene.NoException());
+            Scene.NoExceptions();
         }
 
         [Fact]
@@ -66,7 +66,7 @@ namespace Evritro.Tests
             Assert.True(Phase<IntroPhase>(scene).activeSelf);
             Assert.False(Phase<ScanEnvironmentPhase>(scene).activeSelf);
             Assert.Same(scene.Ar, scene.Setup.ArManager);
-            Assert.True(MainScene.NoException());
+            Scene.NoExceptions();
         }
 
         [Fact]
@@ -100,7 +100,7 @@ namespace Evritro.Tests
             Assert.True(setup.ArPlayer.Torchlight.IsOn());
 
             // Light the six glyphs with the torch (the engine's trigger message): the artist is summoned.
-            var unlocked = scene.Record(scene.Ev<GameEventGlyphSetup>("GlyphUnlocked"));
+            var unlocked = Scene.Heard(scene.Ev<GameEventGlyphSetup>("GlyphUnlocked"));
             var summoned = 0;
             scene.Ev<GameEvent>("SpawnSolrivex").AddAction(setup, sender => summoned++);
             var beam = setup.ArPlayer.Torchlight.GetComponent<Collider>();
@@ -118,7 +118,7 @@ namespace Evritro.Tests
             Assert.True(Phase<Universe1Phase>(scene).activeSelf);
             Assert.True(setup.Universe1Environment.gameObject.activeSelf);
             Assert.Same(setup.Universe1Environment.EarthNode, setup.CaveEnvironment.transform.parent);
-            Assert.True(MainScene.NoException());
+            Scene.NoExceptions();
         }
     }
 }

@@ -114,16 +114,6 @@ namespace Evritro.Tests
         public T Ev<T>(string name) where T : ScriptableObject =>
             (T)(_events.TryGetValue(name, out var e) ? e : _events[name] = ScriptableObject.CreateInstance<T>());
 
-        /// <summary>Records every value the event raises.</summary>
-        public List<T> Record<T>(GameEventGeneric<T> gameEvent)
-        {
-            var values = new List<T>();
-            gameEvent.AddAction(Setup, (sender, value) => values.Add(value));
-            return values;
-        }
-
-        public static bool NoException() => !EngineHost.LogLines.Any(l => l.StartsWith("Exception:"));
-
         /// <summary>Moves the AR camera (the device) to the position in steps of 2 cm per frame.</summary>
         public void Walk(Vector3 to)
         {
