@@ -31,6 +31,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
 using Object = UnityEngine.Object;
+using static Evritro.Peer.SceneParts;
 
 namespace Evritro.Peer
 {
@@ -189,7 +190,7 @@ namespace Evritro.Peer
             EngineHost.Set(_content, "_lyricsBundle", new AssetBundleLyrics());
 
             // The screens.
-            Ui = Add(SceneParts.Screens(Setup));
+            Ui = Add(Screens(Setup));
             EngineHost.Set(Ui.MpHostLobbyState, "_publicConnectTimeout", publicAfter);
             EngineHost.Set(Ui.MpJoinPrivateMenuState, "_publicConnectTimeout", publicAfter);
             EngineHost.Set(Ui.MpHostScan, "_onNextState", Event<GameEvent>("startPortalPlacement"));
@@ -207,7 +208,7 @@ namespace Evritro.Peer
             EngineHost.Set(Ui.PlayState, "_onGlyphyUnlocked", Event<GameEventGlyphSetup>("glyphUnlocked"));
 
             // The AR session: the ARCore root prefab with the device camera, and the manager.
-            var arCore = SceneParts.ArCorePrefab(60f);
+            var arCore = ArCorePrefab(60f);
             var arManager = Add(new GameObject("ARManager").AddComponent<ARManager>());
             EngineHost.Set(arManager, "_arCoreRootPrefab", arCore);
             EngineHost.Set(arManager, "_raiseCloudAnchorResolved", cloudAnchorResolved);
@@ -219,7 +220,7 @@ namespace Evritro.Peer
             EngineHost.Set(Setup, "_playerPrefab", torch.gameObject);
             EngineHost.Set(Setup, "_anchorCubePrefab", EngineHost.CreatePrefab("AnchorCube"));
             EngineHost.Set(Setup, "_onDimensionSwitch", dimensionSwitch);
-            var dimensions = SceneParts.Portals(dimensionSwitch, out var outer, out var inner);
+            var dimensions = Portals(dimensionSwitch, out var outer, out var inner);
             Portal = outer.Portal;
 
             // The game phases, children of the scene's start.
@@ -305,13 +306,6 @@ namespace Evritro.Peer
         private T Prefab<T>(string name) where T : Component => Add(EngineHost.CreatePrefab(name).AddComponent<T>());
 
         private T AddPhase<T>() where T : Component => Add(Child(Main.gameObject, typeof(T).Name).AddComponent<T>());
-
-        private static GameObject Child(GameObject parent, string name)
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
-        }
 
         private void FillAll()
         {

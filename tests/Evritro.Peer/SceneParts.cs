@@ -118,7 +118,7 @@ namespace Evritro.Peer
             return type.Assembly == Game ? Wire(c, setup) : c;
         }
 
-        private static GameObject Child(GameObject parent, string name)
+        public static GameObject Child(GameObject parent, string name)
         {
             var child = new GameObject(name);
             child.transform.SetParent(parent.transform, false);

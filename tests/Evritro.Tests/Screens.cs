@@ -16,6 +16,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Networking.Match;
 using Object = UnityEngine.Object;
+using static Evritro.Peer.SceneParts;
 
 namespace Evritro.Tests
 {
@@ -47,9 +48,9 @@ namespace Evritro.Tests
                 s.Setup = EngineHost.Set(ScriptableObject.CreateInstance<ARSceneSetup>(), "_onDimensionSwitch", ScriptableObject.CreateInstance<GameEventBool>());
                 s.Machine = SceneParts.Screens(s.Setup);
                 Field<AudioSource>(s.Machine, "_uiAudioSource").clip = new AudioClip();
-                var handler = SceneParts.ArCorePrefab(0f);
-                ar = SceneParts.Wire(EngineHost.Set(new GameObject("AR").AddComponent<ARManager>(), "_arCoreRootPrefab", handler), s.Setup);
-                outer = SceneParts.Wire(new GameObject("Portal").AddComponent<OuterCavePortal>(), s.Setup);
+                var handler = ArCorePrefab(0f);
+                ar = Wire(EngineHost.Set(new GameObject("AR").AddComponent<ARManager>(), "_arCoreRootPrefab", handler), s.Setup);
+                outer = Wire(new GameObject("Portal").AddComponent<OuterCavePortal>(), s.Setup);
                 inner = new GameObject("Inner").AddComponent<InnerCavePortal>();
 
                 s.Network = new GameObject("Network").AddComponent<EvritroNetworkManager>();
@@ -90,7 +91,7 @@ namespace Evritro.Tests
         {
             var go = new GameObject(typeof(T).Name);
             go.AddComponent<RectTransform>();
-            return SceneParts.Wire(go.GetComponent<T>() ?? go.AddComponent<T>(), Setup);
+            return Wire(go.GetComponent<T>() ?? go.AddComponent<T>(), Setup);
         }
 
         public bool Is(UIState state) => Machine.IsCurrentState(state);
