@@ -318,9 +318,9 @@ namespace Evritro.Peer
         }
 
         /// <summary>What the scene gives every field left empty above: the scene registry, a panel,
-        /// text, button, light, sound or transform of its own (the screens, the environments'
-        /// parts), an event asset nothing else shares, an empty list.</summary>
-        private void Fill(Object target, int depth = 0)
+        /// text, button, light, sound or transform of its own (the environments' parts), an event
+        /// asset nothing else shares, an empty list.</summary>
+        private void Fill(Object target)
         {
             for (var type = target.GetType(); type != null && type.Assembly != typeof(Object).Assembly; type = type.BaseType)
             {
@@ -334,21 +334,19 @@ namespace Evritro.Peer
                     if (fieldType.IsArray) filled = Array.CreateInstance(fieldType.GetElementType(), 0);
                     else if (fieldType == typeof(ARSceneSetup)) filled = Setup;
                     else if (typeof(ScriptableObject).IsAssignableFrom(fieldType) && fieldType.Namespace.EndsWith("GameEvents")) filled = ScriptableObject.CreateInstance(fieldType);
-                    else if (target is Component owner && depth < 3 && (fieldType == typeof(GameObject) || IsPart(fieldType)))
+                    else if (target is Component owner && (fieldType == typeof(GameObject) || IsPart(fieldType)))
                     {
                         var part = Child(owner.gameObject, field.Name);
                         part.AddComponent<RectTransform>();
                         filled = fieldType == typeof(GameObject) ? part : fieldType == typeof(Transform) ? part.transform : part.AddComponent(Concrete(fieldType));
-                        if (filled is Component added && added is MonoBehaviour) Fill(added, depth + 1);
                     }
                     if (filled != null) field.SetValue(target, filled);
                 }
             }
         }
 
-        private static bool IsPart(Type type) => typeof(Component).IsAssignableFrom(type) && !typeof(MonoSingleton<UIStateMachine>).IsAssignableFrom(type)
-            && (type.Namespace?.StartsWith("UnityEngine") == true || type.Namespace == "TMPro" || type.Namespace?.StartsWith("RenderHeads") == true
-                || type.Namespace?.StartsWith("Evritro.UI") == true || type.Namespace == "VelviBex.UI");
+        private static bool IsPart(Type type) => typeof(Component).IsAssignableFrom(type)
+            && (type.Namespace?.StartsWith("UnityEngine") == true || type.Namespace == "TMPro" || type.Namespace?.StartsWith("RenderHeads") == true);
 
         private static Type Concrete(Type type) => type.IsAbstract ? type.Assembly.GetTypes().First(t => type.IsAssignableFrom(t) && !t.IsAbstract) : type;
     }
