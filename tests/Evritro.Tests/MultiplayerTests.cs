@@ -22,8 +22,8 @@ namespace Evritro.Tests
     /// other, on free loopback ports with their own matchmaker and cloud anchor folders.</summary>
     public class MultiplayerTests : IDisposable
     {
-        private readonly int _port = FreePort(SocketType.Stream, ProtocolType.Tcp);
-        private readonly int _broadcastPort = FreePort(SocketType.Dgram, ProtocolType.Udp);
+        private readonly int _port = TestWorld.FreePort(SocketType.Stream, ProtocolType.Tcp);
+        private readonly int _broadcastPort = TestWorld.FreePort(SocketType.Dgram, ProtocolType.Udp);
         private Peer _peer;
 
         public MultiplayerTests()
@@ -48,13 +48,6 @@ namespace Evritro.Tests
             "--port", _port.ToString(), "--broadcast", _broadcastPort.ToString(),
             "--matchmaker", NetworkMatch.registryFolder, "--anchors", SimulatedDevice.CloudAnchorFolder
         }));
-
-        private static int FreePort(SocketType type, ProtocolType protocol)
-        {
-            using var socket = new Socket(AddressFamily.InterNetwork, type, protocol);
-            socket.Bind(new IPEndPoint(IPAddress.Loopback, 0));
-            return ((IPEndPoint)socket.LocalEndPoint).Port;
-        }
 
         /// <summary>Runs frames in real time, as a device does while the peer runs, until the condition holds.</summary>
         private static bool Until(Func<bool> condition, double seconds = 20)

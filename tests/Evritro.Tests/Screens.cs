@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Evritro.Analytics;
@@ -54,8 +53,8 @@ namespace Evritro.Tests
                 inner = new GameObject("Inner").AddComponent<InnerCavePortal>();
 
                 s.Network = new GameObject("Network").AddComponent<EvritroNetworkManager>();
-                s.Network.networkPort = FreePort();
-                s.Network.GetComponent<EvritroNetworkDiscovery>().broadcastPort = FreePort();
+                s.Network.networkPort = TestWorld.FreePort();
+                s.Network.GetComponent<EvritroNetworkDiscovery>().broadcastPort = TestWorld.FreePort(SocketType.Dgram, ProtocolType.Udp);
                 var host = EngineHost.CreatePrefab("HostCommunication");
                 host.AddComponent<NetworkIdentity>();
                 EngineHost.Set(host.AddComponent<HostCommunication>(), "_arSceneSetup", s.Setup);
@@ -126,15 +125,6 @@ namespace Evritro.Tests
         {
             var value = EngineHost.Get<object>(target, name);
             return typeof(T) == typeof(GameObject) && value is Component c ? (T)(object)c.gameObject : (T)value;
-        }
-
-        public static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
     }
 }

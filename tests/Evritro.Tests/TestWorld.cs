@@ -67,6 +67,14 @@ namespace Evritro.Tests
             return UnityEngine.Object.Instantiate(asset);
         }
 
+        /// <summary>A port free on the loopback address for that kind of socket.</summary>
+        public static int FreePort(SocketType type = SocketType.Stream, ProtocolType protocol = ProtocolType.Tcp)
+        {
+            using var socket = new Socket(AddressFamily.InterNetwork, type, protocol);
+            socket.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+            return ((IPEndPoint)socket.LocalEndPoint).Port;
+        }
+
         public static bool Logged(string line) => EngineHost.LogLines.Contains(line);
 
         /// <summary>The AssetBundleManager prefab as the boot scene holds it.</summary>
