@@ -182,12 +182,8 @@ namespace Evritro.Peer
             EngineHost.Set(clock, "_syncObjectPrefab", timeSync);
             EngineHost.Set(clock, "_timeBetweenSyncs", 1f);
             Add(new GameObject("FireBase").AddComponent<FireBaseManager>());
-            var content = new GameObject("AssetBundleManager");
-            var downloader = EngineHost.Set(content.AddComponent<AssetBundleDownloader>(), "_isEnabled", false);
-            _content = Add(content.AddComponent<AssetBundleManager>());
-            EngineHost.Set(_content, "_bundleHandler", downloader);
-            EngineHost.Set(_content, "_assetBundleAudio", new AssetBundleAudio());
-            EngineHost.Set(_content, "_lyricsBundle", new AssetBundleLyrics());
+            _content = Add(Object.Instantiate(ManagerPrefab("")));
+            EngineHost.Set(_content.GetComponent<AssetBundleDownloader>(), "_isEnabled", false);
 
             // The screens.
             Ui = Add(Screens(Setup));

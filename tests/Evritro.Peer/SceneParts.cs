@@ -1,11 +1,12 @@
 // The parts of the main scene that the tests' scenes and the device's scene build alike: the ARCore
-// root prefab, the portal pair with the dimensions, and the screens with every state and its panels.
+// root prefab, the content manager prefab, the portal pair with the dimensions, and the screens with every state and its panels.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Evritro.AR;
 using Evritro.AR.ARCore;
+using Evritro.CMS;
 using Evritro.Environment;
 using Evritro.Onboarding;
 using Evritro.UI;
@@ -35,6 +36,18 @@ namespace Evritro.Peer
             EngineHost.Set(handler, "_firstPersonCamera", camera);
             EngineHost.Set(handler, "_planeVisualisation", Child(prefab, "Planes"));
             return EngineHost.Set(handler, "_arCoreSession", session);
+        }
+
+        /// <summary>The AssetBundleManager prefab as the boot scene holds it.</summary>
+        public static AssetBundleManager ManagerPrefab(string baseUrl)
+        {
+            var prefab = EngineHost.CreatePrefab("AssetBundleManager");
+            var downloader = EngineHost.Set(prefab.AddComponent<AssetBundleDownloader>(), "_baseUrlProduction", baseUrl);
+            var manager = prefab.AddComponent<AssetBundleManager>();
+            EngineHost.Set(manager, "_bundleHandler", downloader);
+            EngineHost.Set(manager, "_onDownloading", ScriptableObject.CreateInstance<GameEventBool>());
+            EngineHost.Set(manager, "_assetBundleAudio", new AssetBundleAudio());
+            return EngineHost.Set(manager, "_lyricsBundle", new AssetBundleLyrics());
         }
 
         /// <summary>The portal pair, the outer half with its portal and frame and raising the dimension

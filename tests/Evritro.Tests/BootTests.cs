@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Evritro.CMS;
+using Evritro.Peer;
 using GoogleARCore;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -36,7 +37,7 @@ namespace Evritro.Tests
             _downloading = Panel("Downloading");
             var loader = EngineHost.Set(TestWorld.Loader("LoadMain", "Main"), "_transitionPrefab", TestWorld.FadePrefab());
             var boot = new GameObject("Boot").AddComponent<BootLogic>();
-            EngineHost.Set(boot, "_assetBundleManagerPrefab", TestWorld.ManagerPrefab(_server.Url));
+            EngineHost.Set(boot, "_assetBundleManagerPrefab", SceneParts.ManagerPrefab(_server.Url));
             EngineHost.Set(boot, "_loadNext", loader);
             EngineHost.Set(boot, "_unsupportedPanel", _unsupported);
             EngineHost.Set(boot, "_installationErrorPanel", _installationError);

@@ -184,7 +184,7 @@ namespace Evritro.Tests
                 Add<FireBaseManager>(Go("Firebase"));
                 Add<TorchlightDimmers>(Go("Dimmers"));
 
-                var content = Object.Instantiate(TestWorld.ManagerPrefab(contentUrl ?? ""));
+                var content = Object.Instantiate(SceneParts.ManagerPrefab(contentUrl ?? ""));
                 EngineHost.Set(content.GetComponent<AssetBundleDownloader>(), "_isEnabled", contentUrl != null);
                 if (music) Music = BuildMusic();
             });

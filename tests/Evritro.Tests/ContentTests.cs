@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Evritro.Audio;
 using Evritro.CMS;
+using Evritro.Peer;
 using Temple.GameEvents;
 using UnityEngine;
 using Xunit;
@@ -18,7 +19,7 @@ namespace Evritro.Tests
         private AssetBundleManager StartManager(ContentServer server)
         {
             AssetBundleManager manager = null;
-            EngineHost.Build(() => manager = UnityEngine.Object.Instantiate(TestWorld.ManagerPrefab(server.Url)));
+            EngineHost.Build(() => manager = UnityEngine.Object.Instantiate(SceneParts.ManagerPrefab(server.Url)));
             EngineHost.Get<GameEventBool>(manager, "_onDownloading").AddAction(manager, (sender, value) => _downloading.Add(value));
             manager.LoadBundlesAsync();
             return manager;

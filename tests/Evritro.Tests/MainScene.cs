@@ -93,7 +93,7 @@ namespace Evritro.Tests
             // The boot's part: the content manager, kept across scene loads.
             if (content) _content = new ContentServer();
             AssetBundleManager manager = null;
-            EngineHost.Build(() => manager = Object.Instantiate(TestWorld.ManagerPrefab(_content?.Url ?? "")));
+            EngineHost.Build(() => manager = Object.Instantiate(SceneParts.ManagerPrefab(_content?.Url ?? "")));
             EngineHost.RunFrames(1);
             if (!content) return;
             manager.LoadBundlesAsync();

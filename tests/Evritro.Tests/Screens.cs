@@ -66,7 +66,7 @@ namespace Evritro.Tests
                 EngineHost.Set(s.Network, "_maxSecondsSpentLookingForOtherHosts", 0.2f);
 
                 s.Analytics = new GameObject("Analytics").AddComponent<FireBaseManager>();
-                s.Content = Object.Instantiate(TestWorld.ManagerPrefab(contentUrl));
+                s.Content = Object.Instantiate(ManagerPrefab(contentUrl));
                 var reloader = new GameObject("Reloader").AddComponent<SceneReloader>();
                 EngineHost.Set(reloader, "_arSceneSetup", s.Setup);
                 EngineHost.Set(reloader, "_sceneLoader", TestWorld.Loader("Reload", "Main"));

@@ -11,7 +11,6 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using Evritro.CMS;
 using GoogleARCore;
-using Temple.GameEvents;
 using Temple.SceneLoader;
 using UnityEngine;
 
@@ -76,18 +75,6 @@ namespace Evritro.Tests
         }
 
         public static bool Logged(string line) => EngineHost.LogLines.Contains(line);
-
-        /// <summary>The AssetBundleManager prefab as the boot scene holds it.</summary>
-        public static AssetBundleManager ManagerPrefab(string baseUrl)
-        {
-            var prefab = EngineHost.CreatePrefab("AssetBundleManager");
-            var downloader = EngineHost.Set(prefab.AddComponent<AssetBundleDownloader>(), "_baseUrlProduction", baseUrl);
-            var manager = prefab.AddComponent<AssetBundleManager>();
-            EngineHost.Set(manager, "_bundleHandler", downloader);
-            EngineHost.Set(manager, "_onDownloading", ScriptableObject.CreateInstance<GameEventBool>());
-            EngineHost.Set(manager, "_assetBundleAudio", new AssetBundleAudio());
-            return EngineHost.Set(manager, "_lyricsBundle", new AssetBundleLyrics());
-        }
 
         public static SceneLoader Loader(string name, params string[] scenes)
         {
