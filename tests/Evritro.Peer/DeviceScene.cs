@@ -46,7 +46,7 @@ namespace Evritro.Peer
         private AssetBundleManager _content;
 
         /// <summary>The scene's event assets, by what they carry; both ends of each link share one.</summary>
-        public readonly Dictionary<string, ScriptableObject> Events = new Dictionary<string, ScriptableObject>();
+        public readonly EventAssets Events = new EventAssets();
         public readonly ARSceneSetup Setup = ScriptableObject.CreateInstance<ARSceneSetup>();
         public GlyphSetup[] Glyphs;
         public EvritroNetworkManager Manager;
@@ -112,11 +112,7 @@ namespace Evritro.Peer
             }
         }
 
-        public T Event<T>(string name) where T : ScriptableObject
-        {
-            if (!Events.TryGetValue(name, out var e)) Events[name] = e = ScriptableObject.CreateInstance<T>();
-            return (T)e;
-        }
+        public T Event<T>(string name) where T : ScriptableObject => Events.Get<T>(name);
 
         /// <summary>Runs one frame, after a short sleep, of the real time since the last one.</summary>
         public static void RunFrame()

@@ -138,4 +138,10 @@ namespace Evritro.Peer
             return child;
         }
     }
+
+    /// <summary>A scene's event assets by name, one asset for everything that names it.</summary>
+    public sealed class EventAssets : Dictionary<string, ScriptableObject>
+    {
+        public T Get<T>(string name) where T : ScriptableObject => (T)(TryGetValue(name, out var e) ? e : this[name] = ScriptableObject.CreateInstance<T>());
+    }
 }

@@ -29,7 +29,7 @@ namespace Evritro.Tests
     /// list or array, or a child object carrying the engine component it names).</summary>
     internal static class Scene
     {
-        private static readonly Dictionary<string, ScriptableObject> Events = new Dictionary<string, ScriptableObject>();
+        private static readonly EventAssets Events = new EventAssets();
 
         public static void Reset()
         {
@@ -40,8 +40,7 @@ namespace Evritro.Tests
         }
 
         /// <summary>The scene's event asset of that name, shared by everything that names it.</summary>
-        public static T Ev<T>(string name) where T : ScriptableObject
-            => (T)(Events.TryGetValue(name, out var e) ? e : Events[name] = ScriptableObject.CreateInstance<T>());
+        public static T Ev<T>(string name) where T : ScriptableObject => Events.Get<T>(name);
 
         public static GameEvent Ev(string name) => Ev<GameEvent>(name);
 

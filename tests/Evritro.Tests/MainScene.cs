@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using Evritro.AR;
 using Evritro.AR.ARCore;
@@ -39,7 +38,7 @@ namespace Evritro.Tests
             typeof(OutsideCavePhase), typeof(InsideCavePhase), typeof(Universe1Phase), typeof(BackToRealWorldPhase)
         };
 
-        private readonly Dictionary<string, ScriptableObject> _events = new Dictionary<string, ScriptableObject>();
+        private readonly EventAssets _events = new EventAssets();
         private readonly ContentServer _content;
         private readonly SceneLoader _loader;
         private readonly GameObject _arCorePrefab, _playerPrefab, _previewPrefab;
@@ -111,8 +110,7 @@ namespace Evritro.Tests
         }
 
         /// <summary>The project's event asset of that name.</summary>
-        public T Ev<T>(string name) where T : ScriptableObject =>
-            (T)(_events.TryGetValue(name, out var e) ? e : _events[name] = ScriptableObject.CreateInstance<T>());
+        public T Ev<T>(string name) where T : ScriptableObject => _events.Get<T>(name);
 
         /// <summary>Moves the AR camera (the device) to the position in steps of 2 cm per frame.</summary>
         public void Walk(Vector3 to)
