@@ -25,6 +25,16 @@ namespace Evritro.Tests
 
         private static bool NoExceptions() => !EngineHost.LogLines.Any(l => l.StartsWith("Exception:"));
 
+        /// <summary>The screens, with multiplayer and host chosen from the mode choice.</summary>
+        private static Screens BuildAndHost()
+        {
+            var s = Build();
+            s.Go(s.Machine.SingleOrMultiState);
+            Press(s.Machine.SingleOrMultiState.MultiplayerMode);
+            Press(s.Machine.MpHostOrJoinState.HostMode);
+            return s;
+        }
+
         [Fact]
         public void TheStateMachineShowsOneStateWithTapSoundOverlayAndScanWarning()
         {
@@ -178,12 +188,9 @@ namespace Evritro.Tests
         [Fact]
         public void TheHostAndClientScreensLeadFromTheLobbyThroughScanAndSyncToPlay()
         {
-            var s = Build();
+            var s = BuildAndHost();
             var m = s.Machine;
             var lobby = m.MpHostLobbyState;
-            s.Go(m.SingleOrMultiState);
-            Press(m.SingleOrMultiState.MultiplayerMode);
-            Press(m.MpHostOrJoinState.HostMode);
             Assert.True(Shown(Field<HidableElement>(lobby, "_startupPanel")));
 
             Assert.True(EngineHost.RunUntil(() => s.Network.LocalHost != null, 300));
@@ -330,11 +337,8 @@ namespace Evritro.Tests
         [Fact]
         public void TheHostLobbyEnablesStartForTwoToFourPlayers()
         {
-            var s = Build();
+            var s = BuildAndHost();
             var m = s.Machine;
-            s.Go(m.SingleOrMultiState);
-            Press(m.SingleOrMultiState.MultiplayerMode);
-            Press(m.MpHostOrJoinState.HostMode);
             Assert.True(EngineHost.RunUntil(() => s.Network.LocalHost != null, 300));
             var start = Field<Button>(m.MpHostLobbyState, "_startButton");
 
@@ -351,11 +355,8 @@ namespace Evritro.Tests
         [Fact]
         public void BackButtonsResetTheNetworkAndReturn()
         {
-            var s = Build();
+            var s = BuildAndHost();
             var m = s.Machine;
-            s.Go(m.SingleOrMultiState);
-            Press(m.SingleOrMultiState.MultiplayerMode);
-            Press(m.MpHostOrJoinState.HostMode);
             Assert.True(EngineHost.RunUntil(() => NetworkServer.active, 300));
             Press(m.MpHostLobbyState.GoBack);
             Assert.True(s.Is(m.MpHostOrJoinState));
@@ -411,11 +412,8 @@ namespace Evritro.Tests
         [Fact]
         public void LosingTheLocalNetworkShowsTheNoNetworkScreen()
         {
-            var s = Build();
+            var s = BuildAndHost();
             var m = s.Machine;
-            s.Go(m.SingleOrMultiState);
-            Press(m.SingleOrMultiState.MultiplayerMode);
-            Press(m.MpHostOrJoinState.HostMode);
             Assert.True(EngineHost.RunUntil(() => NetworkServer.active, 300));
 
             Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
