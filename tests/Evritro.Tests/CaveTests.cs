@@ -1,6 +1,5 @@
 using System.Linq;
 using Colorful;
-using Evritro.CMS;
 using Evritro.GameElements;
 using Evritro.GameElements.CaveFigures;
 using Evritro.GameElements.Glyphs;
@@ -106,9 +105,6 @@ namespace Evritro.Tests
         public void TheTorchLightsAScribbleWhichShowsItsLyrics()
         {
             var s = new CaveScene(glyphs: 2, scribble: true);
-            var lyricsPrefab = EngineHost.CreatePrefab("Lyrics1");
-            Add<MeshRenderer>(lyricsPrefab);
-            EngineHost.Set(AssetBundleManager.Instance.LyricsBundle.LyricsAssets, "_lyrics1", lyricsPrefab);
             ScribbleActivator activator = null;
             s.LoadCave(cave =>
             {
@@ -122,7 +118,7 @@ namespace Evritro.Tests
             Ev("EnteredCave").Raise(null);
             CaveScene.DimensionSwitch.Raise(null, true);
             var torch = s.Setup.ArPlayer.Torchlight;
-            var lyrics = activator.GetComponentsInChildren<MeshRenderer>(true).Single(r => r.name == "Lyrics1(Clone)");
+            var lyrics = activator.GetComponentsInChildren<MeshRenderer>(true).Single(r => r.name == "DefaultLyrics1(Clone)");
             Assert.Equal(3800, lyrics.sharedMaterial.renderQueue);
             Assert.False(activator.gameObject.activeSelf);
 
