@@ -1,12 +1,12 @@
-// Stand-in for Firebase (Firebase, Firebase.Analytics): the app is always available and every
-// analytics event is written to the log with its parameters.
+// Stand-in for Firebase (Firebase, Firebase.Analytics): the dependency check answers the host's
+// setting (default: available) and every analytics event is written to the log with its parameters.
 using System.Globalization;
 using System.Threading.Tasks;
 using UnityEngine;
 
 namespace Firebase
 {
-    public enum DependencyStatus { Available }
+    public enum DependencyStatus { Available, UnavailableOther }
 
     public sealed class FirebaseApp
     {
@@ -14,7 +14,10 @@ namespace Firebase
 
         public static FirebaseApp DefaultInstance => s_DefaultInstance ?? (s_DefaultInstance = new FirebaseApp());
 
-        public static Task<DependencyStatus> CheckAndFixDependenciesAsync() => Task.FromResult(DependencyStatus.Available);
+        /// <summary>The host's setting: what the dependency check answers.</summary>
+        public static DependencyStatus DependencyStatusOnDevice { get; set; } = DependencyStatus.Available;
+
+        public static Task<DependencyStatus> CheckAndFixDependenciesAsync() => Task.FromResult(DependencyStatusOnDevice);
     }
 }
 

@@ -29,16 +29,19 @@ namespace UnityEngine
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
         public static bool runInBackground { get; set; }
 
-        /// <summary>The host's setting: whether the user has granted what the app asks for. A request
-        /// is answered on the next frame, and the user grants it.</summary>
+        /// <summary>The host's setting: whether the user has granted what the app asks for.</summary>
         public static bool userAuthorizationGranted { get; set; } = true;
+
+        /// <summary>The host's setting: the user's answer to a request, given on the next frame
+        /// (default: grant); a denial leaves what was granted as it was.</summary>
+        public static bool userGrantsRequests { get; set; } = true;
 
         public static bool HasUserAuthorization(UserAuthorization mode) => userAuthorizationGranted;
 
         public static AsyncOperation RequestUserAuthorization(UserAuthorization mode)
         {
             var op = new AsyncOperation();
-            EngineHost.NextFrame(() => { userAuthorizationGranted = true; op.Complete(); });
+            EngineHost.NextFrame(() => { userAuthorizationGranted |= userGrantsRequests; op.Complete(); });
             return op;
         }
 

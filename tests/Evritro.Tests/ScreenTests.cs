@@ -5,6 +5,7 @@ using Evritro.GameEvents;
 using Evritro.Networking;
 using Evritro.UI;
 using Evritro.UI.States;
+using Firebase;
 using RenderHeads.Media.AVProVideo;
 using Temple.GameEvents;
 using Temple.UI;
@@ -95,6 +96,12 @@ namespace Evritro.Tests
             Assert.True(permission.gameObject.activeSelf);
             Assert.Equal("TAP TO CONTINUE", Text(intro, "_permissionText"));
 
+            // Denied, the button stays up and asks again; granted, the intro ends.
+            Application.userGrantsRequests = false;
+            Press(() => permission.OnPointerClick(null));
+            Assert.True(s.Is(intro) && permission.gameObject.activeSelf);
+            Assert.Equal("CAMERA PERMISSION", Text(intro, "_permissionText"));
+            Application.userGrantsRequests = true;
             Press(() => permission.OnPointerClick(null));
             Assert.True(Application.userAuthorizationGranted);
             Assert.Equal(1, finished);
@@ -256,6 +263,20 @@ namespace Evritro.Tests
             Assert.Equal(30, double.Parse(spent.Substring(spent.IndexOf("Time_Spent=") + 11), CultureInfo.InvariantCulture), 1);
             s.Analytics.StopARTimerAndSendEvent();
             Assert.True(TestWorld.Logged("Warning: AR play timer not active. Skipping Firebase events"));
+        }
+
+        [Fact]
+        public void AnalyticsEventsReachOnlyTheLogUntilFirebaseIsReady()
+        {
+            FirebaseApp.DependencyStatusOnDevice = DependencyStatus.UnavailableOther;
+            var s = Build();
+            s.Machine.Sharing.GetComponent<ShareUtils>().Share();
+            EngineHost.RunFrames(1);
+            s.Analytics.StartARTimer();
+            s.Analytics.StopARTimerAndSendEvent();
+            Assert.True(TestWorld.Logged("Log: Tried to Log an Event :SHARE_PRESSED"));
+            Assert.True(TestWorld.Logged("Log: Tried to Log an Event :TIMESPENT_IN_AR"));
+            Assert.DoesNotContain(EngineHost.LogLines, l => l.StartsWith("Analytics: "));
         }
 
         [Fact]

@@ -10,6 +10,7 @@ using Evritro.Networking;
 using Evritro.Onboarding;
 using Evritro.Peer;
 using Evritro.UI;
+using Firebase;
 using Temple.GameEvents;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -79,9 +80,10 @@ namespace Evritro.Tests
             // A new run of the app: the intro has not played yet.
             EngineHost.Set(s.Machine.IntroSequenceState, "_introPlayCount", 0);
             EngineHost.RunFrames(1);
-            // Firebase reports ready through a task continuation on the thread pool.
-            if (!SpinWait.SpinUntil(() => EngineHost.Get<bool>(s.Analytics, "_fireBaseReady"), 5000))
-                throw new TimeoutException("Firebase did not become ready.");
+            // Firebase reports ready, or logs that it cannot be, through a task continuation on the thread pool.
+            if (!SpinWait.SpinUntil(() => EngineHost.Get<bool>(s.Analytics, "_fireBaseReady")
+                    || TestWorld.Logged($"Error: Could not resolve all Firebase dependencies: {FirebaseApp.DependencyStatusOnDevice}"), 5000))
+                throw new TimeoutException("Firebase did not answer.");
             return s;
         }
 

@@ -38,7 +38,8 @@ namespace Evritro.Tests
             SimulatedDevice.CloudAnchorFolder = Path.Combine(Root, "cloud-anchors");
             // A new run of the app: the intro video plays again.
             typeof(Evritro.UI.States.IntroSequenceState).GetField("_introPlayCount", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
-            Application.userAuthorizationGranted = true;
+            Application.userAuthorizationGranted = Application.userGrantsRequests = true;
+            Firebase.FirebaseApp.DependencyStatusOnDevice = Firebase.DependencyStatus.Available;
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         }
 
