@@ -142,25 +142,6 @@ namespace Evritro.Tests
         }
 
         [Fact]
-        public void TheSixthFirstTimeUnlockSummonsOnce()
-        {
-            var s = new CaveScene(glyphs: 7);
-            InsideCavePhase phase = null;
-            EngineHost.Build(() => phase = Add<InsideCavePhase>(Go("InsideCave"), ("_onGlyphUnlocked", CaveScene.GlyphUnlocked),
-                ("_spawnSolrivex", Ev("SpawnSolrivex"))));
-            new GamePhaseManager(new IGamePhase[] { phase }, s.Setup).TransitionTo<InsideCavePhase>();
-            var summons = Count(Ev("SpawnSolrivex"));
-
-            foreach (var glyph in s.Glyphs.Take(5)) glyph.UnlockGlyph();
-            s.Glyphs[0].UnlockGlyph();
-            Assert.Equal(0, summons());
-            s.Glyphs[5].UnlockGlyph();
-            Assert.Equal(1, summons());
-            s.Glyphs[6].UnlockGlyph();
-            Assert.Equal(1, summons());
-        }
-
-        [Fact]
         public void AnUnlockedGlyphsFigureIsLaseredInDancesWandersAndLeaves()
         {
             var s = new CaveScene();

@@ -99,17 +99,20 @@ namespace Evritro.Tests
             Assert.False(Phase<OutsideCavePhase>(scene).activeSelf);
             Assert.True(setup.ArPlayer.Torchlight.IsOn());
 
-            // Light the six glyphs with the torch (the engine's trigger message): the artist is summoned.
+            // Light the six glyphs with the torch (the engine's trigger message): the sixth first unlock
+            // summons the artist, once; a glyph unlocked again does not count.
             var unlocked = Scene.Heard(scene.Ev<GameEventGlyphSetup>("GlyphUnlocked"));
             var summoned = 0;
             scene.Ev<GameEvent>("SpawnSolrivex").AddAction(setup, sender => summoned++);
             var beam = setup.ArPlayer.Torchlight.GetComponent<Collider>();
             foreach (var glyph in scene.GlyphObjects)
             {
+                Assert.Equal(0, summoned);
                 glyph.gameObject.SendMessage("OnTriggerEnter", beam);
                 EngineHost.RunSeconds(1);
+                scene.Glyphs[0].UnlockGlyph();
             }
-            Assert.Equal(scene.Glyphs, unlocked);
+            Assert.Equal(scene.Glyphs, unlocked.Distinct());
             Assert.Equal(1, summoned);
 
             // The cave's finale requests Universe 1.
