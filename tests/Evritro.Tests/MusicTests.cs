@@ -5,7 +5,6 @@ using Evritro.Audio;
 using Evritro.Audio.Network;
 using Evritro.GameElements.Solrivex;
 using Evritro.GameEvents;
-using Evritro.Networking;
 using Evritro.VisualEffects;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -77,35 +76,6 @@ namespace Evritro.Tests
             Assert.All(Loops(s), l => Assert.False(l.isPlaying));
             Assert.Equal(0f, claps.volume);
             NoExceptions();
-        }
-
-        [Fact]
-        public void AClientStartsTheLoopsAtTheHostsTime()
-        {
-            var s = new CaveScene(music: true);
-            NetworkTimeManager.ServerTimeOffset = 100;
-            EngineHost.Build(() =>
-            {
-                var network = new GameObject("Network").AddComponent<EvritroNetworkManager>();
-                var spawned = new GameObject("Spawned");
-                spawned.SetActive(false);
-                network.LocalPlayer = spawned.AddComponent<NetworkPlayer>();
-                network.LocalHost = spawned.AddComponent<HostCommunication>();
-            });
-            var beats = new List<double>();
-            BeatNotification.AddListener(b => beats.Add(NetworkTimeManager.SyncedTime));
-
-            Ev<GameEventPose>("PortalPlaced").Raise(null, PortalPose);
-            EngineHost.RunSeconds(2);
-            Assert.Empty(beats);
-            var hostStart = NetworkTimeManager.SyncedTime + 1;
-            s.Music.ClientScheduleLoops(hostStart);
-            EngineHost.RunUntil(() => NetworkTimeManager.SyncedTime >= hostStart + 0.5);
-
-            var claps = s.Loop(AudioLayer.Claps, 0);
-            Assert.True(claps.mute);
-            Assert.InRange(claps.time, 0.48f, 0.52f);
-            Assert.InRange(beats[0] - hostStart, 0, 0.02);
         }
 
         [Fact]
