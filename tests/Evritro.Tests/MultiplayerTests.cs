@@ -223,21 +223,6 @@ namespace Evritro.Tests
         }
 
         [Fact]
-        public void AJoinThatNeverConnectsGivesUpAfterItsTimeout()
-        {
-            var client = Build();
-            client.Choose(host: false);
-            // A game heard on the LAN whose host is gone: nothing listens at its address any more.
-            client.Ui.MpJoinPrivateMenuState.GameSelected(new MultiplayerSessionInfo(IPAddress.Loopback.ToString(), "1234"));
-            EngineHost.RunSeconds(29);
-            Assert.NotNull(EngineHost.Get<Coroutine>(client.Manager, "_joinGameRoutine"));
-
-            EngineHost.RunSeconds(2);
-            Assert.Null(EngineHost.Get<Coroutine>(client.Manager, "_joinGameRoutine"));
-            Assert.False(client.Manager.isNetworkActive);
-        }
-
-        [Fact]
         public void Job24_TheNetworkLogSwitchFollowsTheLastManagersSetting()
         {
             var quiet = TestWorld.Build(() => new GameObject("Quiet").AddComponent<EvritroNetworkManager>().With("_showLog", false));

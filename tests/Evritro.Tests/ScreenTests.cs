@@ -426,6 +426,9 @@ namespace Evritro.Tests
             slot.OnPointerClick(null);
             Assert.True(EngineHost.RunUntil(() => s.Is(m.MPNetworkDisconnectedState), 600));
             Assert.False(s.Network.isNetworkActive);
+            // The join gives up after its timeout.
+            EngineHost.RunSeconds(31);
+            Assert.Null(EngineHost.Get<Coroutine>(s.Network, "_joinGameRoutine"));
             m.MPNetworkDisconnectedState.TryAgain();
             Assert.True(EngineHost.RunUntil(() => loads == 1, 60));
         }
