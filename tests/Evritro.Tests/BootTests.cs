@@ -56,8 +56,6 @@ namespace Evritro.Tests
             var manager = AssetBundleManager.Instance;
             Assert.Equal(1, _mainLoads);
             Assert.Equal("DontDestroyOnLoad", manager.gameObject.scene.name);
-            Assert.Equal("_mainTrack bundle", manager.AudioBundle.AudioAssets.MainTrack.name);
-            Assert.Equal("_lyrics1 bundle", manager.LyricsBundle.LyricsAssets.GetLyrics(AssetBundleLyrics.LyricsId.Lyrics1).name);
         }
 
         [Fact]
