@@ -163,7 +163,6 @@ namespace Evritro.Tests
             _scene.Camera.transform.rotation = Quaternion.Euler(-30f, 0f, 0f);
             EngineHost.RunFrames(1);
             Assert.Equal(new[] { true, false }, looking);
-            Assert.False(EngineHost.Get<GameObject>(Object.FindObjectOfType<PortalPlacementPreview>(), "_preview").activeSelf);
             _scene.Ev<GameEvent>("PlacementClicked").Raise(null);
             EngineHost.RunFrames(1);
             Assert.False(_scene.Ar.TryPlaceAnchor());

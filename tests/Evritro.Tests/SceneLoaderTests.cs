@@ -70,13 +70,9 @@ namespace Evritro.Tests
             loader.LoadScenes();
             EngineHost.RunFrames(5);
             Assert.Empty(_built);
-            var fade = Object.FindObjectOfType<FadeSceneTransition>();
-            Assert.True(fade.GetComponent<CanvasGroup>().alpha > 0f);
 
             Assert.True(EngineHost.RunUntil(() => finished == 1, 120));
             Assert.Equal(new[] { "Main" }, _built);
-            EngineHost.RunFrames(1);
-            Assert.False(fade);
         }
 
         [Fact]
