@@ -1,8 +1,5 @@
 // Stand-in for the Unity engine's Application and Screen: an Android player; the host sets the
 // values a device would report.
-using System;
-using System.IO;
-
 namespace UnityEngine
 {
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
@@ -22,12 +19,6 @@ namespace UnityEngine
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static int targetFrameRate { get; set; } = -1;
         public static string version { get; set; } = "1.0";
-        public static string identifier => "com.evritro.ar";
-        public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "evritro-data");
-        public static string temporaryCachePath => Path.GetTempPath();
-        public static string dataPath => AppContext.BaseDirectory;
-        public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static bool runInBackground { get; set; }
 
         /// <summary>The host's setting: whether the user has granted what the app asks for.</summary>
         public static bool userAuthorizationGranted { get; set; } = true;
@@ -46,7 +37,6 @@ namespace UnityEngine
         }
 
         public static void OpenURL(string url) => Debug.Write("OpenURL", url);
-        public static void Quit() => Debug.Write("Quit", "Application.Quit");
     }
 
     public static class Screen
@@ -60,12 +50,5 @@ namespace UnityEngine
         public static bool autorotateToPortraitUpsideDown { get; set; }
         public static bool autorotateToLandscapeLeft { get; set; }
         public static bool autorotateToLandscapeRight { get; set; }
-        public static int sleepTimeout { get; set; }
-    }
-
-    public static class SleepTimeout
-    {
-        public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
     }
 }

@@ -69,12 +69,6 @@ namespace UnityEngine
             return condition();
         }
 
-        public static void SendFocus(bool hasFocus)
-        {
-            Application.isFocused = hasFocus;
-            World.SendToAll("OnApplicationFocus", hasFocus);
-        }
-
         public static T Set<T>(T target, string field, object value)
         {
             Field(target.GetType(), field).SetValue(target, value);
