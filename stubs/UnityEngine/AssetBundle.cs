@@ -42,13 +42,6 @@ namespace UnityEngine
             EngineHost.NextFrame(() => { request.m_Asset = LoadAsset(name, typeof(T)); request.Complete(); });
             return request;
         }
-
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            if (unloadAllLoadedObjects)
-                foreach (var asset in m_Loaded.Values) DestroyImmediate(asset);
-            m_Destroyed = true;
-        }
     }
 
     public class AssetBundleRequest : AsyncOperation

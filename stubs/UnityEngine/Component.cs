@@ -50,8 +50,6 @@ namespace UnityEngine
     {
         [NonSerialized] internal bool m_Awoken, m_Started, m_OnEnableCalled;
 
-        public bool useGUILayout { get; set; }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
@@ -71,12 +69,9 @@ namespace UnityEngine
         public void StopAllCoroutines() => World.StopCoroutines(this, c => true);
 
         public void Invoke(string methodName, float time) => World.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => World.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => World.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => World.CancelInvoke(this, methodName);
         public bool IsInvoking(string methodName) => World.IsInvoking(this, methodName);
         public bool IsInvoking() => World.IsInvoking(this, null);
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -67,8 +67,6 @@ namespace UnityEngine
 
         public bool isDone => m_IsDone;
         public virtual float progress => m_IsDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         internal override bool KeepWaiting => !m_IsDone;
 
         public event Action<AsyncOperation> completed

@@ -17,7 +17,6 @@ namespace UnityEngine.Events
         internal void AddCall(Delegate call) => m_Calls.Add(call);
         internal void RemoveCall(Delegate call) => m_Calls.Remove(call);
         internal Delegate[] Calls => m_Calls.ToArray();
-        public void RemoveAllListeners() => m_Calls.Clear();
     }
 
     [Serializable]

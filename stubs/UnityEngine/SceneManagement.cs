@@ -15,7 +15,6 @@ namespace UnityEngine.SceneManagement
         public string name => m_Name;
         public int buildIndex => m_BuildIndex;
         public int handle => m_Handle;
-        public bool isLoaded => World.LoadedScenes.Contains(this);
         public bool IsValid() => m_Handle != 0;
 
         public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
@@ -30,7 +29,6 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCount => World.LoadedScenes.Count;
         public static Scene GetActiveScene() => World.ActiveScene;
-        public static Scene GetSceneAt(int index) => World.LoadedScenes[index];
 
         internal static void RaiseSceneLoaded(Scene scene, LoadSceneMode mode) => sceneLoaded?.Invoke(scene, mode);
 
