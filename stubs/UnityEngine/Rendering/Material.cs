@@ -71,7 +71,6 @@ namespace UnityEngine
         public static float GetGlobalFloat(string name) => GetGlobalFloat(PropertyToID(name));
         public static float GetGlobalFloat(int nameID) => Globals.TryGetValue(nameID, out var v) ? (float)v : 0f;
         public static void SetGlobalVector(string name, Vector4 value) => Globals[PropertyToID(name)] = value;
-        public static Vector4 GetGlobalVector(string name) => Globals.TryGetValue(PropertyToID(name), out var v) ? (Vector4)v : default;
     }
 
     public sealed class ShaderVariantCollection : Object

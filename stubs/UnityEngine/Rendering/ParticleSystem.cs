@@ -110,7 +110,6 @@ namespace UnityEngine
             public MinMaxCurve(float min, float max) { m_TwoConstants = true; m_ConstantMin = min; m_ConstantMax = max; }
 
             public float constant { get => m_ConstantMax; set => m_ConstantMax = value; }
-            public float constantMin { get => m_ConstantMin; set => m_ConstantMin = value; }
             public float constantMax { get => m_ConstantMax; set => m_ConstantMax = value; }
             internal float Middle => m_TwoConstants ? (m_ConstantMin + m_ConstantMax) * 0.5f : m_ConstantMax;
 
