@@ -68,7 +68,7 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => World.StopCoroutines(this, c => c.Routine == routine);
         public void StopAllCoroutines() => World.StopCoroutines(this, c => true);
 
-        public void Invoke(string methodName, float time) => World.AddInvoke(this, methodName, time, -1f);
+        public void Invoke(string methodName, float time) => World.AddInvoke(this, methodName, time);
         public void CancelInvoke() => World.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => World.CancelInvoke(this, methodName);
         public bool IsInvoking(string methodName) => World.IsInvoking(this, methodName);

@@ -18,7 +18,7 @@ namespace UnityEngine
         private static readonly List<GameObject> Objects = new List<GameObject>();
         internal static readonly List<ScriptableObject> ScriptableObjects = new List<ScriptableObject>();
         private static readonly List<Coroutine> Coroutines = new List<Coroutine>();
-        private static readonly List<(MonoBehaviour owner, string method, float time, float repeat)> Invokes = new List<(MonoBehaviour, string, float, float)>();
+        private static readonly List<(MonoBehaviour owner, string method, float time)> Invokes = new List<(MonoBehaviour, string, float)>();
         private static readonly List<(Object obj, float time)> PendingDestroys = new List<(Object, float)>();
         private static readonly Dictionary<(Type, string), MethodInfo> Methods = new Dictionary<(Type, string), MethodInfo>();
         internal static readonly Dictionary<string, Action> SceneBuilders = new Dictionary<string, Action>();
@@ -278,7 +278,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float delay, float repeat) => Invokes.Add((owner, method, Time.time + delay, repeat));
+        internal static void AddInvoke(MonoBehaviour owner, string method, float delay) => Invokes.Add((owner, method, Time.time + delay));
         internal static void CancelInvoke(MonoBehaviour owner, string method) => Invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
         internal static bool IsInvoking(MonoBehaviour owner, string method) => Invokes.Any(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
 
@@ -289,7 +289,6 @@ namespace UnityEngine
                 if (inv.time > Time.time || !Invokes.Contains(inv)) continue;
                 Invokes.Remove(inv);
                 if (inv.owner.m_Destroyed) continue;
-                if (inv.repeat >= 0) Invokes.Add((inv.owner, inv.method, inv.time + Math.Max(inv.repeat, 0.0001f), inv.repeat));
                 Call(inv.owner, inv.method, null);
             }
         }
