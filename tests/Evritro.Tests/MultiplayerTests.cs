@@ -61,8 +61,6 @@ namespace Evritro.Tests
             return true;
         }
 
-        private static bool NoExceptions() => !EngineHost.LogLines.Any(l => l.StartsWith("Exception:"));
-
         [Fact]
         public void Jobs18And21_TheHostPlacesTheAnchorBothSyncAndWalkIntoTheCaveSharingMilestonesAndMusic()
         {
@@ -119,7 +117,7 @@ namespace Evritro.Tests
             Assert.Equal(EngineHost.Get<double>(host.Music, "_startTime"), peer.Numbers("play ")[0], 6);
             Assert.InRange(peer.Numbers("play ")[1] - hostPlays[0], -0.5, 0.5);
             Assert.Equal(new[] { "mask", "universe1" }, milestones);
-            Assert.True(NoExceptions());
+            Scene.NoExceptions();
             Assert.DoesNotContain("Exception:", peer.Output);
         }
 
@@ -144,7 +142,7 @@ namespace Evritro.Tests
             host.Manager.matchMaker.ListMatches(0, 10, code, false, 0, 0, (ok, info, matches) => listed = matches.Count);
             Assert.True(Until(() => listed != null));
             Assert.Equal(0, listed);
-            Assert.True(NoExceptions());
+            Scene.NoExceptions();
         }
 
         [Fact]
@@ -169,7 +167,7 @@ namespace Evritro.Tests
             Assert.True(peer.Exited(5));
             EngineHost.RunFrames(1);
             Assert.False(client.Manager.LocalPlayer);
-            Assert.True(NoExceptions());
+            Scene.NoExceptions();
         }
 
         [Fact]
@@ -190,7 +188,7 @@ namespace Evritro.Tests
             Assert.False(host.Manager.isNetworkActive);
             Assert.False(UnityEngine.Networking.NetworkServer.active);
             Assert.False(host.Manager.LocalPlayer || host.Manager.LocalHost);
-            Assert.True(NoExceptions());
+            Scene.NoExceptions();
         }
 
         [Fact]
@@ -219,7 +217,7 @@ namespace Evritro.Tests
             }
             Assert.InRange(differences.OrderBy(d => d).ElementAt(1), -0.3, 0.3);
             Assert.True(peer.Numbers("offset ")[0] > 10);
-            Assert.True(NoExceptions());
+            Scene.NoExceptions();
         }
 
         [Fact]

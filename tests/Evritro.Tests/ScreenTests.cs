@@ -24,8 +24,6 @@ namespace Evritro.Tests
     {
         public ScreenTests() => TestWorld.Reset();
 
-        private static bool NoExceptions() => !EngineHost.LogLines.Any(l => l.StartsWith("Exception:"));
-
         /// <summary>The screens, with multiplayer and host chosen from the mode choice.</summary>
         private static Screens BuildAndHost()
         {
@@ -69,7 +67,7 @@ namespace Evritro.Tests
             EngineHost.RunSeconds(15f);
             Assert.Equal(1, warnings);
             Assert.DoesNotContain(EngineHost.LogLines, l => l.StartsWith("Error:"));
-            Assert.True(NoExceptions());
+            Scene.NoExceptions();
         }
 
         [Fact]
@@ -115,7 +113,7 @@ namespace Evritro.Tests
             Assert.Equal("Downloading", Text(label, "_label"));
             Assert.True(EngineHost.RunUntil(() => s.Is(m.SingleOrMultiState), 600));
             Assert.Equal("Loading", Text(label, "_label"));
-            Assert.True(NoExceptions());
+            Scene.NoExceptions();
         }
 
         [Fact]
@@ -146,7 +144,7 @@ namespace Evritro.Tests
             Assert.True(s.Is(m.MpJoinPublicMenuState));
             Assert.Equal(new[] { "SINGLE_PLAYER_SELECTED", "MULTIPLE_PLAYER_SELECTED", "MP_JOIN_SELECTED", "MP_HOST_SELECTED", "MP_PUBLIC_SELECTED", "MP_JOIN_SELECTED" },
                 EngineHost.LogLines.Where(l => l.StartsWith("Analytics: ")).Select(l => l.Split(' ')[1]));
-            Assert.True(NoExceptions());
+            Scene.NoExceptions();
         }
 
         [Fact]
@@ -189,7 +187,7 @@ namespace Evritro.Tests
             Assert.True(Shown(Field<CanvasGroup>(Field<MenuScreen>(m.PlayState, "_menu"), "_preMenu")));
             s.Go(m.EndState);
             Assert.True(Shown(Field<CanvasGroup>(m.EndState, "_rootCanvas")));
-            Assert.True(NoExceptions());
+            Scene.NoExceptions();
         }
 
         [Fact]
@@ -239,7 +237,7 @@ namespace Evritro.Tests
             Assert.True(s.Is(m.MpClientSync) && Shown(Field<HidableElement>(m.MpClientSync, "_syncPanel")));
             Press(() => Field<GameEvent>(m.MpClientSync, "_onNextState").Raise(null));
             Assert.True(s.Is(m.PlayState));
-            Assert.True(NoExceptions());
+            Scene.NoExceptions();
         }
 
         [Fact]
@@ -400,7 +398,7 @@ namespace Evritro.Tests
                 // The network reset hides the connecting overlay.
                 Assert.False(Field<GameObject>(m, "_connectingOverlay").activeSelf, from.name);
             }
-            Assert.True(NoExceptions());
+            Scene.NoExceptions();
         }
         [Fact]
         public void ALanGameIsListedAndAFailedJoinShowsTheDisconnectedScreen()
