@@ -109,10 +109,7 @@ namespace Evritro.Tests
             Files["/Android/audiobundle"] = Bundle("audiobundle", "AudioAssets", typeof(AudioAssets), nameof(AudioClip), AudioFields);
             Files["/Android/lyricsbundle"] = Bundle("lyricsbundle", "LyricsAssets", typeof(LyricsAssets), nameof(GameObject), Enumerable.Range(1, 5).Select(i => $"_lyrics{i}"));
 
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = $"http://{IPAddress.Loopback}:{((IPEndPoint)probe.LocalEndpoint).Port}";
-            probe.Stop();
+            Url = $"http://{IPAddress.Loopback}:{TestWorld.FreePort()}";
             _listener.Prefixes.Add(Url + "/");
             _listener.Start();
             Task.Run(Serve);
