@@ -207,7 +207,7 @@ namespace Evritro.Peer
 
             // The scene registry, the portal pair and the dimensions.
             var torch = Prefab<ARPlayer>("ARPlayer");
-            EngineHost.Set(torch, "_torchlight", Child(torch.gameObject, "Torch").AddComponent<PlayerTorch>());
+            EngineHost.Set(torch, "_torchlight", Go("Torch", torch).AddComponent<PlayerTorch>());
             EngineHost.Set(torch, "_onSwitchedDimension", dimensionSwitch);
             EngineHost.Set(Setup, "_playerPrefab", torch.gameObject);
             EngineHost.Set(Setup, "_anchorCubePrefab", EngineHost.CreatePrefab("AnchorCube"));
@@ -266,7 +266,7 @@ namespace Evritro.Peer
             var cave = Add(new GameObject("Cave").AddComponent<CaveEnvironment>());
             EngineHost.Set(cave, "_caveSettings", ScriptableObject.CreateInstance<CaveSettings>());
             EngineHost.Set(cave, "_onGlyphUnlocked", Event<GameEventGlyphSetup>("glyphUnlocked"));
-            var glitch = Child(cave.gameObject, "Glitch").AddComponent<CameraGlitchTransition>();
+            var glitch = Go("Glitch", cave).AddComponent<CameraGlitchTransition>();
             glitch.gameObject.AddComponent<GenerateARCameraFeed>();
             EngineHost.Set(glitch, "duration", 1f);
             EngineHost.Set(glitch, "cooldownFraction", 0.25f);
@@ -275,14 +275,14 @@ namespace Evritro.Peer
             Add(new GameObject("CavePlatform").AddComponent<CavePlatform>());
             Add(new GameObject("Universe1").AddComponent<Universe1Environment>());
             var universe2 = Add(new GameObject("Universe2").AddComponent<Universe2Environment>());
-            var blackHole = Child(universe2.gameObject, "BlackHole");
+            var blackHole = Go("BlackHole", universe2);
             blackHole.AddComponent<MeshFilter>().sharedMesh = new Mesh();
             EngineHost.Set(universe2, "_blackholeMeshRenderer", blackHole.AddComponent<MeshRenderer>());
             var credits = Add(new GameObject("Credits").AddComponent<CreditsEnvironment>());
-            var shards = Child(credits.gameObject, "Shards");
+            var shards = Go("Shards", credits);
             shards.AddComponent<ParticleSystemRenderer>();
             EngineHost.Set(credits, "_shards", shards.AddComponent<ParticleSystem>());
-            var tiltBrush = Child(credits.gameObject, "TiltBrush");
+            var tiltBrush = Go("TiltBrush", credits);
             tiltBrush.AddComponent<MeshRenderer>();
             EngineHost.Set(credits, "_tiltBrush", tiltBrush.transform);
             EngineHost.Set(credits, "_arCameraFeed", credits.gameObject.AddComponent<GenerateARCameraFeed>());
@@ -297,7 +297,7 @@ namespace Evritro.Peer
 
         private T Prefab<T>(string name) where T : Component => Add(EngineHost.CreatePrefab(name).AddComponent<T>());
 
-        private T AddPhase<T>() where T : Component => Add(Child(Main.gameObject, typeof(T).Name).AddComponent<T>());
+        private T AddPhase<T>() where T : Component => Add(Go(typeof(T).Name, Main).AddComponent<T>());
 
         private void FillAll()
         {
@@ -328,7 +328,7 @@ namespace Evritro.Peer
                     else if (typeof(ScriptableObject).IsAssignableFrom(fieldType) && fieldType.Namespace.EndsWith("GameEvents")) filled = ScriptableObject.CreateInstance(fieldType);
                     else if (target is Component owner && (fieldType == typeof(GameObject) || IsPart(fieldType)))
                     {
-                        var part = Child(owner.gameObject, field.Name);
+                        var part = Go(field.Name, owner);
                         part.AddComponent<RectTransform>();
                         filled = fieldType == typeof(GameObject) ? part : fieldType == typeof(Transform) ? part.transform : part.AddComponent(Concrete(fieldType));
                     }

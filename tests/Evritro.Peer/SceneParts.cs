@@ -26,7 +26,7 @@ namespace Evritro.Peer
         public static ARCoreHandler ArCorePrefab(float pitch, float height = 0f)
         {
             var prefab = EngineHost.CreatePrefab("ARCore");
-            var camera = Child(prefab, "First Person Camera").AddComponent<Camera>();
+            var camera = Go("First Person Camera", prefab).AddComponent<Camera>();
             camera.transform.localPosition = new Vector3(0f, height, 0f);
             camera.transform.localRotation = Quaternion.Euler(pitch, 0f, 0f);
             camera.gameObject.AddComponent<ARCoreBackgroundRenderer>().BackgroundMaterial = new Material(Shader.Find("ARCore/ARBackground"));
@@ -34,7 +34,7 @@ namespace Evritro.Peer
             session.SessionConfig = ScriptableObject.CreateInstance<ARCoreSessionConfig>();
             var handler = prefab.AddComponent<ARCoreHandler>();
             EngineHost.Set(handler, "_firstPersonCamera", camera);
-            EngineHost.Set(handler, "_planeVisualisation", Child(prefab, "Planes"));
+            EngineHost.Set(handler, "_planeVisualisation", Go("Planes", prefab));
             return EngineHost.Set(handler, "_arCoreSession", session);
         }
 
@@ -55,15 +55,15 @@ namespace Evritro.Peer
         public static DimensionSetup Portals(GameEventBool dimensionSwitch, out OuterCavePortal outer, out InnerCavePortal inner)
         {
             var outerObject = new GameObject("OuterCavePortal");
-            var portal = Child(outerObject, "Portal").AddComponent<Portal>();
+            var portal = Go("Portal", outerObject).AddComponent<Portal>();
             outer = EngineHost.Set(outerObject.AddComponent<OuterCavePortal>(), "_portal", portal);
-            EngineHost.Set(outer, "_frame", Child(outerObject, "Frame"));
+            EngineHost.Set(outer, "_frame", Go("Frame", outerObject));
             EngineHost.Set(outer, "_onDimensionSwitch", dimensionSwitch);
             inner = new GameObject("InnerCavePortal").AddComponent<InnerCavePortal>();
             var dimensions = new GameObject("Dimensions").AddComponent<DimensionSetup>();
             Dimension Dim(string name, int layer)
             {
-                var dimension = Child(dimensions.gameObject, name).AddComponent<Dimension>();
+                var dimension = Go(name, dimensions).AddComponent<Dimension>();
                 dimension.layer = layer;
                 return dimension;
             }
@@ -131,11 +131,13 @@ namespace Evritro.Peer
             return type.Assembly == Game ? Wire(c, setup) : c;
         }
 
-        public static GameObject Child(GameObject parent, string name)
+        /// <summary>A new object, under the parent (an object or a component) at that local position.</summary>
+        public static GameObject Go(string name, object parent = null, Vector3 position = default)
         {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
+            var go = new GameObject(name);
+            if (parent != null) go.transform.SetParent(parent is GameObject g ? g.transform : ((Component)parent).transform, false);
+            go.transform.localPosition = position;
+            return go;
         }
     }
 

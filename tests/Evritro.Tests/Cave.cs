@@ -20,6 +20,7 @@ using Temple.GameEvents;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
+using static Evritro.Peer.SceneParts;
 using static Evritro.Tests.Scene;
 
 namespace Evritro.Tests
@@ -58,14 +59,6 @@ namespace Evritro.Tests
             var count = 0;
             e.AddAction(e, sender => count++);
             return () => count;
-        }
-
-        public static GameObject Go(string name, object parent = null, Vector3 position = default)
-        {
-            var go = new GameObject(name);
-            if (parent != null) go.transform.SetParent(parent is GameObject g ? g.transform : ((Component)parent).transform, false);
-            go.transform.localPosition = position;
-            return go;
         }
 
         public static T Add<T>(object owner, params (string field, object value)[] fields) where T : Component => (T)Add(typeof(T), owner, fields);

@@ -11,6 +11,7 @@ using Temple.GameEvents;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Evritro.Peer.SceneParts;
 using static Evritro.Tests.Scene;
 
 namespace Evritro.Tests

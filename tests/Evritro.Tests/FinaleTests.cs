@@ -5,6 +5,7 @@ using Evritro.GameElements.Solrivex;
 using Temple.GameEvents;
 using UnityEngine;
 using Xunit;
+using static Evritro.Peer.SceneParts;
 using static Evritro.Tests.Scene;
 
 namespace Evritro.Tests

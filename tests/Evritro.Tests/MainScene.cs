@@ -24,6 +24,7 @@ using Temple.UI;
 using TMPro;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using static Evritro.Peer.SceneParts;
 
 namespace Evritro.Tests
 {
@@ -64,10 +65,10 @@ namespace Evritro.Tests
             if (phases.Length == 0) phases = AllPhases;
             _arCorePrefab = SceneParts.ArCorePrefab(45f).gameObject;
             _playerPrefab = EngineHost.CreatePrefab("Player");
-            var torch = Child(_playerPrefab.transform, "Torch", typeof(BoxCollider));
+            var torch = Go("Torch", _playerPrefab);
             torch.tag = "TorchBeam";
             Wire(_playerPrefab.AddComponent<ARPlayer>(), ("_onSwitchedDimension", Ev<GameEventBool>("DimensionSwitch")),
-                ("_torchlight", Wire(torch.AddComponent<PlayerTorch>(), ("_gazeCollider", torch.GetComponent<BoxCollider>()))));
+                ("_torchlight", Wire(torch.AddComponent<PlayerTorch>(), ("_gazeCollider", torch.AddComponent<BoxCollider>()))));
             _previewPrefab = EngineHost.CreatePrefab("PortalPreview");
             Wire(_previewPrefab.AddComponent<PortalPlacementPreview>());
             Wire(Setup, ("_playerPrefab", _playerPrefab), ("_anchorCubePrefab", EngineHost.CreatePrefab("AnchorCube")),
@@ -134,7 +135,7 @@ namespace Evritro.Tests
             SceneStart = Wire(new GameObject("MainSceneStart").AddComponent<MainSceneStart>(), ("_arSceneSetup", Setup), ("_arManager", Ar),
                 ("_dimensionSetup", dimensions), ("_outerCavePortal", outerPortal), ("_innerCavePortal", innerPortal));
             foreach (var type in phases)
-                Wire(Child(SceneStart.transform, type.Name, type).GetComponent(type), PhaseFields(type));
+                Wire(Go(type.Name, SceneStart).AddComponent(type), PhaseFields(type));
 
             new GameObject("Analytics").AddComponent<FireBaseManager>();
             new GameObject("Network").AddComponent<EvritroNetworkManager>();
@@ -143,7 +144,7 @@ namespace Evritro.Tests
             Ui = SceneParts.Screens(Setup);
             foreach (var state in Ui.GetComponentsInChildren<UIState>(true))
                 foreach (var (field, value) in StateFields(state.GetType())) EngineHost.Set(state, field, value);
-            PlacementTap = Wire(Child(Ui.PlayspaceState.transform, "TapArea", typeof(RaiseOnClick)).GetComponent<RaiseOnClick>(),
+            PlacementTap = Wire(Go("TapArea", Ui.PlayspaceState).AddComponent<RaiseOnClick>(),
                 ("_raiseOnClick", Ev<GameEvent>("PlacementClicked")));
         }
 
@@ -184,17 +185,11 @@ namespace Evritro.Tests
         private void BuildCave()
         {
             var cave = new GameObject("Cave");
-            Transform At(string name, Vector3 position)
-            {
-                var t = Child(cave.transform, name).transform;
-                t.localPosition = position;
-                return t;
-            }
             Wire(cave.AddComponent<CaveEnvironment>(), ("_arSceneSetup", Setup), ("_caveSettings", ScriptableObject.CreateInstance<CaveSettings>()),
-                ("_portalEnterFrontPosition", At("PortalFront", new Vector3(0, 0, 1))), ("_portalEnterBackPosition", At("PortalBack", new Vector3(0, 0, -1))),
+                ("_portalEnterFrontPosition", Go("PortalFront", cave, new Vector3(0, 0, 1)).transform), ("_portalEnterBackPosition", Go("PortalBack", cave, new Vector3(0, 0, -1)).transform),
                 ("_onGlyphUnlocked", Ev<GameEventGlyphSetup>("GlyphUnlocked")), ("_onTransitionToUniverse1", Ev<GameEvent>("ToUniverse1")),
                 ("_cavePlatform", Primitive(cave.transform, "PlatformMesh")),
-                ("_cameraGlitchTransition", Child(cave.transform, "Glitch", typeof(CameraGlitchTransition)).GetComponent<CameraGlitchTransition>()));
+                ("_cameraGlitchTransition", Go("Glitch", cave).AddComponent<CameraGlitchTransition>()));
             GlyphObjects.Clear();
             foreach (var glyph in Glyphs)
             {
@@ -210,12 +205,12 @@ namespace Evritro.Tests
         private void BuildUniverse1()
         {
             var universe = new GameObject("Universe1");
-            var wormhole = Child(universe.transform, "Wormhole");
+            var wormhole = Go("Wormhole", universe);
             wormhole.SetActive(false);
-            var clouds = Child(universe.transform, "Clouds", typeof(Animation)).GetComponent<Animation>();
+            var clouds = Go("Clouds", universe).AddComponent<Animation>();
             clouds.AddClip(new AnimationClip(), "Clouds");
             Wire(universe.AddComponent<Universe1Environment>(), ("_arSceneSetup", Setup), ("_wormholeScenario", wormhole.AddComponent<WormholeScenario>()),
-                ("_animationSlider", Wire(Child(universe.transform, "Slider", typeof(AnimationSlider)).GetComponent<AnimationSlider>())),
+                ("_animationSlider", Wire(Go("Slider", universe).AddComponent<AnimationSlider>())),
                 ("_cloudsAnim", clouds), ("_onTransitionToUniverse2", Ev<GameEvent>("ToUniverse2")));
         }
 
@@ -230,7 +225,7 @@ namespace Evritro.Tests
         {
             var credits = new GameObject("Credits");
             Wire(credits.AddComponent<CreditsEnvironment>(), ("_arSceneSetup", Setup), ("_tiltBrush", Primitive(credits.transform, "TiltBrush").transform),
-                ("_arCameraFeed", Child(credits.transform, "Feed", typeof(GenerateARCameraFeed)).GetComponent<GenerateARCameraFeed>()));
+                ("_arCameraFeed", Go("Feed", credits).AddComponent<GenerateARCameraFeed>()));
         }
 
         private static GameObject Primitive(Transform parent, string name)
@@ -238,14 +233,6 @@ namespace Evritro.Tests
             var go = GameObject.CreatePrimitive(PrimitiveType.Cube);
             go.name = name;
             go.transform.SetParent(parent, false);
-            return go;
-        }
-
-        private static GameObject Child(Transform parent, string name, params Type[] components)
-        {
-            var go = new GameObject(name);
-            if (parent) go.transform.SetParent(parent, false);
-            foreach (var type in components) go.AddComponent(type);
             return go;
         }
 
@@ -268,8 +255,9 @@ namespace Evritro.Tests
                              || typeof(Component).IsAssignableFrom(t) && t.Assembly == typeof(Object).Assembly && (!t.IsAbstract || t == typeof(TMP_Text))))
                     {
                         if (t == typeof(TMP_Text)) t = typeof(TextMeshProUGUI);
-                        var part = Child(c.transform, f.Name, t == typeof(CanvasGroup) ? new[] { typeof(RectTransform), t } : t == typeof(GameObject) || t == typeof(Transform) ? new Type[0] : new[] { t });
-                        f.SetValue(target, t == typeof(GameObject) ? part : (object)part.GetComponent(t));
+                        var part = Go(f.Name, c);
+                        if (t == typeof(CanvasGroup)) part.AddComponent<RectTransform>();
+                        f.SetValue(target, t == typeof(GameObject) ? part : t == typeof(Transform) ? part.transform : part.AddComponent(t));
                     }
                 }
             return target;

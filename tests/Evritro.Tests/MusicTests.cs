@@ -10,6 +10,7 @@ using Evritro.VisualEffects;
 using UnityEngine;
 using UnityEngine.Audio;
 using Xunit;
+using static Evritro.Peer.SceneParts;
 using static Evritro.Tests.Scene;
 
 namespace Evritro.Tests

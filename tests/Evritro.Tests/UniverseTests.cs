@@ -13,6 +13,7 @@ using UnityEngine.SceneManagement;
 using VelviBex.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static Evritro.Peer.SceneParts;
 using static Evritro.Tests.Scene;
 
 namespace Evritro.Tests
