@@ -102,14 +102,9 @@ namespace Evritro.Peer
         /// <summary>The player walks through the portal to half a metre beyond it, 2 cm a frame.</summary>
         public void WalkThroughPortal()
         {
-            var eye = Camera.transform;
             var to = Setup.ScenePose.position + Setup.ScenePose.forward * 0.5f;
-            to.y = eye.position.y;
-            while (eye.position != to)
-            {
-                eye.position = Vector3.MoveTowards(eye.position, to, 0.02f);
-                RunFrame();
-            }
+            to.y = Camera.transform.position.y;
+            Walk(Camera, to, RunFrame);
         }
 
         public T Event<T>(string name) where T : ScriptableObject => Events.Get<T>(name);

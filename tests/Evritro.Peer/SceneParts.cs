@@ -131,6 +131,19 @@ namespace Evritro.Peer
             return type.Assembly == Game ? Wire(c, setup) : c;
         }
 
+        /// <summary>Moves the camera (the device) to the position in steps of 2 cm, a frame each
+        /// (by default one frame of the engine).</summary>
+        public static void Walk(Camera camera, Vector3 to, Action frame = null)
+        {
+            var eye = camera.transform;
+            while (eye.position != to)
+            {
+                eye.position = Vector3.MoveTowards(eye.position, to, 0.02f);
+                if (frame != null) frame();
+                else EngineHost.RunFrames(1);
+            }
+        }
+
         /// <summary>A new object, under the parent (an object or a component) at that local position.</summary>
         public static GameObject Go(string name, object parent = null, Vector3 position = default)
         {

@@ -5,6 +5,7 @@ using Evritro.AR;
 using Evritro.AR.ARCore;
 using Evritro.Networking;
 using Evritro.Onboarding;
+using Evritro.Peer;
 using GoogleARCore;
 using GoogleARCore.CrossPlatform;
 using Temple.GameEvents;
@@ -136,14 +137,14 @@ namespace Evritro.Tests
             Near(new Vector3(0f, -1.4f, 0f), setup.ArPlayer.transform.position);
 
             // Through the frame into the cave: the pair moves to the cave's entrance behind the player.
-            _scene.Walk(new Vector3(0f, 0f, 2f));
+            SceneParts.Walk(_scene.Camera, new Vector3(0f, 0f, 2f));
             EngineHost.RunSeconds(1.1f);
             Assert.Equal(new[] { true }, switches);
             Near(Reticle + Vector3.back, setup.CavePortal.OuterPortal.transform.position);
             Assert.Equal(9, setup.CavePortal.OuterPortal.Frame.layer);
 
             // And back out: the pair moves to 1.5 m in front of the placed pose.
-            _scene.Walk(Vector3.zero);
+            SceneParts.Walk(_scene.Camera, Vector3.zero);
             EngineHost.RunSeconds(1.1f);
             Assert.Equal(new[] { true, false }, switches);
             Near(Reticle + 1.5f * Vector3.back, setup.CavePortal.InnerPortal.transform.position);

@@ -3,6 +3,7 @@ using System.Linq;
 using Evritro.GameEvents;
 using Evritro.GamePhase;
 using Evritro.Networking;
+using Evritro.Peer;
 using Temple.GameEvents;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -93,7 +94,7 @@ namespace Evritro.Tests
             Assert.True(setup.CaveEnvironment.gameObject.activeSelf);
 
             // Walk into the portal: the torch lights up inside the cave.
-            scene.Walk(new Vector3(0f, 0f, 2f));
+            SceneParts.Walk(scene.Camera, new Vector3(0f, 0f, 2f));
             EngineHost.RunSeconds(1);
             Assert.True(scene.Portal.dimensionSwitched);
             Assert.False(Phase<OutsideCavePhase>(scene).activeSelf);

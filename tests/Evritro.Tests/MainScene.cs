@@ -113,17 +113,6 @@ namespace Evritro.Tests
         /// <summary>The project's event asset of that name.</summary>
         public T Ev<T>(string name) where T : ScriptableObject => _events.Get<T>(name);
 
-        /// <summary>Moves the AR camera (the device) to the position in steps of 2 cm per frame.</summary>
-        public void Walk(Vector3 to)
-        {
-            var eye = Camera.transform;
-            while (eye.position != to)
-            {
-                eye.position = Vector3.MoveTowards(eye.position, to, 0.02f);
-                EngineHost.RunFrames(1);
-            }
-        }
-
         private void BuildMain(Type[] phases)
         {
             Ar = Wire(new GameObject("ARManager").AddComponent<ARManager>(), ("_arCoreRootPrefab", _arCorePrefab.GetComponent<ARCoreHandler>()),
