@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Evritro.AR;
 using Evritro.Analytics;
@@ -26,7 +25,6 @@ using Evritro.UI.States;
 using Evritro.VisualEffects;
 using Temple.GameEvents;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
@@ -245,8 +243,6 @@ namespace Evritro.Peer
             }).ToArray());
             EngineHost.Set(Music, "_laserBeamClip", AudioLayer.BeamLoop);
             EngineHost.Set(Music, "_loopAudioSourcePrefab", Prefab<AudioSource>("LoopSource").gameObject);
-            EngineHost.Set(Music, "_outsideCaveMix", new AudioMixerSnapshot());
-            EngineHost.Set(Music, "_insideCaveMix", new AudioMixerSnapshot());
             EngineHost.Set(Music, "_onStartLoop", portalPositionChosen);
             EngineHost.Set(Music, "_onSwitchDimension", dimensionSwitch);
             EngineHost.Set(Music, "_onGlyphUnlocked", Event<GameEventGlyphSetup>("glyphUnlocked"));
@@ -259,13 +255,11 @@ namespace Evritro.Peer
         private void BuildEnvironments()
         {
             var cave = Add(new GameObject("Cave").AddComponent<CaveEnvironment>());
-            EngineHost.Set(cave, "_caveSettings", ScriptableObject.CreateInstance<CaveSettings>());
             EngineHost.Set(cave, "_onGlyphUnlocked", Event<GameEventGlyphSetup>("glyphUnlocked"));
             var glitch = Go("Glitch", cave).AddComponent<CameraGlitchTransition>();
             glitch.gameObject.AddComponent<GenerateARCameraFeed>();
             EngineHost.Set(glitch, "duration", 1f);
             EngineHost.Set(glitch, "cooldownFraction", 0.25f);
-            EngineHost.Set(glitch, "cameraFeedTransition", AnimationCurve.Linear(0f, 0f, 1f, 1f));
             EngineHost.Set(cave, "_cameraGlitchTransition", glitch);
             Add(new GameObject("CavePlatform").AddComponent<CavePlatform>());
             Add(new GameObject("Universe1").AddComponent<Universe1Environment>());
@@ -299,42 +293,9 @@ namespace Evritro.Peer
             foreach (var obj in _built.ToList())
             {
                 var components = obj is Component c ? c.GetComponentsInChildren<Component>(true) : new Component[0];
-                foreach (var target in components.Cast<Object>().Append(obj).Distinct()) Fill(target);
+                foreach (var target in components.Cast<Object>().Append(obj).Distinct()) Wire(target, Setup);
             }
             _built.Clear();
         }
-
-        /// <summary>What the scene gives every field left empty above: the scene registry, a panel,
-        /// text, button, light, sound or transform of its own (the environments' parts), an event
-        /// asset nothing else shares, an empty list.</summary>
-        private void Fill(Object target)
-        {
-            for (var type = target.GetType(); type != null && type.Assembly != typeof(Object).Assembly; type = type.BaseType)
-            {
-                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (!field.IsPublic && !field.IsDefined(typeof(SerializeField)) || field.IsNotSerialized) continue;
-                    var value = field.GetValue(target);
-                    if (value is Object o ? o : value != null) continue;
-                    var fieldType = field.FieldType;
-                    object filled = null;
-                    if (fieldType.IsArray) filled = Array.CreateInstance(fieldType.GetElementType(), 0);
-                    else if (fieldType == typeof(ARSceneSetup)) filled = Setup;
-                    else if (typeof(ScriptableObject).IsAssignableFrom(fieldType) && fieldType.Namespace.EndsWith("GameEvents")) filled = ScriptableObject.CreateInstance(fieldType);
-                    else if (target is Component owner && (fieldType == typeof(GameObject) || IsPart(fieldType)))
-                    {
-                        var part = Go(field.Name, owner);
-                        part.AddComponent<RectTransform>();
-                        filled = fieldType == typeof(GameObject) ? part : fieldType == typeof(Transform) ? part.transform : part.AddComponent(Concrete(fieldType));
-                    }
-                    if (filled != null) field.SetValue(target, filled);
-                }
-            }
-        }
-
-        private static bool IsPart(Type type) => typeof(Component).IsAssignableFrom(type)
-            && (type.Namespace?.StartsWith("UnityEngine") == true || type.Namespace == "TMPro" || type.Namespace?.StartsWith("RenderHeads") == true);
-
-        private static Type Concrete(Type type) => type.IsAbstract ? type.Assembly.GetTypes().First(t => type.IsAssignableFrom(t) && !t.IsAbstract) : type;
     }
 }

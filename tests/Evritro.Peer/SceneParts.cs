@@ -86,49 +86,68 @@ namespace Evritro.Peer
             return machine;
         }
 
-        /// <summary>Fills the unset serialized fields: an event asset of its own for each event field, the
-        /// shared scene registry, and a child object for each component (under the root canvas, if there is
-        /// one), itself filled the same way when it is the game's own.</summary>
-        public static T Wire<T>(T target, ARSceneSetup setup) where T : Component
+        /// <summary>Sets the named serialized fields, then fills every other unset one as the editor holds
+        /// it: the scene registry, a scriptable object of its own (an event asset nothing else shares), an
+        /// empty array, list or other serializable value, an empty string, a linear curve, a material; and
+        /// for a component a child object (a prefab where the field names one) for each object, transform
+        /// or part of the engine or libraries. On the screens (objects with a RectTransform) the children
+        /// are screen objects, under the root canvas once there is one, an array of parts has ten (the
+        /// keypad's keys), and a part of the game's own is made and filled too (panels hidden until a
+        /// screen shows them). Renderers get the editor's material.</summary>
+        public static T Wire<T>(T target, ARSceneSetup setup, params (string field, object value)[] fields) where T : Object
         {
-            var parent = target.transform;
-            var fields = new List<FieldInfo>();
+            foreach (var (field, value) in fields) EngineHost.Set(target, field, value);
+            var parent = (target as Component)?.transform;
+            var screen = parent is RectTransform;
             for (var t = target.GetType(); t.Assembly == Game; t = t.BaseType)
-                fields.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
-            foreach (var f in fields.Where(f => f.IsPublic || f.IsDefined(typeof(SerializeField))))
-            {
-                if (f.GetValue(target) is object set && !(set is Object o && !o)) continue;
-                object value = Make(f.FieldType, f.Name, parent, setup);
-                if (value == null) continue;
-                f.SetValue(target, value);
-                if (f.Name == "_rootCanvas") parent = ((Component)value).transform;
-            }
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField)) || f.IsNotSerialized || f.IsInitOnly
+                        || f.GetValue(target) != null || fields.Any(x => x.field == f.Name)) continue;
+                    var value = Make(f.FieldType, f.Name, parent, screen, setup);
+                    f.SetValue(target, value);
+                    if (f.Name == "_rootCanvas") parent = ((Component)value).transform;
+                }
+            if (target is Component c) Dress(c.gameObject);
             return target;
         }
 
-        private static object Make(Type type, string name, Transform parent, ARSceneSetup setup)
+        private static object Make(Type type, string name, Transform parent, bool screen, ARSceneSetup setup)
         {
             if (type == typeof(ARSceneSetup)) return setup;
             if (typeof(ScriptableObject).IsAssignableFrom(type)) return ScriptableObject.CreateInstance(type);
-            if (type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()))
+            if (type == typeof(string)) return "";
+            if (type == typeof(AnimationCurve)) return AnimationCurve.Linear(0, 0, 1, 1);
+            if (type == typeof(Material)) return new Material(Shader.Find("Standard")) { name = name };
+            if (type.IsArray)
             {
-                var keys = Array.CreateInstance(type.GetElementType(), 10);
-                for (int i = 0; i < keys.Length; i++) keys.SetValue(Make(type.GetElementType(), name + i, parent, setup), i);
-                return keys;
+                var element = type.GetElementType();
+                var array = Array.CreateInstance(element, screen && typeof(Component).IsAssignableFrom(element) ? 10 : 0);
+                for (int i = 0; i < array.Length; i++) array.SetValue(Make(element, name + i, parent, screen, setup), i);
+                return array;
             }
-            if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
+            if (!typeof(Object).IsAssignableFrom(type))
+                return type.IsClass && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
+            if (parent == null || type.Assembly != typeof(Object).Assembly && !(screen && type.Assembly == Game)) return null;
+            if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
+                return type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
 
-            var go = name.EndsWith("Prefab") ? EngineHost.CreatePrefab(name) : new GameObject(name);
-            go.AddComponent<RectTransform>();
-            if (!name.EndsWith("Prefab")) go.transform.SetParent(parent, false);
+            var go = name.EndsWith("Prefab") ? EngineHost.CreatePrefab(name) : Go(name, parent);
+            if (screen) go.AddComponent<RectTransform>();
             if (name == "_sharingPrefab") Wire(go.AddComponent<Sharing.Sharing>(), setup);
             if (name == "_multiplayerSlotPrefab") Wire(go.AddComponent<MultiplayerGameSlot>(), setup);
             if (type == typeof(GameObject)) return go;
             // Panels are hidden until a screen shows them.
             if (type == typeof(HidableElement)) go.SetActive(false);
             if (type.IsAbstract) type = type.Assembly.GetTypes().First(t => !t.IsAbstract && type.IsAssignableFrom(t));
-            var c = go.GetComponent(type) ?? go.AddComponent(type);
-            return type.Assembly == Game ? Wire(c, setup) : c;
+            return Wire(go.GetComponent(type) ?? go.AddComponent(type), setup);
+        }
+
+        /// <summary>Gives each renderer of the object that has none the material the editor would.</summary>
+        private static void Dress(GameObject go)
+        {
+            foreach (var r in go.GetComponents<Renderer>().Where(r => r.sharedMaterial == null))
+                r.sharedMaterial = new Material(Shader.Find("Standard")) { name = go.name };
         }
 
         /// <summary>Moves the camera (the device) to the position in steps of 2 cm, a frame each

@@ -64,7 +64,7 @@ namespace Evritro.Tests
         public void AnAnchorPlacedAtTheReticleIsHostedWithItsIdPublishedAndResolvedOnAClient()
         {
             HostCommunication host = null;
-            EngineHost.Build(() => host = MainScene.Wire(new GameObject("HostCommunication").AddComponent<HostCommunication>(), ("_arSceneSetup", _scene.Setup)));
+            EngineHost.Build(() => host = SceneParts.Wire(new GameObject("HostCommunication").AddComponent<HostCommunication>(), _scene.Setup));
             var resolved = Scene.Heard(_scene.Ev<GameEventBool>("AnchorResolved"));
             var hosted = new List<bool>();
             EngineHost.RunSeconds(3);
@@ -79,7 +79,7 @@ namespace Evritro.Tests
 
             // Another device's AR manager, as its main scene holds it.
             ARManager client = null;
-            EngineHost.Build(() => client = MainScene.Wire(new GameObject("ClientAR").AddComponent<ARManager>(),
+            EngineHost.Build(() => client = SceneParts.Wire(new GameObject("ClientAR").AddComponent<ARManager>(), _scene.Setup,
                 ("_arCoreRootPrefab", EngineHost.Get<ARCoreHandler>(_scene.Ar, "_arCoreRootPrefab")), ("_raiseCloudAnchorResolved", _scene.Ev<GameEventBool>("AnchorResolved"))));
             client.StartArSession();
             client.ResolveHostedAnchorFromId(id);

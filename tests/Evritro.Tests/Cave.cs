@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Evritro.Analytics;
 using Evritro.AR;
 using Evritro.Audio;
@@ -26,8 +25,7 @@ using static Evritro.Tests.Scene;
 namespace Evritro.Tests
 {
     /// <summary>Builds objects as a scene holds them: each component gets the fields given, and every
-    /// other serialized field what the editor would hold (an event asset of its own, an empty curve,
-    /// list or array, or a child object carrying the engine component it names).</summary>
+    /// other serialized field what the editor would hold (SceneParts.Wire).</summary>
     internal static class Scene
     {
         private static readonly EventAssets Events = new EventAssets();
@@ -64,66 +62,17 @@ namespace Evritro.Tests
         public static T Add<T>(object owner, params (string field, object value)[] fields) where T : Component => (T)Add(typeof(T), owner, fields);
 
         public static Component Add(Type type, object owner, params (string field, object value)[] fields)
-        {
-            var go = owner as GameObject ?? ((Component)owner).gameObject;
-            var c = go.AddComponent(type);
-            Set(c, go, fields);
-            Dress(go);
-            return c;
-        }
+            => Wire((owner as GameObject ?? ((Component)owner).gameObject).AddComponent(type), null, fields);
 
-        /// <summary>Gives each renderer of the object that has none the material the editor would.</summary>
-        private static void Dress(GameObject go)
-        {
-            foreach (var r in go.GetComponents<Renderer>().Where(r => r.sharedMaterial == null))
-                r.sharedMaterial = new Material(Shader.Find("Standard")) { name = go.name };
-        }
-
-        public static T So<T>(params (string field, object value)[] fields) where T : ScriptableObject
-        {
-            var so = ScriptableObject.CreateInstance<T>();
-            Set(so, null, fields);
-            return so;
-        }
+        public static T So<T>(params (string field, object value)[] fields) where T : ScriptableObject => Wire(ScriptableObject.CreateInstance<T>(), null, fields);
 
         public static ParticleSystem Particles(string name, params Type[] components) => Prefab(name, components.Prepend(typeof(ParticleSystem)).ToArray()).GetComponent<ParticleSystem>();
 
         public static GameObject Prefab(string name, params Type[] components)
         {
             var prefab = EngineHost.CreatePrefab(name);
-            foreach (var c in components) prefab.AddComponent(c);
-            Dress(prefab);
+            foreach (var c in components) Wire(prefab.AddComponent(c), null);
             return prefab;
-        }
-
-        private static void Set(object target, GameObject owner, (string field, object value)[] fields)
-        {
-            foreach (var (field, value) in fields) EngineHost.Set(target, field, value);
-            for (var t = target.GetType(); t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(Component); t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly
-                        && f.GetValue(target) == null && fields.All(x => x.field != f.Name))
-                        f.SetValue(target, Default(f.FieldType, f.Name.TrimStart('_'), owner));
-        }
-
-        private static object Default(Type type, string name, GameObject owner)
-        {
-            if (type.Name.StartsWith("GameEvent")) return ScriptableObject.CreateInstance(type);
-            if (type == typeof(AnimationCurve)) return AnimationCurve.Linear(0, 0, 1, 1);
-            if (type == typeof(string)) return "";
-            if (type == typeof(Material)) return new Material(Shader.Find("Standard")) { name = name };
-            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
-            if (!typeof(Object).IsAssignableFrom(type))
-                return type.IsClass && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
-            if (owner == null || !(type.Namespace ?? "").StartsWith("UnityEngine")) return null;
-            if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
-                return type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
-            var child = Go(name, owner);
-            if (type == typeof(GameObject)) return child;
-            if (type == typeof(Transform)) return child.transform;
-            var c = child.AddComponent(type);
-            Dress(child);
-            return c;
         }
     }
 

@@ -1,7 +1,5 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using Evritro.AR;
 using Evritro.AR.ARCore;
 using Evritro.Analytics;
@@ -21,7 +19,6 @@ using Evritro.VisualEffects;
 using Temple.GameEvents;
 using Temple.SceneLoader;
 using Temple.UI;
-using TMPro;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using static Evritro.Peer.SceneParts;
@@ -67,19 +64,19 @@ namespace Evritro.Tests
             _playerPrefab = EngineHost.CreatePrefab("Player");
             var torch = Go("Torch", _playerPrefab);
             torch.tag = "TorchBeam";
-            Wire(_playerPrefab.AddComponent<ARPlayer>(), ("_onSwitchedDimension", Ev<GameEventBool>("DimensionSwitch")),
-                ("_torchlight", Wire(torch.AddComponent<PlayerTorch>(), ("_gazeCollider", torch.AddComponent<BoxCollider>()))));
+            Wire(_playerPrefab.AddComponent<ARPlayer>(), Setup, ("_onSwitchedDimension", Ev<GameEventBool>("DimensionSwitch")),
+                ("_torchlight", Wire(torch.AddComponent<PlayerTorch>(), Setup, ("_gazeCollider", torch.AddComponent<BoxCollider>()))));
             _previewPrefab = EngineHost.CreatePrefab("PortalPreview");
-            Wire(_previewPrefab.AddComponent<PortalPlacementPreview>());
-            Wire(Setup, ("_playerPrefab", _playerPrefab), ("_anchorCubePrefab", EngineHost.CreatePrefab("AnchorCube")),
+            Wire(_previewPrefab.AddComponent<PortalPlacementPreview>(), Setup);
+            Wire(Setup, null, ("_playerPrefab", _playerPrefab), ("_anchorCubePrefab", EngineHost.CreatePrefab("AnchorCube")),
                 ("_onDimensionSwitch", Ev<GameEventBool>("DimensionSwitch")));
             var sfx = EngineHost.CreatePrefab("ChargeSfx");
             sfx.AddComponent<AudioSource>();
-            _glyphSettings = Wire(ScriptableObject.CreateInstance<GlyphAnimationSettings>(), ("_chargeSfxPrefab", sfx),
+            _glyphSettings = Wire(ScriptableObject.CreateInstance<GlyphAnimationSettings>(), null, ("_chargeSfxPrefab", sfx),
                 ("_chargeParticleSystemPrefab", EngineHost.CreatePrefab("ChargeParticles").AddComponent<ParticleSystem>()));
             for (int i = 0; i < Glyphs.Length; i++)
             {
-                Glyphs[i] = Wire(ScriptableObject.CreateInstance<GlyphSetup>(), ("_raiseUnlocked", Ev<GameEventGlyphSetup>("GlyphUnlocked")));
+                Glyphs[i] = Wire(ScriptableObject.CreateInstance<GlyphSetup>(), null, ("_raiseUnlocked", Ev<GameEventGlyphSetup>("GlyphUnlocked")));
                 Glyphs[i].name = "Glyph" + i;
             }
 
@@ -115,25 +112,25 @@ namespace Evritro.Tests
 
         private void BuildMain(Type[] phases)
         {
-            Ar = Wire(new GameObject("ARManager").AddComponent<ARManager>(), ("_arCoreRootPrefab", _arCorePrefab.GetComponent<ARCoreHandler>()),
+            Ar = Wire(new GameObject("ARManager").AddComponent<ARManager>(), Setup, ("_arCoreRootPrefab", _arCorePrefab.GetComponent<ARCoreHandler>()),
                 ("_raiseCloudAnchorResolved", Ev<GameEventBool>("AnchorResolved")), ("_raiseArErrorOccurred", Ev<GameEventString>("ArError")),
                 ("_resolveCloudAnchorError", "RESOLVE FAILED"), ("_createCloudAnchorError", "HOSTING FAILED"));
 
             var dimensions = SceneParts.Portals(Ev<GameEventBool>("DimensionSwitch"), out var outerPortal, out var innerPortal);
             Portal = outerPortal.Portal;
-            SceneStart = Wire(new GameObject("MainSceneStart").AddComponent<MainSceneStart>(), ("_arSceneSetup", Setup), ("_arManager", Ar),
+            SceneStart = Wire(new GameObject("MainSceneStart").AddComponent<MainSceneStart>(), Setup, ("_arManager", Ar),
                 ("_dimensionSetup", dimensions), ("_outerCavePortal", outerPortal), ("_innerCavePortal", innerPortal));
             foreach (var type in phases)
-                Wire(Go(type.Name, SceneStart).AddComponent(type), PhaseFields(type));
+                Wire(Go(type.Name, SceneStart).AddComponent(type), Setup, PhaseFields(type));
 
             new GameObject("Analytics").AddComponent<FireBaseManager>();
             new GameObject("Network").AddComponent<EvritroNetworkManager>();
-            Wire(new GameObject("SceneReloader").AddComponent<SceneReloader>(), ("_arSceneSetup", Setup), ("_sceneLoader", _loader));
+            Wire(new GameObject("SceneReloader").AddComponent<SceneReloader>(), Setup, ("_sceneLoader", _loader));
 
             Ui = SceneParts.Screens(Setup);
             foreach (var state in Ui.GetComponentsInChildren<UIState>(true))
                 foreach (var (field, value) in StateFields(state.GetType())) EngineHost.Set(state, field, value);
-            PlacementTap = Wire(Go("TapArea", Ui.PlayspaceState).AddComponent<RaiseOnClick>(),
+            PlacementTap = Wire(Go("TapArea", Ui.PlayspaceState).AddComponent<RaiseOnClick>(), Setup,
                 ("_raiseOnClick", Ev<GameEvent>("PlacementClicked")));
         }
 
@@ -174,7 +171,7 @@ namespace Evritro.Tests
         private void BuildCave()
         {
             var cave = new GameObject("Cave");
-            Wire(cave.AddComponent<CaveEnvironment>(), ("_arSceneSetup", Setup), ("_caveSettings", ScriptableObject.CreateInstance<CaveSettings>()),
+            Wire(cave.AddComponent<CaveEnvironment>(), Setup,
                 ("_portalEnterFrontPosition", Go("PortalFront", cave, new Vector3(0, 0, 1)).transform), ("_portalEnterBackPosition", Go("PortalBack", cave, new Vector3(0, 0, -1)).transform),
                 ("_onGlyphUnlocked", Ev<GameEventGlyphSetup>("GlyphUnlocked")), ("_onTransitionToUniverse1", Ev<GameEvent>("ToUniverse1")),
                 ("_cavePlatform", Primitive(cave.transform, "PlatformMesh")),
@@ -185,10 +182,10 @@ namespace Evritro.Tests
                 var go = Primitive(cave.transform, glyph.name);
                 go.AddComponent<BoxCollider>();
                 go.AddComponent<GlyphTorchlightDetector>();
-                GlyphObjects.Add(Wire(go.AddComponent<GlyphStateSwitcher>(), ("_glyphSetup", glyph),
+                GlyphObjects.Add(Wire(go.AddComponent<GlyphStateSwitcher>(), Setup, ("_glyphSetup", glyph),
                     ("_renderers", new[] { go.GetComponent<MeshRenderer>() }), ("_animationSettings", _glyphSettings)));
             }
-            Wire(new GameObject("CavePlatform").AddComponent<CavePlatform>(), ("_arSceneSetup", Setup));
+            Wire(new GameObject("CavePlatform").AddComponent<CavePlatform>(), Setup);
         }
 
         private void BuildUniverse1()
@@ -198,22 +195,22 @@ namespace Evritro.Tests
             wormhole.SetActive(false);
             var clouds = Go("Clouds", universe).AddComponent<Animation>();
             clouds.AddClip(new AnimationClip(), "Clouds");
-            Wire(universe.AddComponent<Universe1Environment>(), ("_arSceneSetup", Setup), ("_wormholeScenario", wormhole.AddComponent<WormholeScenario>()),
-                ("_animationSlider", Wire(Go("Slider", universe).AddComponent<AnimationSlider>())),
+            Wire(universe.AddComponent<Universe1Environment>(), Setup, ("_wormholeScenario", wormhole.AddComponent<WormholeScenario>()),
+                ("_animationSlider", Wire(Go("Slider", universe).AddComponent<AnimationSlider>(), Setup)),
                 ("_cloudsAnim", clouds), ("_onTransitionToUniverse2", Ev<GameEvent>("ToUniverse2")));
         }
 
         private void BuildUniverse2()
         {
             var universe = new GameObject("Universe2");
-            Wire(universe.AddComponent<Universe2Environment>(), ("_arSceneSetup", Setup),
+            Wire(universe.AddComponent<Universe2Environment>(), Setup,
                 ("_blackholeMeshRenderer", Primitive(universe.transform, "Blackhole").GetComponent<MeshRenderer>()), ("_onBackToRealWorld", Ev<GameEvent>("BackToRealWorld")));
         }
 
         private void BuildCredits()
         {
             var credits = new GameObject("Credits");
-            Wire(credits.AddComponent<CreditsEnvironment>(), ("_arSceneSetup", Setup), ("_tiltBrush", Primitive(credits.transform, "TiltBrush").transform),
+            Wire(credits.AddComponent<CreditsEnvironment>(), Setup, ("_tiltBrush", Primitive(credits.transform, "TiltBrush").transform),
                 ("_arCameraFeed", Go("Feed", credits).AddComponent<GenerateARCameraFeed>()));
         }
 
@@ -223,33 +220,6 @@ namespace Evritro.Tests
             go.name = name;
             go.transform.SetParent(parent, false);
             return go;
-        }
-
-        /// <summary>Sets the named serialized fields, then fills the rest as the scene does: an empty array
-        /// or list, an event asset of its own for each event field, and for a component a child object
-        /// for each part of the engine or libraries (GameObject, Transform, CanvasGroup, Button, text,
-        /// AudioSource, Light, ...) and each HidableElement.</summary>
-        public static T Wire<T>(T target, params (string field, object value)[] fields) where T : Object
-        {
-            foreach (var (field, value) in fields) EngineHost.Set(target, field, value);
-            for (var type = target.GetType(); type.Assembly != typeof(Object).Assembly; type = type.BaseType)
-                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    var t = f.FieldType;
-                    if (f.GetValue(target) != null || !f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
-                    if (t.IsArray) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
-                    else if (typeof(IList).IsAssignableFrom(t)) f.SetValue(target, Activator.CreateInstance(t));
-                    else if (t.Name.StartsWith("GameEvent")) f.SetValue(target, ScriptableObject.CreateInstance(t));
-                    else if (target is Component c && (t == typeof(GameObject) || t == typeof(HidableElement)
-                             || typeof(Component).IsAssignableFrom(t) && t.Assembly == typeof(Object).Assembly && (!t.IsAbstract || t == typeof(TMP_Text))))
-                    {
-                        if (t == typeof(TMP_Text)) t = typeof(TextMeshProUGUI);
-                        var part = Go(f.Name, c);
-                        if (t == typeof(CanvasGroup)) part.AddComponent<RectTransform>();
-                        f.SetValue(target, t == typeof(GameObject) ? part : t == typeof(Transform) ? part.transform : part.AddComponent(t));
-                    }
-                }
-            return target;
         }
     }
 }
