@@ -59,10 +59,8 @@ namespace Evritro.Tests
             return () => count;
         }
 
-        public static T Add<T>(object owner, params (string field, object value)[] fields) where T : Component => (T)Add(typeof(T), owner, fields);
-
-        public static Component Add(Type type, object owner, params (string field, object value)[] fields)
-            => Wire((owner as GameObject ?? ((Component)owner).gameObject).AddComponent(type), null, fields);
+        public static T Add<T>(object owner, params (string field, object value)[] fields) where T : Component
+            => Wire((owner as GameObject ?? ((Component)owner).gameObject).AddComponent<T>(), null, fields);
 
         public static T So<T>(params (string field, object value)[] fields) where T : ScriptableObject => Wire(ScriptableObject.CreateInstance<T>(), null, fields);
 

@@ -1,9 +1,7 @@
 using System.Linq;
-using System.Reflection;
 using Evritro.Environment;
 using Evritro.GameElements.CaveFigures;
 using Evritro.GamePhase;
-using Evritro.UI;
 using Evritro.VisualEffects;
 using GoogleARCore;
 using Temple.GameEvents;
@@ -41,7 +39,9 @@ namespace Evritro.Tests
             IGamePhase[] phases = null;
             EngineHost.Build(() =>
             {
-                Screens();
+                _creditsMenu = EngineHost.Get<MenuScreen>(Screens(_s.Setup).PlayState, "_creditsMenu");
+                // The credits menu is hidden until the credits show it.
+                _creditsMenu.gameObject.SetActive(false);
                 var panel = Go("EndPanel");
                 panel.AddComponent<CanvasGroup>();
                 phases = new IGamePhase[]
@@ -179,7 +179,7 @@ namespace Evritro.Tests
             Assert.False(_creditsMenu.gameObject.activeSelf);
             EngineHost.RunSeconds(10.3f, Step);
             Assert.True(_creditsMenu.gameObject.activeSelf);
-            Assert.True(_creditsMenu.GetComponentInChildren<CanvasGroup>().interactable);
+            Assert.True(_creditsMenu.GetComponentInChildren<CanvasGroup>(true).interactable);
             NoExceptions();
         }
 
@@ -233,22 +233,6 @@ namespace Evritro.Tests
                 ("_arCameraFeed", Go("Feed", root).AddComponent<GenerateARCameraFeed>()),
                 ("_caveFigures", new[] { Add<CaveFigureAnimations>(dancer, ("_anim", dancer.AddComponent<Animator>())) }),
                 ("_figureRenderers", new Renderer[] { Add<SkinnedMeshRenderer>(dancer) }));
-        }
-
-        /// <summary>The screens as the main scene holds them: one object per state, the credits menu
-        /// on the play state.</summary>
-        private void Screens()
-        {
-            var ui = Go("UI");
-            var fields = typeof(UIStateMachine).GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
-                .Where(f => typeof(UIState).IsAssignableFrom(f.FieldType)).ToArray();
-            var panel = Add<HidableElement>(Go("Panel", ui));
-            _creditsMenu = Add<MenuScreen>(Go("CreditsMenu", ui));
-            _creditsMenu.gameObject.SetActive(false);
-            var extras = new (string field, object value)[] { ("_creditsMenu", _creditsMenu), ("_serverAccessPanel", panel), ("_lookAtCubePanel", panel), ("_holdStillPanel", panel), ("_maxGames", 0) };
-            var states = fields.Select(f => (f.Name, (object)Add(f.FieldType, Go(f.FieldType.Name, ui),
-                extras.Where(e => f.FieldType.GetField(e.field, BindingFlags.Instance | BindingFlags.NonPublic) != null).ToArray())));
-            Add<UIStateMachine>(ui, states.Append(("_sharingPrefab", Prefab("Sharing", typeof(Sharing.Sharing)))).ToArray());
         }
     }
 }
