@@ -6,6 +6,7 @@ using Evritro.Analytics;
 using Evritro.AR;
 using Evritro.CMS;
 using Evritro.Device;
+using Evritro.GamePhase;
 using Evritro.Networking;
 using Evritro.Onboarding;
 using Evritro.Peer;
@@ -22,9 +23,9 @@ namespace Evritro.Tests
 {
     /// <summary>The main scene's screens as the scene joins them: the state machine with every state, each
     /// state's panels under its root canvas (inactive until shown) and its own event assets; the AR manager
-    /// and scene registry; a network manager on free loopback ports; analytics; the content manager; the
-    /// reloader. Serialized fields of the game's own components are filled by type, the way the scene
-    /// points them at their children.</summary>
+    /// and scene registry, started by the main scene's start with the intro as its phase; a network manager
+    /// on free loopback ports; analytics; the content manager; the reloader. Serialized fields of the game's
+    /// own components are filled by type, the way the scene points them at their children.</summary>
     internal sealed class Screens
     {
         public UIStateMachine Machine;
@@ -34,24 +35,24 @@ namespace Evritro.Tests
         public FireBaseManager Analytics;
         public Camera Camera;
 
-        /// <summary>Builds the scene and runs its first frame (every Start, so the states are initialised)
-        /// until analytics is ready. The content manager downloads from contentUrl once asked.</summary>
+        /// <summary>Builds the scene, runs its first two frames (every Start, so the states are initialised;
+        /// then the main scene's start enters the intro) and waits until analytics is ready. The content
+        /// manager downloads from contentUrl once asked.</summary>
         public static Screens Build(string contentUrl = null)
         {
             var s = new Screens();
             ARManager ar = null;
-            OuterCavePortal outer = null;
-            InnerCavePortal inner = null;
             NetworkMatch.registryFolder = Path.Combine(TestWorld.Root, "matches");
             EngineHost.Build(() =>
             {
                 s.Setup = EngineHost.Set(ScriptableObject.CreateInstance<ARSceneSetup>(), "_onDimensionSwitch", ScriptableObject.CreateInstance<GameEventBool>());
                 s.Machine = SceneParts.Screens(s.Setup);
                 Field<AudioSource>(s.Machine, "_uiAudioSource").clip = new AudioClip();
-                var handler = ArCorePrefab(0f);
-                ar = Wire(EngineHost.Set(new GameObject("AR").AddComponent<ARManager>(), "_arCoreRootPrefab", handler), s.Setup);
-                outer = Wire(new GameObject("Portal").AddComponent<OuterCavePortal>(), s.Setup);
-                inner = new GameObject("Inner").AddComponent<InnerCavePortal>();
+                ar = Wire(new GameObject("AR").AddComponent<ARManager>(), s.Setup, ("_arCoreRootPrefab", ArCorePrefab(0f)));
+                // The main scene's start, which starts the AR session and enters the intro, its first phase.
+                var start = Wire(new GameObject("MainSceneStart").AddComponent<MainSceneStart>(), s.Setup, ("_arManager", ar),
+                    ("_outerCavePortal", Wire(new GameObject("Portal").AddComponent<OuterCavePortal>(), s.Setup)), ("_innerCavePortal", new GameObject("Inner").AddComponent<InnerCavePortal>()));
+                Wire(SceneParts.Go("IntroPhase", start).AddComponent<IntroPhase>(), s.Setup);
 
                 s.Network = new GameObject("Network").AddComponent<EvritroNetworkManager>();
                 s.Network.networkPort = TestWorld.FreePort();
@@ -73,13 +74,8 @@ namespace Evritro.Tests
                 EngineHost.Set(reloader, "_sceneLoader", TestWorld.Loader("Reload", "Main"));
             });
 
-            // What the main scene's start does before any screen shows.
-            s.Setup.Initialize(ar, null, outer, inner);
-            ar.StartArSession();
             s.Camera = ar.GetActiveCamera();
-            // A new run of the app: the intro has not played yet.
-            EngineHost.Set(s.Machine.IntroSequenceState, "_introPlayCount", 0);
-            EngineHost.RunFrames(1);
+            EngineHost.RunFrames(2);
             // Firebase reports ready, or logs that it cannot be, through a task continuation on the thread pool.
             if (!SpinWait.SpinUntil(() => EngineHost.Get<bool>(s.Analytics, "_fireBaseReady")
                     || TestWorld.Logged($"Error: Could not resolve all Firebase dependencies: {FirebaseApp.DependencyStatusOnDevice}"), 5000))
