@@ -12,8 +12,10 @@ using Evritro.GameElements.CaveFigures;
 using Evritro.GameElements.Glyphs;
 using Evritro.GameElements.Solrivex;
 using Evritro.GameEvents;
+using Evritro.GamePhase;
 using Evritro.Onboarding;
 using Evritro.Peer;
+using Evritro.UI;
 using Evritro.VisualEffects;
 using Temple.GameEvents;
 using UnityEngine;
@@ -74,14 +76,16 @@ namespace Evritro.Tests
         }
     }
 
-    /// <summary>The main scene's AR pieces joined through ARSceneSetup.Initialize and started as
-    /// MainSceneStart does; the cave scene, loaded additively, with its glyphs and figure holders.</summary>
+    /// <summary>The main scene's AR pieces and screens, started by its MainSceneStart with the intro and
+    /// the given phases; the cave scene, loaded additively, with its glyphs and figure holders.</summary>
     internal sealed class CaveScene
     {
         public readonly ARSceneSetup Setup;
         public readonly GlyphSetup[] Glyphs;
         public readonly GlyphAnimationSettings GlyphSettings;
         public ARManager Ar;
+        public MainSceneStart Main;
+        public UIStateMachine Ui;
         public OuterCavePortal Outer;
         public MusicManager Music;
         public CavePlatform Platform;
@@ -95,8 +99,8 @@ namespace Evritro.Tests
         public static GameEventTransform FigureSpawned => Ev<GameEventTransform>("FigureSpawned");
 
         /// <summary>The last glyph is a scribble's if scribble is set; content comes from the Resources
-        /// defaults unless a server is given.</summary>
-        public CaveScene(int glyphs = 1, bool music = false, string contentUrl = null, bool scribble = false)
+        /// defaults unless a server is given; phases adds phases under the main scene's start.</summary>
+        public CaveScene(int glyphs = 1, bool music = false, string contentUrl = null, bool scribble = false, Action<GameObject> phases = null)
         {
             Reset();
             Glyphs = Enumerable.Range(0, glyphs).Select(i => So<GlyphSetup>(
@@ -112,13 +116,16 @@ namespace Evritro.Tests
                 ("_laserEndParticleSystemPrefab", ps), ("_restoreWaitTime", 20f));
             Setup = So<ARSceneSetup>(("_onDimensionSwitch", DimensionSwitch), ("_playerPrefab", PlayerPrefab()));
 
-            DimensionSetup dimensions = null;
-            InnerCavePortal inner = null;
             EngineHost.Build(() =>
             {
                 Ar = Add<ARManager>(Go("AR"), ("_arCoreRootPrefab", SceneParts.ArCorePrefab(0f, 1.5f)));
 
-                dimensions = SceneParts.Portals(DimensionSwitch, out Outer, out inner);
+                var dimensions = SceneParts.Portals(DimensionSwitch, out Outer, out var inner);
+                Main = Add<MainSceneStart>(Go("MainSceneStart"), ("_arSceneSetup", Setup), ("_arManager", Ar), ("_dimensionSetup", dimensions),
+                    ("_outerCavePortal", Outer), ("_innerCavePortal", inner));
+                Add<IntroPhase>(Go("IntroPhase", Main));
+                phases?.Invoke(Main.gameObject);
+                Ui = SceneParts.Screens(Setup);
                 Platform = Add<CavePlatform>(Go("CavePlatform"), ("_arSceneSetup", Setup));
                 Add<FireBaseManager>(Go("Firebase"));
                 Add<TorchlightDimmers>(Go("Dimmers"));
@@ -127,8 +134,6 @@ namespace Evritro.Tests
                 EngineHost.Set(content.GetComponent<AssetBundleDownloader>(), "_isEnabled", contentUrl != null);
                 if (music) Music = BuildMusic();
             });
-            Setup.Initialize(Ar, dimensions, Outer, inner);
-            Ar.StartArSession();
             if (contentUrl == null) LoadContent();
         }
 

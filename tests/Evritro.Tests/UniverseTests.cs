@@ -21,37 +21,33 @@ namespace Evritro.Tests
     public class UniverseTests
     {
         private const float Step = 0.05f;
-        private readonly CaveScene _s = new CaveScene();
+        private readonly CaveScene _s;
         private readonly GamePhaseManager _phases;
         private Universe1Environment _u1;
         private Universe2Environment _u2;
         private CreditsEnvironment _credits;
         private WormholeScenario _wormhole;
-        private MenuScreen _creditsMenu;
+        private readonly MenuScreen _creditsMenu;
 
         public UniverseTests()
         {
+            _s = new CaveScene(phases: main =>
+            {
+                var panel = Go("EndPanel");
+                panel.AddComponent<CanvasGroup>();
+                Add<Universe1Phase>(Go("Universe1Phase", main), ("_onTransitionToUniverse2", Ev("ToUniverse2")), ("_transitionToUniverse1", Ev("ToUniverse1")));
+                Add<BackToRealWorldPhase>(Go("BackToRealWorldPhase", main), ("_onStart", Ev("BackToRealWorld")), ("_uiPanel", panel));
+            });
+            _phases = EngineHost.Get<GamePhaseManager>(_s.Main, "_gamePhaseManager");
+            _creditsMenu = EngineHost.Get<MenuScreen>(_s.Ui.PlayState, "_creditsMenu");
+            // The credits menu is hidden until the credits show it.
+            _creditsMenu.gameObject.SetActive(false);
             _s.LoadCave();
             EngineHost.RegisterScene("Universe1", Universe1);
             EngineHost.RegisterScene("Universe2", Universe2);
             EngineHost.RegisterScene("Credits", Credits);
             foreach (var scene in new[] { "Universe1", "Universe2", "Credits" }) SceneManager.LoadScene(scene, LoadSceneMode.Additive);
-            IGamePhase[] phases = null;
-            EngineHost.Build(() =>
-            {
-                _creditsMenu = EngineHost.Get<MenuScreen>(Screens(_s.Setup).PlayState, "_creditsMenu");
-                // The credits menu is hidden until the credits show it.
-                _creditsMenu.gameObject.SetActive(false);
-                var panel = Go("EndPanel");
-                panel.AddComponent<CanvasGroup>();
-                phases = new IGamePhase[]
-                {
-                    Add<Universe1Phase>(Go("Universe1Phase"), ("_onTransitionToUniverse2", Ev("ToUniverse2")), ("_transitionToUniverse1", Ev("ToUniverse1"))),
-                    Add<BackToRealWorldPhase>(Go("BackToRealWorldPhase"), ("_onStart", Ev("BackToRealWorld")), ("_uiPanel", panel))
-                };
-            });
             EngineHost.RunFrames(3);
-            _phases = new GamePhaseManager(phases, _s.Setup);
             _s.PlacePortal();
         }
 
