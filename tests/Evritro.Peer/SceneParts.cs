@@ -43,11 +43,7 @@ namespace Evritro.Peer
         {
             var prefab = EngineHost.CreatePrefab("AssetBundleManager");
             var downloader = EngineHost.Set(prefab.AddComponent<AssetBundleDownloader>(), "_baseUrlProduction", baseUrl);
-            var manager = prefab.AddComponent<AssetBundleManager>();
-            EngineHost.Set(manager, "_bundleHandler", downloader);
-            EngineHost.Set(manager, "_onDownloading", ScriptableObject.CreateInstance<GameEventBool>());
-            EngineHost.Set(manager, "_assetBundleAudio", new AssetBundleAudio());
-            return EngineHost.Set(manager, "_lyricsBundle", new AssetBundleLyrics());
+            return Wire(prefab.AddComponent<AssetBundleManager>(), null, ("_bundleHandler", downloader));
         }
 
         /// <summary>The portal pair, the outer half with its portal and frame and raising the dimension

@@ -12,7 +12,6 @@ using Evritro.Onboarding;
 using Evritro.Peer;
 using Evritro.UI;
 using Firebase;
-using Temple.GameEvents;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Networking.Match;
@@ -45,7 +44,7 @@ namespace Evritro.Tests
             NetworkMatch.registryFolder = Path.Combine(TestWorld.Root, "matches");
             EngineHost.Build(() =>
             {
-                s.Setup = EngineHost.Set(ScriptableObject.CreateInstance<ARSceneSetup>(), "_onDimensionSwitch", ScriptableObject.CreateInstance<GameEventBool>());
+                s.Setup = Wire(ScriptableObject.CreateInstance<ARSceneSetup>(), null);
                 s.Machine = SceneParts.Screens(s.Setup);
                 Field<AudioSource>(s.Machine, "_uiAudioSource").clip = new AudioClip();
                 ar = Wire(new GameObject("AR").AddComponent<ARManager>(), s.Setup, ("_arCoreRootPrefab", ArCorePrefab(0f)));
@@ -69,9 +68,7 @@ namespace Evritro.Tests
 
                 s.Analytics = new GameObject("Analytics").AddComponent<FireBaseManager>();
                 s.Content = Object.Instantiate(ManagerPrefab(contentUrl));
-                var reloader = new GameObject("Reloader").AddComponent<SceneReloader>();
-                EngineHost.Set(reloader, "_arSceneSetup", s.Setup);
-                EngineHost.Set(reloader, "_sceneLoader", TestWorld.Loader("Reload", "Main"));
+                Wire(new GameObject("Reloader").AddComponent<SceneReloader>(), s.Setup, ("_sceneLoader", TestWorld.Loader("Reload", "Main")));
             });
 
             s.Camera = ar.GetActiveCamera();
