@@ -1,5 +1,6 @@
 // The parts of the main scene that the tests' scenes and the device's scene build alike: the ARCore
-// root prefab, the content manager prefab, the portal pair with the dimensions, and the screens with every state and its panels.
+// root prefab, the content manager prefab, the portal pair with the dimensions, and the screens with every state and its panels;
+// and what both build with: the unset serialized fields filled as the editor holds them, a child object, the device's walk.
 using System;
 using System.Collections.Generic;
 using System.Linq;
