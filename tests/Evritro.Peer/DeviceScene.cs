@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Evritro.AR;
 using Evritro.Analytics;
@@ -26,7 +25,6 @@ using Evritro.UI.States;
 using Evritro.VisualEffects;
 using Temple.GameEvents;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
@@ -102,14 +100,9 @@ namespace Evritro.Peer
         /// <summary>The player walks through the portal to half a metre beyond it, 2 cm a frame.</summary>
         public void WalkThroughPortal()
         {
-            var eye = Camera.transform;
             var to = Setup.ScenePose.position + Setup.ScenePose.forward * 0.5f;
-            to.y = eye.position.y;
-            while (eye.position != to)
-            {
-                eye.position = Vector3.MoveTowards(eye.position, to, 0.02f);
-                RunFrame();
-            }
+            to.y = Camera.transform.position.y;
+            Walk(Camera, to, RunFrame);
         }
 
         public T Event<T>(string name) where T : ScriptableObject => Events.Get<T>(name);
@@ -207,7 +200,7 @@ namespace Evritro.Peer
 
             // The scene registry, the portal pair and the dimensions.
             var torch = Prefab<ARPlayer>("ARPlayer");
-            EngineHost.Set(torch, "_torchlight", Child(torch.gameObject, "Torch").AddComponent<PlayerTorch>());
+            EngineHost.Set(torch, "_torchlight", Go("Torch", torch).AddComponent<PlayerTorch>());
             EngineHost.Set(torch, "_onSwitchedDimension", dimensionSwitch);
             EngineHost.Set(Setup, "_playerPrefab", torch.gameObject);
             EngineHost.Set(Setup, "_anchorCubePrefab", EngineHost.CreatePrefab("AnchorCube"));
@@ -250,8 +243,6 @@ namespace Evritro.Peer
             }).ToArray());
             EngineHost.Set(Music, "_laserBeamClip", AudioLayer.BeamLoop);
             EngineHost.Set(Music, "_loopAudioSourcePrefab", Prefab<AudioSource>("LoopSource").gameObject);
-            EngineHost.Set(Music, "_outsideCaveMix", new AudioMixerSnapshot());
-            EngineHost.Set(Music, "_insideCaveMix", new AudioMixerSnapshot());
             EngineHost.Set(Music, "_onStartLoop", portalPositionChosen);
             EngineHost.Set(Music, "_onSwitchDimension", dimensionSwitch);
             EngineHost.Set(Music, "_onGlyphUnlocked", Event<GameEventGlyphSetup>("glyphUnlocked"));
@@ -264,25 +255,23 @@ namespace Evritro.Peer
         private void BuildEnvironments()
         {
             var cave = Add(new GameObject("Cave").AddComponent<CaveEnvironment>());
-            EngineHost.Set(cave, "_caveSettings", ScriptableObject.CreateInstance<CaveSettings>());
             EngineHost.Set(cave, "_onGlyphUnlocked", Event<GameEventGlyphSetup>("glyphUnlocked"));
-            var glitch = Child(cave.gameObject, "Glitch").AddComponent<CameraGlitchTransition>();
+            var glitch = Go("Glitch", cave).AddComponent<CameraGlitchTransition>();
             glitch.gameObject.AddComponent<GenerateARCameraFeed>();
             EngineHost.Set(glitch, "duration", 1f);
             EngineHost.Set(glitch, "cooldownFraction", 0.25f);
-            EngineHost.Set(glitch, "cameraFeedTransition", AnimationCurve.Linear(0f, 0f, 1f, 1f));
             EngineHost.Set(cave, "_cameraGlitchTransition", glitch);
             Add(new GameObject("CavePlatform").AddComponent<CavePlatform>());
             Add(new GameObject("Universe1").AddComponent<Universe1Environment>());
             var universe2 = Add(new GameObject("Universe2").AddComponent<Universe2Environment>());
-            var blackHole = Child(universe2.gameObject, "BlackHole");
+            var blackHole = Go("BlackHole", universe2);
             blackHole.AddComponent<MeshFilter>().sharedMesh = new Mesh();
             EngineHost.Set(universe2, "_blackholeMeshRenderer", blackHole.AddComponent<MeshRenderer>());
             var credits = Add(new GameObject("Credits").AddComponent<CreditsEnvironment>());
-            var shards = Child(credits.gameObject, "Shards");
+            var shards = Go("Shards", credits);
             shards.AddComponent<ParticleSystemRenderer>();
             EngineHost.Set(credits, "_shards", shards.AddComponent<ParticleSystem>());
-            var tiltBrush = Child(credits.gameObject, "TiltBrush");
+            var tiltBrush = Go("TiltBrush", credits);
             tiltBrush.AddComponent<MeshRenderer>();
             EngineHost.Set(credits, "_tiltBrush", tiltBrush.transform);
             EngineHost.Set(credits, "_arCameraFeed", credits.gameObject.AddComponent<GenerateARCameraFeed>());
@@ -297,49 +286,16 @@ namespace Evritro.Peer
 
         private T Prefab<T>(string name) where T : Component => Add(EngineHost.CreatePrefab(name).AddComponent<T>());
 
-        private T AddPhase<T>() where T : Component => Add(Child(Main.gameObject, typeof(T).Name).AddComponent<T>());
+        private T AddPhase<T>() where T : Component => Add(Go(typeof(T).Name, Main).AddComponent<T>());
 
         private void FillAll()
         {
             foreach (var obj in _built.ToList())
             {
                 var components = obj is Component c ? c.GetComponentsInChildren<Component>(true) : new Component[0];
-                foreach (var target in components.Cast<Object>().Append(obj).Distinct()) Fill(target);
+                foreach (var target in components.Cast<Object>().Append(obj).Distinct()) Wire(target, Setup);
             }
             _built.Clear();
         }
-
-        /// <summary>What the scene gives every field left empty above: the scene registry, a panel,
-        /// text, button, light, sound or transform of its own (the environments' parts), an event
-        /// asset nothing else shares, an empty list.</summary>
-        private void Fill(Object target)
-        {
-            for (var type = target.GetType(); type != null && type.Assembly != typeof(Object).Assembly; type = type.BaseType)
-            {
-                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (!field.IsPublic && !field.IsDefined(typeof(SerializeField)) || field.IsNotSerialized) continue;
-                    var value = field.GetValue(target);
-                    if (value is Object o ? o : value != null) continue;
-                    var fieldType = field.FieldType;
-                    object filled = null;
-                    if (fieldType.IsArray) filled = Array.CreateInstance(fieldType.GetElementType(), 0);
-                    else if (fieldType == typeof(ARSceneSetup)) filled = Setup;
-                    else if (typeof(ScriptableObject).IsAssignableFrom(fieldType) && fieldType.Namespace.EndsWith("GameEvents")) filled = ScriptableObject.CreateInstance(fieldType);
-                    else if (target is Component owner && (fieldType == typeof(GameObject) || IsPart(fieldType)))
-                    {
-                        var part = Child(owner.gameObject, field.Name);
-                        part.AddComponent<RectTransform>();
-                        filled = fieldType == typeof(GameObject) ? part : fieldType == typeof(Transform) ? part.transform : part.AddComponent(Concrete(fieldType));
-                    }
-                    if (filled != null) field.SetValue(target, filled);
-                }
-            }
-        }
-
-        private static bool IsPart(Type type) => typeof(Component).IsAssignableFrom(type)
-            && (type.Namespace?.StartsWith("UnityEngine") == true || type.Namespace == "TMPro" || type.Namespace?.StartsWith("RenderHeads") == true);
-
-        private static Type Concrete(Type type) => type.IsAbstract ? type.Assembly.GetTypes().First(t => type.IsAssignableFrom(t) && !t.IsAbstract) : type;
     }
 }

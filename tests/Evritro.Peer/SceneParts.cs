@@ -1,5 +1,6 @@
 // The parts of the main scene that the tests' scenes and the device's scene build alike: the ARCore
-// root prefab, the content manager prefab, the portal pair with the dimensions, and the screens with every state and its panels.
+// root prefab, the content manager prefab, the portal pair with the dimensions, and the screens with every state and its panels;
+// and what both build with: the unset serialized fields filled as the editor holds them, a child object, the device's walk.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,7 +27,7 @@ namespace Evritro.Peer
         public static ARCoreHandler ArCorePrefab(float pitch, float height = 0f)
         {
             var prefab = EngineHost.CreatePrefab("ARCore");
-            var camera = Child(prefab, "First Person Camera").AddComponent<Camera>();
+            var camera = Go("First Person Camera", prefab).AddComponent<Camera>();
             camera.transform.localPosition = new Vector3(0f, height, 0f);
             camera.transform.localRotation = Quaternion.Euler(pitch, 0f, 0f);
             camera.gameObject.AddComponent<ARCoreBackgroundRenderer>().BackgroundMaterial = new Material(Shader.Find("ARCore/ARBackground"));
@@ -34,7 +35,7 @@ namespace Evritro.Peer
             session.SessionConfig = ScriptableObject.CreateInstance<ARCoreSessionConfig>();
             var handler = prefab.AddComponent<ARCoreHandler>();
             EngineHost.Set(handler, "_firstPersonCamera", camera);
-            EngineHost.Set(handler, "_planeVisualisation", Child(prefab, "Planes"));
+            EngineHost.Set(handler, "_planeVisualisation", Go("Planes", prefab));
             return EngineHost.Set(handler, "_arCoreSession", session);
         }
 
@@ -43,11 +44,7 @@ namespace Evritro.Peer
         {
             var prefab = EngineHost.CreatePrefab("AssetBundleManager");
             var downloader = EngineHost.Set(prefab.AddComponent<AssetBundleDownloader>(), "_baseUrlProduction", baseUrl);
-            var manager = prefab.AddComponent<AssetBundleManager>();
-            EngineHost.Set(manager, "_bundleHandler", downloader);
-            EngineHost.Set(manager, "_onDownloading", ScriptableObject.CreateInstance<GameEventBool>());
-            EngineHost.Set(manager, "_assetBundleAudio", new AssetBundleAudio());
-            return EngineHost.Set(manager, "_lyricsBundle", new AssetBundleLyrics());
+            return Wire(prefab.AddComponent<AssetBundleManager>(), null, ("_bundleHandler", downloader));
         }
 
         /// <summary>The portal pair, the outer half with its portal and frame and raising the dimension
@@ -55,15 +52,15 @@ namespace Evritro.Peer
         public static DimensionSetup Portals(GameEventBool dimensionSwitch, out OuterCavePortal outer, out InnerCavePortal inner)
         {
             var outerObject = new GameObject("OuterCavePortal");
-            var portal = Child(outerObject, "Portal").AddComponent<Portal>();
+            var portal = Go("Portal", outerObject).AddComponent<Portal>();
             outer = EngineHost.Set(outerObject.AddComponent<OuterCavePortal>(), "_portal", portal);
-            EngineHost.Set(outer, "_frame", Child(outerObject, "Frame"));
+            EngineHost.Set(outer, "_frame", Go("Frame", outerObject));
             EngineHost.Set(outer, "_onDimensionSwitch", dimensionSwitch);
             inner = new GameObject("InnerCavePortal").AddComponent<InnerCavePortal>();
             var dimensions = new GameObject("Dimensions").AddComponent<DimensionSetup>();
             Dimension Dim(string name, int layer)
             {
-                var dimension = Child(dimensions.gameObject, name).AddComponent<Dimension>();
+                var dimension = Go(name, dimensions).AddComponent<Dimension>();
                 dimension.layer = layer;
                 return dimension;
             }
@@ -86,56 +83,90 @@ namespace Evritro.Peer
             return machine;
         }
 
-        /// <summary>Fills the unset serialized fields: an event asset of its own for each event field, the
-        /// shared scene registry, and a child object for each component (under the root canvas, if there is
-        /// one), itself filled the same way when it is the game's own.</summary>
-        public static T Wire<T>(T target, ARSceneSetup setup) where T : Component
+        /// <summary>Sets the named serialized fields, then fills every other unset one as the editor holds
+        /// it: the scene registry, a scriptable object of its own (an event asset nothing else shares), an
+        /// empty array, list or other serializable value, an empty string, a linear curve, a material; and
+        /// for a component a child object (a prefab where the field names one) for each object, transform
+        /// or part of the engine or libraries. On the screens (objects with a RectTransform) the children
+        /// are screen objects, under the root canvas once there is one, an array of parts has ten (the
+        /// keypad's keys), and a part of the game's own is made and filled too (panels hidden until a
+        /// screen shows them). Renderers get the editor's material.</summary>
+        public static T Wire<T>(T target, ARSceneSetup setup, params (string field, object value)[] fields) where T : Object
         {
-            var parent = target.transform;
-            var fields = new List<FieldInfo>();
+            foreach (var (field, value) in fields) EngineHost.Set(target, field, value);
+            var parent = (target as Component)?.transform;
+            var screen = parent is RectTransform;
             for (var t = target.GetType(); t.Assembly == Game; t = t.BaseType)
-                fields.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
-            foreach (var f in fields.Where(f => f.IsPublic || f.IsDefined(typeof(SerializeField))))
-            {
-                if (f.GetValue(target) is object set && !(set is Object o && !o)) continue;
-                object value = Make(f.FieldType, f.Name, parent, setup);
-                if (value == null) continue;
-                f.SetValue(target, value);
-                if (f.Name == "_rootCanvas") parent = ((Component)value).transform;
-            }
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField)) || f.IsNotSerialized || f.IsInitOnly
+                        || f.GetValue(target) != null || fields.Any(x => x.field == f.Name)) continue;
+                    var value = Make(f.FieldType, f.Name, parent, screen, setup);
+                    f.SetValue(target, value);
+                    if (f.Name == "_rootCanvas") parent = ((Component)value).transform;
+                }
+            if (target is Component c) Dress(c.gameObject);
             return target;
         }
 
-        private static object Make(Type type, string name, Transform parent, ARSceneSetup setup)
+        private static object Make(Type type, string name, Transform parent, bool screen, ARSceneSetup setup)
         {
             if (type == typeof(ARSceneSetup)) return setup;
             if (typeof(ScriptableObject).IsAssignableFrom(type)) return ScriptableObject.CreateInstance(type);
-            if (type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()))
+            if (type == typeof(string)) return "";
+            if (type == typeof(AnimationCurve)) return AnimationCurve.Linear(0, 0, 1, 1);
+            if (type == typeof(Material)) return new Material(Shader.Find("Standard")) { name = name };
+            if (type.IsArray)
             {
-                var keys = Array.CreateInstance(type.GetElementType(), 10);
-                for (int i = 0; i < keys.Length; i++) keys.SetValue(Make(type.GetElementType(), name + i, parent, setup), i);
-                return keys;
+                var element = type.GetElementType();
+                var array = Array.CreateInstance(element, screen && typeof(Component).IsAssignableFrom(element) ? 10 : 0);
+                for (int i = 0; i < array.Length; i++) array.SetValue(Make(element, name + i, parent, screen, setup), i);
+                return array;
             }
-            if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
+            if (!typeof(Object).IsAssignableFrom(type))
+                return type.IsClass && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
+            if (parent == null || type.Assembly != typeof(Object).Assembly && !(screen && type.Assembly == Game)) return null;
+            if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
+                return type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
 
-            var go = name.EndsWith("Prefab") ? EngineHost.CreatePrefab(name) : new GameObject(name);
-            go.AddComponent<RectTransform>();
-            if (!name.EndsWith("Prefab")) go.transform.SetParent(parent, false);
+            var go = name.EndsWith("Prefab") ? EngineHost.CreatePrefab(name) : Go(name, parent);
+            if (screen) go.AddComponent<RectTransform>();
             if (name == "_sharingPrefab") Wire(go.AddComponent<Sharing.Sharing>(), setup);
             if (name == "_multiplayerSlotPrefab") Wire(go.AddComponent<MultiplayerGameSlot>(), setup);
             if (type == typeof(GameObject)) return go;
             // Panels are hidden until a screen shows them.
             if (type == typeof(HidableElement)) go.SetActive(false);
             if (type.IsAbstract) type = type.Assembly.GetTypes().First(t => !t.IsAbstract && type.IsAssignableFrom(t));
-            var c = go.GetComponent(type) ?? go.AddComponent(type);
-            return type.Assembly == Game ? Wire(c, setup) : c;
+            return Wire(go.GetComponent(type) ?? go.AddComponent(type), setup);
         }
 
-        public static GameObject Child(GameObject parent, string name)
+        /// <summary>Gives each renderer of the object that has none the material the editor would.</summary>
+        private static void Dress(GameObject go)
         {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
+            foreach (var r in go.GetComponents<Renderer>().Where(r => r.sharedMaterial == null))
+                r.sharedMaterial = new Material(Shader.Find("Standard")) { name = go.name };
+        }
+
+        /// <summary>Moves the camera (the device) to the position in steps of 2 cm, a frame each
+        /// (by default one frame of the engine).</summary>
+        public static void Walk(Camera camera, Vector3 to, Action frame = null)
+        {
+            var eye = camera.transform;
+            while (eye.position != to)
+            {
+                eye.position = Vector3.MoveTowards(eye.position, to, 0.02f);
+                if (frame != null) frame();
+                else EngineHost.RunFrames(1);
+            }
+        }
+
+        /// <summary>A new object, under the parent (an object or a component) at that local position.</summary>
+        public static GameObject Go(string name, object parent = null, Vector3 position = default)
+        {
+            var go = new GameObject(name);
+            if (parent != null) go.transform.SetParent(parent is GameObject g ? g.transform : ((Component)parent).transform, false);
+            go.transform.localPosition = position;
+            return go;
         }
     }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Evritro.Analytics;
 using Evritro.AR;
 using Evritro.Audio;
@@ -13,20 +12,22 @@ using Evritro.GameElements.CaveFigures;
 using Evritro.GameElements.Glyphs;
 using Evritro.GameElements.Solrivex;
 using Evritro.GameEvents;
+using Evritro.GamePhase;
 using Evritro.Onboarding;
 using Evritro.Peer;
+using Evritro.UI;
 using Evritro.VisualEffects;
 using Temple.GameEvents;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
+using static Evritro.Peer.SceneParts;
 using static Evritro.Tests.Scene;
 
 namespace Evritro.Tests
 {
     /// <summary>Builds objects as a scene holds them: each component gets the fields given, and every
-    /// other serialized field what the editor would hold (an event asset of its own, an empty curve,
-    /// list or array, or a child object carrying the engine component it names).</summary>
+    /// other serialized field what the editor would hold (SceneParts.Wire).</summary>
     internal static class Scene
     {
         private static readonly EventAssets Events = new EventAssets();
@@ -60,88 +61,31 @@ namespace Evritro.Tests
             return () => count;
         }
 
-        public static GameObject Go(string name, object parent = null, Vector3 position = default)
-        {
-            var go = new GameObject(name);
-            if (parent != null) go.transform.SetParent(parent is GameObject g ? g.transform : ((Component)parent).transform, false);
-            go.transform.localPosition = position;
-            return go;
-        }
+        public static T Add<T>(object owner, params (string field, object value)[] fields) where T : Component
+            => Wire((owner as GameObject ?? ((Component)owner).gameObject).AddComponent<T>(), null, fields);
 
-        public static T Add<T>(object owner, params (string field, object value)[] fields) where T : Component => (T)Add(typeof(T), owner, fields);
-
-        public static Component Add(Type type, object owner, params (string field, object value)[] fields)
-        {
-            var go = owner as GameObject ?? ((Component)owner).gameObject;
-            var c = go.AddComponent(type);
-            Set(c, go, fields);
-            Dress(go);
-            return c;
-        }
-
-        /// <summary>Gives each renderer of the object that has none the material the editor would.</summary>
-        private static void Dress(GameObject go)
-        {
-            foreach (var r in go.GetComponents<Renderer>().Where(r => r.sharedMaterial == null))
-                r.sharedMaterial = new Material(Shader.Find("Standard")) { name = go.name };
-        }
-
-        public static T So<T>(params (string field, object value)[] fields) where T : ScriptableObject
-        {
-            var so = ScriptableObject.CreateInstance<T>();
-            Set(so, null, fields);
-            return so;
-        }
+        public static T So<T>(params (string field, object value)[] fields) where T : ScriptableObject => Wire(ScriptableObject.CreateInstance<T>(), null, fields);
 
         public static ParticleSystem Particles(string name, params Type[] components) => Prefab(name, components.Prepend(typeof(ParticleSystem)).ToArray()).GetComponent<ParticleSystem>();
 
         public static GameObject Prefab(string name, params Type[] components)
         {
             var prefab = EngineHost.CreatePrefab(name);
-            foreach (var c in components) prefab.AddComponent(c);
-            Dress(prefab);
+            foreach (var c in components) Wire(prefab.AddComponent(c), null);
             return prefab;
-        }
-
-        private static void Set(object target, GameObject owner, (string field, object value)[] fields)
-        {
-            foreach (var (field, value) in fields) EngineHost.Set(target, field, value);
-            for (var t = target.GetType(); t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(Component); t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly
-                        && f.GetValue(target) == null && fields.All(x => x.field != f.Name))
-                        f.SetValue(target, Default(f.FieldType, f.Name.TrimStart('_'), owner));
-        }
-
-        private static object Default(Type type, string name, GameObject owner)
-        {
-            if (type.Name.StartsWith("GameEvent")) return ScriptableObject.CreateInstance(type);
-            if (type == typeof(AnimationCurve)) return AnimationCurve.Linear(0, 0, 1, 1);
-            if (type == typeof(string)) return "";
-            if (type == typeof(Material)) return new Material(Shader.Find("Standard")) { name = name };
-            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
-            if (!typeof(Object).IsAssignableFrom(type))
-                return type.IsClass && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
-            if (owner == null || !(type.Namespace ?? "").StartsWith("UnityEngine")) return null;
-            if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
-                return type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
-            var child = Go(name, owner);
-            if (type == typeof(GameObject)) return child;
-            if (type == typeof(Transform)) return child.transform;
-            var c = child.AddComponent(type);
-            Dress(child);
-            return c;
         }
     }
 
-    /// <summary>The main scene's AR pieces joined through ARSceneSetup.Initialize and started as
-    /// MainSceneStart does; the cave scene, loaded additively, with its glyphs and figure holders.</summary>
+    /// <summary>The main scene's AR pieces and screens, started by its MainSceneStart with the intro and
+    /// the given phases; the cave scene, loaded additively, with its glyphs and figure holders.</summary>
     internal sealed class CaveScene
     {
         public readonly ARSceneSetup Setup;
         public readonly GlyphSetup[] Glyphs;
         public readonly GlyphAnimationSettings GlyphSettings;
         public ARManager Ar;
+        public MainSceneStart Main;
+        public UIStateMachine Ui;
         public OuterCavePortal Outer;
         public MusicManager Music;
         public CavePlatform Platform;
@@ -155,8 +99,8 @@ namespace Evritro.Tests
         public static GameEventTransform FigureSpawned => Ev<GameEventTransform>("FigureSpawned");
 
         /// <summary>The last glyph is a scribble's if scribble is set; content comes from the Resources
-        /// defaults unless a server is given.</summary>
-        public CaveScene(int glyphs = 1, bool music = false, string contentUrl = null, bool scribble = false)
+        /// defaults unless a server is given; phases adds phases under the main scene's start.</summary>
+        public CaveScene(int glyphs = 1, bool music = false, string contentUrl = null, bool scribble = false, Action<GameObject> phases = null)
         {
             Reset();
             Glyphs = Enumerable.Range(0, glyphs).Select(i => So<GlyphSetup>(
@@ -172,13 +116,16 @@ namespace Evritro.Tests
                 ("_laserEndParticleSystemPrefab", ps), ("_restoreWaitTime", 20f));
             Setup = So<ARSceneSetup>(("_onDimensionSwitch", DimensionSwitch), ("_playerPrefab", PlayerPrefab()));
 
-            DimensionSetup dimensions = null;
-            InnerCavePortal inner = null;
             EngineHost.Build(() =>
             {
                 Ar = Add<ARManager>(Go("AR"), ("_arCoreRootPrefab", SceneParts.ArCorePrefab(0f, 1.5f)));
 
-                dimensions = SceneParts.Portals(DimensionSwitch, out Outer, out inner);
+                var dimensions = SceneParts.Portals(DimensionSwitch, out Outer, out var inner);
+                Main = Add<MainSceneStart>(Go("MainSceneStart"), ("_arSceneSetup", Setup), ("_arManager", Ar), ("_dimensionSetup", dimensions),
+                    ("_outerCavePortal", Outer), ("_innerCavePortal", inner));
+                Add<IntroPhase>(Go("IntroPhase", Main));
+                phases?.Invoke(Main.gameObject);
+                Ui = SceneParts.Screens(Setup);
                 Platform = Add<CavePlatform>(Go("CavePlatform"), ("_arSceneSetup", Setup));
                 Add<FireBaseManager>(Go("Firebase"));
                 Add<TorchlightDimmers>(Go("Dimmers"));
@@ -187,8 +134,6 @@ namespace Evritro.Tests
                 EngineHost.Set(content.GetComponent<AssetBundleDownloader>(), "_isEnabled", contentUrl != null);
                 if (music) Music = BuildMusic();
             });
-            Setup.Initialize(Ar, dimensions, Outer, inner);
-            Ar.StartArSession();
             if (contentUrl == null) LoadContent();
         }
 

@@ -1,7 +1,5 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using Evritro.AR;
 using Evritro.AR.ARCore;
 using Evritro.Analytics;
@@ -21,9 +19,9 @@ using Evritro.VisualEffects;
 using Temple.GameEvents;
 using Temple.SceneLoader;
 using Temple.UI;
-using TMPro;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using static Evritro.Peer.SceneParts;
 
 namespace Evritro.Tests
 {
@@ -64,21 +62,21 @@ namespace Evritro.Tests
             if (phases.Length == 0) phases = AllPhases;
             _arCorePrefab = SceneParts.ArCorePrefab(45f).gameObject;
             _playerPrefab = EngineHost.CreatePrefab("Player");
-            var torch = Child(_playerPrefab.transform, "Torch", typeof(BoxCollider));
+            var torch = Go("Torch", _playerPrefab);
             torch.tag = "TorchBeam";
-            Wire(_playerPrefab.AddComponent<ARPlayer>(), ("_onSwitchedDimension", Ev<GameEventBool>("DimensionSwitch")),
-                ("_torchlight", Wire(torch.AddComponent<PlayerTorch>(), ("_gazeCollider", torch.GetComponent<BoxCollider>()))));
+            Wire(_playerPrefab.AddComponent<ARPlayer>(), Setup, ("_onSwitchedDimension", Ev<GameEventBool>("DimensionSwitch")),
+                ("_torchlight", Wire(torch.AddComponent<PlayerTorch>(), Setup, ("_gazeCollider", torch.AddComponent<BoxCollider>()))));
             _previewPrefab = EngineHost.CreatePrefab("PortalPreview");
-            Wire(_previewPrefab.AddComponent<PortalPlacementPreview>());
-            Wire(Setup, ("_playerPrefab", _playerPrefab), ("_anchorCubePrefab", EngineHost.CreatePrefab("AnchorCube")),
+            Wire(_previewPrefab.AddComponent<PortalPlacementPreview>(), Setup);
+            Wire(Setup, null, ("_playerPrefab", _playerPrefab), ("_anchorCubePrefab", EngineHost.CreatePrefab("AnchorCube")),
                 ("_onDimensionSwitch", Ev<GameEventBool>("DimensionSwitch")));
             var sfx = EngineHost.CreatePrefab("ChargeSfx");
             sfx.AddComponent<AudioSource>();
-            _glyphSettings = Wire(ScriptableObject.CreateInstance<GlyphAnimationSettings>(), ("_chargeSfxPrefab", sfx),
+            _glyphSettings = Wire(ScriptableObject.CreateInstance<GlyphAnimationSettings>(), null, ("_chargeSfxPrefab", sfx),
                 ("_chargeParticleSystemPrefab", EngineHost.CreatePrefab("ChargeParticles").AddComponent<ParticleSystem>()));
             for (int i = 0; i < Glyphs.Length; i++)
             {
-                Glyphs[i] = Wire(ScriptableObject.CreateInstance<GlyphSetup>(), ("_raiseUnlocked", Ev<GameEventGlyphSetup>("GlyphUnlocked")));
+                Glyphs[i] = Wire(ScriptableObject.CreateInstance<GlyphSetup>(), null, ("_raiseUnlocked", Ev<GameEventGlyphSetup>("GlyphUnlocked")));
                 Glyphs[i].name = "Glyph" + i;
             }
 
@@ -112,38 +110,27 @@ namespace Evritro.Tests
         /// <summary>The project's event asset of that name.</summary>
         public T Ev<T>(string name) where T : ScriptableObject => _events.Get<T>(name);
 
-        /// <summary>Moves the AR camera (the device) to the position in steps of 2 cm per frame.</summary>
-        public void Walk(Vector3 to)
-        {
-            var eye = Camera.transform;
-            while (eye.position != to)
-            {
-                eye.position = Vector3.MoveTowards(eye.position, to, 0.02f);
-                EngineHost.RunFrames(1);
-            }
-        }
-
         private void BuildMain(Type[] phases)
         {
-            Ar = Wire(new GameObject("ARManager").AddComponent<ARManager>(), ("_arCoreRootPrefab", _arCorePrefab.GetComponent<ARCoreHandler>()),
+            Ar = Wire(new GameObject("ARManager").AddComponent<ARManager>(), Setup, ("_arCoreRootPrefab", _arCorePrefab.GetComponent<ARCoreHandler>()),
                 ("_raiseCloudAnchorResolved", Ev<GameEventBool>("AnchorResolved")), ("_raiseArErrorOccurred", Ev<GameEventString>("ArError")),
                 ("_resolveCloudAnchorError", "RESOLVE FAILED"), ("_createCloudAnchorError", "HOSTING FAILED"));
 
             var dimensions = SceneParts.Portals(Ev<GameEventBool>("DimensionSwitch"), out var outerPortal, out var innerPortal);
             Portal = outerPortal.Portal;
-            SceneStart = Wire(new GameObject("MainSceneStart").AddComponent<MainSceneStart>(), ("_arSceneSetup", Setup), ("_arManager", Ar),
+            SceneStart = Wire(new GameObject("MainSceneStart").AddComponent<MainSceneStart>(), Setup, ("_arManager", Ar),
                 ("_dimensionSetup", dimensions), ("_outerCavePortal", outerPortal), ("_innerCavePortal", innerPortal));
             foreach (var type in phases)
-                Wire(Child(SceneStart.transform, type.Name, type).GetComponent(type), PhaseFields(type));
+                Wire(Go(type.Name, SceneStart).AddComponent(type), Setup, PhaseFields(type));
 
             new GameObject("Analytics").AddComponent<FireBaseManager>();
             new GameObject("Network").AddComponent<EvritroNetworkManager>();
-            Wire(new GameObject("SceneReloader").AddComponent<SceneReloader>(), ("_arSceneSetup", Setup), ("_sceneLoader", _loader));
+            Wire(new GameObject("SceneReloader").AddComponent<SceneReloader>(), Setup, ("_sceneLoader", _loader));
 
             Ui = SceneParts.Screens(Setup);
             foreach (var state in Ui.GetComponentsInChildren<UIState>(true))
                 foreach (var (field, value) in StateFields(state.GetType())) EngineHost.Set(state, field, value);
-            PlacementTap = Wire(Child(Ui.PlayspaceState.transform, "TapArea", typeof(RaiseOnClick)).GetComponent<RaiseOnClick>(),
+            PlacementTap = Wire(Go("TapArea", Ui.PlayspaceState).AddComponent<RaiseOnClick>(), Setup,
                 ("_raiseOnClick", Ev<GameEvent>("PlacementClicked")));
         }
 
@@ -184,53 +171,47 @@ namespace Evritro.Tests
         private void BuildCave()
         {
             var cave = new GameObject("Cave");
-            Transform At(string name, Vector3 position)
-            {
-                var t = Child(cave.transform, name).transform;
-                t.localPosition = position;
-                return t;
-            }
-            Wire(cave.AddComponent<CaveEnvironment>(), ("_arSceneSetup", Setup), ("_caveSettings", ScriptableObject.CreateInstance<CaveSettings>()),
-                ("_portalEnterFrontPosition", At("PortalFront", new Vector3(0, 0, 1))), ("_portalEnterBackPosition", At("PortalBack", new Vector3(0, 0, -1))),
+            Wire(cave.AddComponent<CaveEnvironment>(), Setup,
+                ("_portalEnterFrontPosition", Go("PortalFront", cave, new Vector3(0, 0, 1)).transform), ("_portalEnterBackPosition", Go("PortalBack", cave, new Vector3(0, 0, -1)).transform),
                 ("_onGlyphUnlocked", Ev<GameEventGlyphSetup>("GlyphUnlocked")), ("_onTransitionToUniverse1", Ev<GameEvent>("ToUniverse1")),
                 ("_cavePlatform", Primitive(cave.transform, "PlatformMesh")),
-                ("_cameraGlitchTransition", Child(cave.transform, "Glitch", typeof(CameraGlitchTransition)).GetComponent<CameraGlitchTransition>()));
+                ("_cameraGlitchTransition", Go("Glitch", cave).AddComponent<CameraGlitchTransition>()));
             GlyphObjects.Clear();
             foreach (var glyph in Glyphs)
             {
                 var go = Primitive(cave.transform, glyph.name);
                 go.AddComponent<BoxCollider>();
                 go.AddComponent<GlyphTorchlightDetector>();
-                GlyphObjects.Add(Wire(go.AddComponent<GlyphStateSwitcher>(), ("_glyphSetup", glyph),
+                GlyphObjects.Add(Wire(go.AddComponent<GlyphStateSwitcher>(), Setup, ("_glyphSetup", glyph),
                     ("_renderers", new[] { go.GetComponent<MeshRenderer>() }), ("_animationSettings", _glyphSettings)));
             }
-            Wire(new GameObject("CavePlatform").AddComponent<CavePlatform>(), ("_arSceneSetup", Setup));
+            Wire(new GameObject("CavePlatform").AddComponent<CavePlatform>(), Setup);
         }
 
         private void BuildUniverse1()
         {
             var universe = new GameObject("Universe1");
-            var wormhole = Child(universe.transform, "Wormhole");
+            var wormhole = Go("Wormhole", universe);
             wormhole.SetActive(false);
-            var clouds = Child(universe.transform, "Clouds", typeof(Animation)).GetComponent<Animation>();
+            var clouds = Go("Clouds", universe).AddComponent<Animation>();
             clouds.AddClip(new AnimationClip(), "Clouds");
-            Wire(universe.AddComponent<Universe1Environment>(), ("_arSceneSetup", Setup), ("_wormholeScenario", wormhole.AddComponent<WormholeScenario>()),
-                ("_animationSlider", Wire(Child(universe.transform, "Slider", typeof(AnimationSlider)).GetComponent<AnimationSlider>())),
+            Wire(universe.AddComponent<Universe1Environment>(), Setup, ("_wormholeScenario", wormhole.AddComponent<WormholeScenario>()),
+                ("_animationSlider", Wire(Go("Slider", universe).AddComponent<AnimationSlider>(), Setup)),
                 ("_cloudsAnim", clouds), ("_onTransitionToUniverse2", Ev<GameEvent>("ToUniverse2")));
         }
 
         private void BuildUniverse2()
         {
             var universe = new GameObject("Universe2");
-            Wire(universe.AddComponent<Universe2Environment>(), ("_arSceneSetup", Setup),
+            Wire(universe.AddComponent<Universe2Environment>(), Setup,
                 ("_blackholeMeshRenderer", Primitive(universe.transform, "Blackhole").GetComponent<MeshRenderer>()), ("_onBackToRealWorld", Ev<GameEvent>("BackToRealWorld")));
         }
 
         private void BuildCredits()
         {
             var credits = new GameObject("Credits");
-            Wire(credits.AddComponent<CreditsEnvironment>(), ("_arSceneSetup", Setup), ("_tiltBrush", Primitive(credits.transform, "TiltBrush").transform),
-                ("_arCameraFeed", Child(credits.transform, "Feed", typeof(GenerateARCameraFeed)).GetComponent<GenerateARCameraFeed>()));
+            Wire(credits.AddComponent<CreditsEnvironment>(), Setup, ("_tiltBrush", Primitive(credits.transform, "TiltBrush").transform),
+                ("_arCameraFeed", Go("Feed", credits).AddComponent<GenerateARCameraFeed>()));
         }
 
         private static GameObject Primitive(Transform parent, string name)
@@ -239,40 +220,6 @@ namespace Evritro.Tests
             go.name = name;
             go.transform.SetParent(parent, false);
             return go;
-        }
-
-        private static GameObject Child(Transform parent, string name, params Type[] components)
-        {
-            var go = new GameObject(name);
-            if (parent) go.transform.SetParent(parent, false);
-            foreach (var type in components) go.AddComponent(type);
-            return go;
-        }
-
-        /// <summary>Sets the named serialized fields, then fills the rest as the scene does: an empty array
-        /// or list, an event asset of its own for each event field, and for a component a child object
-        /// for each part of the engine or libraries (GameObject, Transform, CanvasGroup, Button, text,
-        /// AudioSource, Light, ...) and each HidableElement.</summary>
-        public static T Wire<T>(T target, params (string field, object value)[] fields) where T : Object
-        {
-            foreach (var (field, value) in fields) EngineHost.Set(target, field, value);
-            for (var type = target.GetType(); type.Assembly != typeof(Object).Assembly; type = type.BaseType)
-                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    var t = f.FieldType;
-                    if (f.GetValue(target) != null || !f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
-                    if (t.IsArray) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
-                    else if (typeof(IList).IsAssignableFrom(t)) f.SetValue(target, Activator.CreateInstance(t));
-                    else if (t.Name.StartsWith("GameEvent")) f.SetValue(target, ScriptableObject.CreateInstance(t));
-                    else if (target is Component c && (t == typeof(GameObject) || t == typeof(HidableElement)
-                             || typeof(Component).IsAssignableFrom(t) && t.Assembly == typeof(Object).Assembly && (!t.IsAbstract || t == typeof(TMP_Text))))
-                    {
-                        if (t == typeof(TMP_Text)) t = typeof(TextMeshProUGUI);
-                        var part = Child(c.transform, f.Name, t == typeof(CanvasGroup) ? new[] { typeof(RectTransform), t } : t == typeof(GameObject) || t == typeof(Transform) ? new Type[0] : new[] { t });
-                        f.SetValue(target, t == typeof(GameObject) ? part : (object)part.GetComponent(t));
-                    }
-                }
-            return target;
         }
     }
 }

@@ -1,9 +1,7 @@
 using System.Linq;
-using System.Reflection;
 using Evritro.Environment;
 using Evritro.GameElements.CaveFigures;
 using Evritro.GamePhase;
-using Evritro.UI;
 using Evritro.VisualEffects;
 using GoogleARCore;
 using Temple.GameEvents;
@@ -13,6 +11,7 @@ using UnityEngine.SceneManagement;
 using VelviBex.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static Evritro.Peer.SceneParts;
 using static Evritro.Tests.Scene;
 
 namespace Evritro.Tests
@@ -22,35 +21,33 @@ namespace Evritro.Tests
     public class UniverseTests
     {
         private const float Step = 0.05f;
-        private readonly CaveScene _s = new CaveScene();
+        private readonly CaveScene _s;
         private readonly GamePhaseManager _phases;
         private Universe1Environment _u1;
         private Universe2Environment _u2;
         private CreditsEnvironment _credits;
         private WormholeScenario _wormhole;
-        private MenuScreen _creditsMenu;
+        private readonly MenuScreen _creditsMenu;
 
         public UniverseTests()
         {
+            _s = new CaveScene(phases: main =>
+            {
+                var panel = Go("EndPanel");
+                panel.AddComponent<CanvasGroup>();
+                Add<Universe1Phase>(Go("Universe1Phase", main), ("_onTransitionToUniverse2", Ev("ToUniverse2")), ("_transitionToUniverse1", Ev("ToUniverse1")));
+                Add<BackToRealWorldPhase>(Go("BackToRealWorldPhase", main), ("_onStart", Ev("BackToRealWorld")), ("_uiPanel", panel));
+            });
+            _phases = EngineHost.Get<GamePhaseManager>(_s.Main, "_gamePhaseManager");
+            _creditsMenu = EngineHost.Get<MenuScreen>(_s.Ui.PlayState, "_creditsMenu");
+            // The credits menu is hidden until the credits show it.
+            _creditsMenu.gameObject.SetActive(false);
             _s.LoadCave();
             EngineHost.RegisterScene("Universe1", Universe1);
             EngineHost.RegisterScene("Universe2", Universe2);
             EngineHost.RegisterScene("Credits", Credits);
             foreach (var scene in new[] { "Universe1", "Universe2", "Credits" }) SceneManager.LoadScene(scene, LoadSceneMode.Additive);
-            IGamePhase[] phases = null;
-            EngineHost.Build(() =>
-            {
-                Screens();
-                var panel = Go("EndPanel");
-                panel.AddComponent<CanvasGroup>();
-                phases = new IGamePhase[]
-                {
-                    Add<Universe1Phase>(Go("Universe1Phase"), ("_onTransitionToUniverse2", Ev("ToUniverse2")), ("_transitionToUniverse1", Ev("ToUniverse1"))),
-                    Add<BackToRealWorldPhase>(Go("BackToRealWorldPhase"), ("_onStart", Ev("BackToRealWorld")), ("_uiPanel", panel))
-                };
-            });
             EngineHost.RunFrames(3);
-            _phases = new GamePhaseManager(phases, _s.Setup);
             _s.PlacePortal();
         }
 
@@ -178,7 +175,7 @@ namespace Evritro.Tests
             Assert.False(_creditsMenu.gameObject.activeSelf);
             EngineHost.RunSeconds(10.3f, Step);
             Assert.True(_creditsMenu.gameObject.activeSelf);
-            Assert.True(_creditsMenu.GetComponentInChildren<CanvasGroup>().interactable);
+            Assert.True(_creditsMenu.GetComponentInChildren<CanvasGroup>(true).interactable);
             NoExceptions();
         }
 
@@ -232,22 +229,6 @@ namespace Evritro.Tests
                 ("_arCameraFeed", Go("Feed", root).AddComponent<GenerateARCameraFeed>()),
                 ("_caveFigures", new[] { Add<CaveFigureAnimations>(dancer, ("_anim", dancer.AddComponent<Animator>())) }),
                 ("_figureRenderers", new Renderer[] { Add<SkinnedMeshRenderer>(dancer) }));
-        }
-
-        /// <summary>The screens as the main scene holds them: one object per state, the credits menu
-        /// on the play state.</summary>
-        private void Screens()
-        {
-            var ui = Go("UI");
-            var fields = typeof(UIStateMachine).GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
-                .Where(f => typeof(UIState).IsAssignableFrom(f.FieldType)).ToArray();
-            var panel = Add<HidableElement>(Go("Panel", ui));
-            _creditsMenu = Add<MenuScreen>(Go("CreditsMenu", ui));
-            _creditsMenu.gameObject.SetActive(false);
-            var extras = new (string field, object value)[] { ("_creditsMenu", _creditsMenu), ("_serverAccessPanel", panel), ("_lookAtCubePanel", panel), ("_holdStillPanel", panel), ("_maxGames", 0) };
-            var states = fields.Select(f => (f.Name, (object)Add(f.FieldType, Go(f.FieldType.Name, ui),
-                extras.Where(e => f.FieldType.GetField(e.field, BindingFlags.Instance | BindingFlags.NonPublic) != null).ToArray())));
-            Add<UIStateMachine>(ui, states.Append(("_sharingPrefab", Prefab("Sharing", typeof(Sharing.Sharing)))).ToArray());
         }
     }
 }
