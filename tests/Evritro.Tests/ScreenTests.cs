@@ -85,7 +85,6 @@ namespace Evritro.Tests
             var video = Field<MediaPlayer>(intro, "_videoPlayer");
             var permission = Field<Button>(intro, "_permissionButton");
 
-            m.StartOnboarding();
             EngineHost.RunFrames(5);
             Assert.True(video.Control.IsPlaying());
             Assert.False(permission.gameObject.activeSelf || Field<GameObject>(intro, "_skipButton").activeSelf);
@@ -314,7 +313,6 @@ namespace Evritro.Tests
             var s = Build();
             var m = s.Machine;
             var video = Field<MediaPlayer>(m.IntroSequenceState, "_videoPlayer");
-            m.StartOnboarding();
             EngineHost.RunFrames(5);
             Assert.True(video.Control.IsPlaying());
             Press(() => Field<Button>(m.IntroSequenceState, "_skipButton").OnPointerClick(null));
