@@ -321,11 +321,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void SendToAll(string message, object arg)
-        {
-            foreach (var b in Behaviours()) if (b.isActiveAndEnabled) Call(b, message, new[] { arg });
-        }
-
         private static void ProcessSceneLoads()
         {
             foreach (var unload in PendingUnloads.ToList())
