@@ -291,6 +291,20 @@ namespace Evritro.Tests
         }
 
         [Fact]
+        public void AScreenEnteredAgainWhileItsHideRunsStaysShown()
+        {
+            var s = Build();
+            var m = s.Machine;
+            s.Go(m.SingleOrMultiState);
+
+            m.SingleOrMultiState.SinglePlayerMode();
+            EngineHost.RunSeconds(0.1f);
+            Press(m.ScanState.GoBack);
+            Assert.True(s.Is(m.SingleOrMultiState) && Shown(Field<CanvasGroup>(m.SingleOrMultiState, "_rootCanvas")));
+            Assert.Equal(Vector2.zero, ((RectTransform)Field<CanvasGroup>(m.SingleOrMultiState, "_rootCanvas").transform).anchoredPosition);
+        }
+
+        [Fact]
         public void TheErrorStateKeepsItsFirstMessageAndTryAgainReloads()
         {
             var loads = 0;

@@ -12,6 +12,10 @@ namespace Evritro.UI
     {
         public static void Show(CanvasGroup rootCanvas)
         {
+            // A hide still running is killed, so its callback cannot deactivate the panel shown
+            // again and its slide cannot move it off.
+            rootCanvas.DOKill();
+            rootCanvas.transform.DOKill();
             rootCanvas.gameObject.SetActive(true);
 
             // Alpha is reset first, so the fade always starts from fully transparent, even if a
