@@ -80,6 +80,16 @@ namespace Evritro.Tests
             EngineHost.RunSeconds(1.1f);
             Assert.Equal(new Vector2(0, 25), text.rectTransform.anchoredPosition);
             Assert.Equal(0f, text.color.a, 4);
+
+            // Deactivated while it animates, the tray takes the next Enter once active again.
+            tray.Enter();
+            EngineHost.RunSeconds(0.3f);
+            tray.gameObject.SetActive(false);
+            EngineHost.RunFrames(1);
+            tray.gameObject.SetActive(true);
+            tray.Enter();
+            EngineHost.RunSeconds(1.1f);
+            Assert.Equal(1f, text.color.a, 4);
         }
 
         [Fact]

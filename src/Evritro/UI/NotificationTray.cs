@@ -50,6 +50,15 @@ namespace Evritro.UI
         }
 
         /// <summary>
+        /// Deactivation stops the animation coroutine before it clears the flag, so it is cleared
+        /// here and later Enter and Exit calls run again.
+        /// </summary>
+        private void OnDisable()
+        {
+            _busy = false;
+        }
+
+        /// <summary>
         /// Must run after layout has sized the rect, since offsets are a quarter of its current
         /// height. Example: a 40-unit-high rect starts 10 below its rest position and leaves 10
         /// above.
