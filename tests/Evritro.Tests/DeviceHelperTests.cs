@@ -97,7 +97,7 @@ namespace Evritro.Tests
         }
 
         [Fact]
-        public void MultiCastLockHoldsOneLockWhileActiveAndReleasesItWhenStopped()
+        public void MultiCastLockHoldsOneLockWhileActiveAndReleasesItWhenStoppedOrDeactivated()
         {
             var multicast = TestWorld.Build(() => new GameObject("Multicast").AddComponent<MultiCastLock>());
             EngineHost.RunFrames(1);
@@ -108,6 +108,16 @@ namespace Evritro.Tests
             multicast.StopAcquiringLocks();
             EngineHost.RunSeconds(1.1f);
             Assert.Single(EngineHost.LogLines, l => l.StartsWith("Android: release createMulticastLock(unityMulticast)"));
+
+            // Deactivated while acquiring, it releases its lock, and acquires a new one once active again.
+            multicast.StartAcquiringLocks();
+            EngineHost.RunFrames(1);
+            multicast.gameObject.SetActive(false);
+            EngineHost.RunFrames(1);
+            Assert.Equal(2, EngineHost.LogLines.Count(l => l.StartsWith("Android: release createMulticastLock(unityMulticast)")));
+            multicast.gameObject.SetActive(true);
+            EngineHost.RunFrames(1);
+            Assert.Equal(3, EngineHost.LogLines.Count(l => l.StartsWith("Android: acquire createMulticastLock(unityMulticast)")));
         }
 
         [Fact]

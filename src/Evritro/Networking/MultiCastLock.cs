@@ -16,6 +16,7 @@ namespace Evritro.Networking
 		private bool _autoStart = true;
 
 		private bool _acquiringActive;
+		private AndroidJavaObject _multicastLock;
 
 		// Use this for initialization
 		private void Start()
@@ -23,6 +24,27 @@ namespace Evritro.Networking
 			if (_autoStart)
 			{
 				StartAcquiringLocks();
+			}
+		}
+
+		private void OnEnable()
+		{
+			// Deactivation stopped the routine, so it starts again while acquiring stays active.
+			if (_acquiringActive)
+			{
+				StartCoroutine(AcquireMultiCastPeriodicallyRoutine());
+			}
+		}
+
+		/// <summary>
+		/// Deactivation and destruction stop the routine before its release, so the lock it holds
+		/// is released here.
+		/// </summary>
+		private void OnDisable()
+		{
+			if (_acquiringActive)
+			{
+				ReleaseMultiCastLock(_multicastLock);
 			}
 		}
 
@@ -59,7 +81,7 @@ namespace Evritro.Networking
 			// routine.
 			var waitForSeconds = new WaitForSeconds(_acquireInterval);
 
-			var multicastLock = CreateMultiCastLock("unityMulticast");
+			var multicastLock = _multicastLock = CreateMultiCastLock("unityMulticast");
 
 			while (_acquiringActive)
 			{
