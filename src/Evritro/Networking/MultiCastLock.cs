@@ -81,9 +81,10 @@ namespace Evritro.Networking
 			// routine.
 			var waitForSeconds = new WaitForSeconds(_acquireInterval);
 
+			// A routine started later replaces the lock, and this one then ends with its own.
 			var multicastLock = _multicastLock = CreateMultiCastLock("unityMulticast");
 
-			while (_acquiringActive)
+			while (_acquiringActive && multicastLock == _multicastLock)
 			{
 				AcquireMulticastLock(multicastLock);
 
