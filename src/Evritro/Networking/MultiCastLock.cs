@@ -101,7 +101,8 @@ namespace Evritro.Networking
         {
             try
             {
-                using (AndroidJavaObject activity = (new AndroidJavaClass("com.unity3d.player.UnityPlayer")).GetStatic<AndroidJavaObject>("currentActivity"))
+                using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+                using (AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
                 {
                     using (AndroidJavaObject wifi =
                            activity.Call<AndroidJavaObject>("getSystemService", "wifi"))
