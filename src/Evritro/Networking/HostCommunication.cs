@@ -217,7 +217,8 @@ namespace Evritro.Networking
         [ClientRpc]
         private void RpcFirstPlayerEnteredCave(uint clientId)
         {
-            // The host's own player object skips this event and only the other peers raise it.
+            // Never true on this object, which is no player's, so every peer raises the event, the
+            // host too: it pulls in whoever is still outside, and the first to enter has left.
             if (isLocalPlayer)
             {
                 return;
