@@ -67,7 +67,7 @@ namespace Evritro.Audio.Network {
                 }
                 // Spreads the syncs so each client is synced about once every _timeBetweenSyncs
                 // seconds overall. For example, 2 s with 4 clients gives a 0.5 s step.
-                yield return new WaitForSeconds(_timeBetweenSyncs / _syncObjects.Count);
+                yield return new WaitForSeconds(_timeBetweenSyncs / Mathf.Max(1, _syncObjects.Count));
             }
         }
 
