@@ -101,6 +101,7 @@ namespace Evritro.UI.States
             // The host counts as one player, so "wait for others" shows until a second player
             // arrives.
             _waitForOthers.SetActive(playersCount < 2);
+            UpdateSameWifiTimer(playersCount);
             _startupPanel.Hide();
             _playersPanel.Show(false);
             _roomId.text = EvritroNetworkManager.Instance.GetGameId();
