@@ -35,6 +35,7 @@ namespace Evritro.UI.States
         public override void ExitState(UIStateMachine context)
         {
             _lookAtCubePanel.Hide();
+            _holdStillPanel.Hide();
             UIAnimations.HideUp(_rootCanvas);
             
             _onCloudAnchorActive.RemoveAction(this, OnCloudAnchorActive);
