@@ -303,6 +303,8 @@ namespace Evritro.Networking
 			if (_startupSequence != null)
 			{
 				StopCoroutine(_startupSequence);
+				// A client discovery loop stopped here never reaches its release of the lock.
+				_multicastLock.StopAcquiringLocks();
 			}
 
 			switch (_connectionType)
@@ -597,6 +599,8 @@ namespace Evritro.Networking
 			if (_startupSequence != null)
 			{
 				StopCoroutine(_startupSequence);
+				// A client discovery loop stopped here never reaches its release of the lock.
+				_multicastLock.StopAcquiringLocks();
 			}
 
 			switch (_connectionType)
