@@ -16,6 +16,7 @@ namespace Evritro.Networking
 		private bool _autoStart = true;
 
 		private bool _acquiringActive;
+		private AndroidJavaObject _multicastLock;
 
 		// Use this for initialization
 		private void Start()
@@ -23,6 +24,27 @@ namespace Evritro.Networking
 			if (_autoStart)
 			{
 				StartAcquiringLocks();
+			}
+		}
+
+		private void OnEnable()
+		{
+			// Deactivation stopped the routine, so it starts again while acquiring stays active.
+			if (_acquiringActive)
+			{
+				StartCoroutine(AcquireMultiCastPeriodicallyRoutine());
+			}
+		}
+
+		/// <summary>
+		/// Deactivation and destruction stop the routine before its release, so the lock it holds
+		/// is released here.
+		/// </summary>
+		private void OnDisable()
+		{
+			if (_acquiringActive)
+			{
+				ReleaseMultiCastLock(_multicastLock);
 			}
 		}
 
@@ -59,9 +81,10 @@ namespace Evritro.Networking
 			// routine.
 			var waitForSeconds = new WaitForSeconds(_acquireInterval);
 
-			var multicastLock = CreateMultiCastLock("unityMulticast");
+			// A routine started later replaces the lock, and this one then ends with its own.
+			var multicastLock = _multicastLock = CreateMultiCastLock("unityMulticast");
 
-			while (_acquiringActive)
+			while (_acquiringActive && multicastLock == _multicastLock)
 			{
 				AcquireMulticastLock(multicastLock);
 
@@ -78,7 +101,8 @@ namespace Evritro.Networking
         {
             try
             {
-                using (AndroidJavaObject activity = (new AndroidJavaClass("com.unity3d.player.UnityPlayer")).GetStatic<AndroidJavaObject>("currentActivity"))
+                using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+                using (AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
                 {
                     using (AndroidJavaObject wifi =
                            activity.Call<AndroidJavaObject>("getSystemService", "wifi"))
