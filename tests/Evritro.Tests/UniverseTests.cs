@@ -179,6 +179,20 @@ namespace Evritro.Tests
             NoExceptions();
         }
 
+        [Fact]
+        public void ADebugSkipDuringUniverse2ReturnsToTheRealWorldOnce()
+        {
+            _phases.TransitionTo<Universe1Phase>();
+            Ev("DebugSkip").Raise(null);
+            var backToRealWorld = Count(Ev("BackToRealWorld"));
+            EngineHost.RunSeconds(1, Step);
+            EngineHost.Get<GameEvent>(_u2, "_debugSkipClicked").Raise(null);
+            Assert.Equal(1, backToRealWorld());
+            EngineHost.RunSeconds(88, Step);
+            Assert.Equal(1, backToRealWorld());
+            NoExceptions();
+        }
+
         private void Universe1()
         {
             var root = Go("Universe1");

@@ -125,8 +125,9 @@ namespace Evritro.Environment
             // The camera feed comes back before the return-to-real-world event is raised.
             _arSceneSetup.ArManager.EnableCameraFeed(true);
             // Stops the offset tween that is still running if Disappear comes from a debug skip or
-            // the colour fade.
+            // the colour fade, and a pending colour fade, so it cannot call Disappear again.
             _offset.DOKill();
+            _blackholeMeshRenderer.material.DOKill();
             this.gameObject.SetActive(false);
             _onBackToRealWorld.Raise(this);
         }
