@@ -119,8 +119,8 @@ namespace Evritro.Environment
         {
             _debugSkipClicked.RemoveAction(this, OnDebugButtonClicked);
             _timelineTimeEvent.RemoveAction(this, OnTimelineTime);
-            // Assigning null also removes Universe1's own handler on this event.
-            _arSceneSetup.Universe1Environment.GetWormholeScenario.OnWormholeComplete = null;
+            // Removes only this handler, so Universe1's own still runs when the wormhole completes.
+            _arSceneSetup.Universe1Environment.GetWormholeScenario.OnWormholeComplete -= OnWormholeComplete;
             
             // The camera feed comes back before the return-to-real-world event is raised.
             _arSceneSetup.ArManager.EnableCameraFeed(true);
