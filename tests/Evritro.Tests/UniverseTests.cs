@@ -173,7 +173,7 @@ namespace Evritro.Tests
             Assert.True(figures.gameObject.activeSelf);
             Assert.True(figures.GetComponentInChildren<Animator>().GetBool(Animator.StringToHash("Credits")));
             Assert.False(_creditsMenu.gameObject.activeSelf);
-            EngineHost.RunSeconds(10.3f, Step);
+            EngineHost.RunSeconds(20.3f, Step);
             Assert.True(_creditsMenu.gameObject.activeSelf);
             Assert.True(_creditsMenu.GetComponentInChildren<CanvasGroup>(true).interactable);
             NoExceptions();
@@ -190,6 +190,16 @@ namespace Evritro.Tests
             Assert.Equal(1, backToRealWorld());
             EngineHost.RunSeconds(88, Step);
             Assert.Equal(1, backToRealWorld());
+            NoExceptions();
+        }
+
+        [Fact]
+        public void TheCreditsFiguresDanceAWhileBeforeTheLaserDrops()
+        {
+            _credits.Show();
+            var laser = EngineHost.Get<LaserBeamLevelController>(_credits, "_laserBeam").transform;
+            EngineHost.RunSeconds(8 + 5, Step);
+            Assert.Equal(0.7f, laser.localScale.x, 3);
             NoExceptions();
         }
 
@@ -239,7 +249,7 @@ namespace Evritro.Tests
             var figures = Go("Figures", root);
             var dancer = Go("Dancer", figures);
             _credits = Add<CreditsEnvironment>(root, ("_arSceneSetup", _s.Setup), ("_laserBeam", Add<LaserBeamLevelController>(Go("Beam", root))),
-                ("_offsetTransform", figures.transform), ("_replayMenuDelay", 10f), ("_shards", shards), ("_tiltBrush", brush.transform),
+                ("_offsetTransform", figures.transform), ("_shards", shards), ("_tiltBrush", brush.transform),
                 ("_arCameraFeed", Go("Feed", root).AddComponent<GenerateARCameraFeed>()),
                 ("_caveFigures", new[] { Add<CaveFigureAnimations>(dancer, ("_anim", dancer.AddComponent<Animator>())) }),
                 ("_figureRenderers", new Renderer[] { Add<SkinnedMeshRenderer>(dancer) }));

@@ -22,7 +22,7 @@ namespace Evritro.Environment
         [SerializeField] private float _offsetFromCameraZ = 2f;
         [SerializeField] private CaveFigureAnimations[] _caveFigures;
         [SerializeField] private Renderer[] _figureRenderers;
-        [SerializeField] private float _replayMenuDelay = 5f;
+        [SerializeField] private float _replayMenuDelay = 20f;
         
         
         [Header("Black")]
