@@ -36,6 +36,7 @@ namespace Evritro.AR.ARKit
             else
             {
                 _unityArAnchorManager?.Destroy();
+                _unityArAnchorManager = null;
                 UnityARUtility.InitializePlanePrefab(null);
             }
         }
@@ -47,8 +48,7 @@ namespace Evritro.AR.ARKit
         
         public IEnumerable<ARPlaneAnchorGameObject> GetCurrentPlaneAnchors()
         {
-            // Returns an empty sequence before the first activation, so callers never receive
-            // null.
+            // Returns an empty sequence while inactive, so callers never receive null.
             return _unityArAnchorManager == null ? _emptyPlanes : _unityArAnchorManager.GetCurrentPlaneAnchors();
         }
     }
