@@ -1,5 +1,6 @@
 using GoogleARCore;
 using UnityEngine;
+using UnityEngine.XR.iOS;
 
 namespace GoogleARCore.Examples.CloudAnchors
 {
@@ -21,7 +22,7 @@ namespace GoogleARCore.Examples.CloudAnchors
         public Component CreateAnchor(Pose pose)
         {
             GameObject anchorGo = new GameObject("User Anchor");
-            Component anchor = anchorGo.AddComponent<Component>();
+            Component anchor = anchorGo.AddComponent<UnityARUserAnchorComponent>();
             anchorGo.transform.position = pose.position;
             anchorGo.transform.rotation = pose.rotation;
             return anchor;

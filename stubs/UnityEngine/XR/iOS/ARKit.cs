@@ -55,6 +55,8 @@ namespace UnityEngine.XR.iOS
         public Texture GetCameraFeed() => null;
     }
 
+    public class UnityARUserAnchorComponent : MonoBehaviour { }
+
     public struct ARPlaneAnchor
     {
         public Vector3 extent;
