@@ -36,7 +36,7 @@ namespace Evritro.AR.ARKit
             else
             {
                 UnityARSessionNativeInterface.ARFrameUpdatedEvent -= ArFrameUpdated;
-                Destroy(_currentPs);
+                Destroy(_currentPs.gameObject);
             }
         }
 
