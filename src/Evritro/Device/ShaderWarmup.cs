@@ -31,7 +31,7 @@ namespace Evritro.Device
         
         private ShaderVariantCollection GetCollection()
         {
-            return _androidCollection;
+            return Application.platform == RuntimePlatform.IPhonePlayer ? _iosCollection : _androidCollection;
         }
     }
 }
