@@ -106,7 +106,7 @@ namespace Evritro.GamePhase
             if (camMat)
             {
             // Tints the camera feed over one second while scanning.
-            camMat.DOColor(_androidCameraTint, 1f);
+            camMat.DOColor(GetCameraTint(), 1f);
             }
             
             // Starts the analytics timer for the AR session.
@@ -115,7 +115,7 @@ namespace Evritro.GamePhase
 
         private Color GetCameraTint()
         {
-            return _androidCameraTint;
+            return Application.platform == RuntimePlatform.IPhonePlayer ? _iosCameraTint : _androidCameraTint;
         }
 
         private void StopScanning()
