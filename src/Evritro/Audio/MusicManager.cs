@@ -104,6 +104,9 @@ namespace Evritro.Audio {
             _onSwitchDimension.RemoveAction(this, OnSwitchDimension);
             _onStartMusicRequest.RemoveAction(this, OnStartMusicRequest);
             _onGlyphUnlocked.RemoveAction(this, OnGlyphUnlocked);
+            if (AssetBundleManager.IsSingletonAvailable) {
+                AssetBundleManager.Instance.OnComplete -= Initialize;
+            }
             base.OnDestroy();
         }
 
