@@ -123,6 +123,7 @@ namespace Evritro.CMS
                 }
             }
 
+            www.Dispose();
             onCompleted(bundleVersion);
         }
 

@@ -51,6 +51,8 @@ namespace UnityEngine.Networking
             return op;
         }
 
+        public void Dispose() { }
+
         private static async Task<(HttpResponseMessage response, byte[] body)> Fetch(string uri)
         {
             var response = await Client.GetAsync(uri).ConfigureAwait(false);
