@@ -200,6 +200,7 @@ namespace Evritro.CMS
                 }
             }
             
+            request.Dispose();
             LoadAssetBundleFinished(assetBundle, onCompleted);
         }
 
