@@ -123,6 +123,7 @@ namespace Evritro.CMS
                 }
             }
 
+            www.Dispose();
             onCompleted(bundleVersion);
         }
 
@@ -199,6 +200,7 @@ namespace Evritro.CMS
                 }
             }
             
+            request.Dispose();
             LoadAssetBundleFinished(assetBundle, onCompleted);
         }
 

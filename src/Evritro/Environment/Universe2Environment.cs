@@ -119,14 +119,15 @@ namespace Evritro.Environment
         {
             _debugSkipClicked.RemoveAction(this, OnDebugButtonClicked);
             _timelineTimeEvent.RemoveAction(this, OnTimelineTime);
-            // Assigning null also removes Universe1's own handler on this event.
-            _arSceneSetup.Universe1Environment.GetWormholeScenario.OnWormholeComplete = null;
+            // Removes only this handler, so Universe1's own still runs when the wormhole completes.
+            _arSceneSetup.Universe1Environment.GetWormholeScenario.OnWormholeComplete -= OnWormholeComplete;
             
             // The camera feed comes back before the return-to-real-world event is raised.
             _arSceneSetup.ArManager.EnableCameraFeed(true);
             // Stops the offset tween that is still running if Disappear comes from a debug skip or
-            // the colour fade.
+            // the colour fade, and a pending colour fade, so it cannot call Disappear again.
             _offset.DOKill();
+            _blackholeMeshRenderer.material.DOKill();
             this.gameObject.SetActive(false);
             _onBackToRealWorld.Raise(this);
         }
