@@ -60,6 +60,9 @@ public class SolrivexParticleDanceBehaviour : MonoBehaviour
 
     public void StartSequence()
     {
+        // A new sequence replaces a running one and its spin, and starts again from the first target.
+        StopAllCoroutines();
+        _currentTarget = 0;
         StartCoroutine(SequenceRoutine());
     }
 
@@ -78,7 +81,7 @@ public class SolrivexParticleDanceBehaviour : MonoBehaviour
 
         yield return new WaitForSeconds(3);
 
-        // Spin runs alongside the rest of this routine and loops forever.
+        // Spin runs alongside the rest of this routine and loops until the next StartSequence.
         StartCoroutine(Spin());
 
         var duration = 2.5f;

@@ -99,6 +99,30 @@ namespace Evritro.Tests
         }
 
         [Fact]
+        public void SolrivexDanceStartedAgainOnKDuringItsMoveRunsTheMoveOnceFromTheFirstTarget()
+        {
+            var dance = TestWorld.Build(() =>
+            {
+                var go = new GameObject("Dance");
+                var targets = new[] { new GameObject("A").transform, new GameObject("B").transform };
+                targets[1].position = Vector3.right * 4;
+                return Scene.Add<SolrivexParticleDanceBehaviour>(go, ("_particleSystem", new GameObject("Particles").AddComponent<ParticleSystem>()),
+                    ("_targetPositions", targets));
+            });
+            var center = EngineHost.Get<Transform>(dance, "_centerTransform");
+            EngineHost.RunFrames(1);
+
+            Input.SimulateKey(KeyCode.K, true);
+            EngineHost.RunSeconds(2);
+            Input.SimulateKey(KeyCode.K, false);
+            EngineHost.RunFrames(1);
+            Input.SimulateKey(KeyCode.K, true);
+            EngineHost.RunSeconds(4.5f);
+            Assert.Equal(4f, center.position.x, 3);
+            Scene.NoExceptions();
+        }
+
+        [Fact]
         public void WalkForwardSetsItsTriggerAndWalksAheadOnlyOnceActivated()
         {
             var walker = TestWorld.Build(() =>
