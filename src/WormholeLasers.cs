@@ -60,6 +60,7 @@ public class WormholeLasers : MonoBehaviour
     {
         transform.SetParent(envRoot.transform);
         _camera = arManager.GetActiveCamera();
+        _pulses = 0;
         _active = true;
     }
     

@@ -89,6 +89,25 @@ namespace Evritro.Tests
         }
 
         [Fact]
+        public void WormholeLasersStartedAgainAfterTheirLastPulseShowOnTheNextPulse()
+        {
+            _phases.TransitionTo<Universe1Phase>();
+            _wormhole.gameObject.SetActive(true);
+            EngineHost.RunFrames(1);
+            var lasers = Object.FindObjectOfType<WormholeLasers>();
+            var group = lasers.transform.GetChild(0).gameObject;
+            for (var run = 0; run < 2; run++)
+            {
+                lasers.StartSequence(_s.Ar, _u1);
+                lasers.AudioPulse();
+                Assert.True(group.activeSelf);
+                for (var pulse = 0; pulse < 6; pulse++) lasers.AudioPulse();
+                Assert.False(group.activeSelf);
+            }
+            NoExceptions();
+        }
+
+        [Fact]
         public void TeleportMovesSolrivexThroughHisStarsAndRevealGathersHimUntilTheHideEvent()
         {
             Teleport teleport = null;
