@@ -20,7 +20,9 @@ public class AnimationSlider : MonoBehaviour
         _anim.enabled = true;
         Debug.Log(_anim.GetCurrentAnimatorStateInfo(0).length);
         // The tween starts from the current _position, so playing again continues from where it
-        // stopped; each step updates the animator and _position together.
+        // stopped; each step updates the animator and _position together. A running tween is
+        // killed first, so only one drives them.
+        _animTween.Kill(false);
         _animTween = DOVirtual.Float(_position, _endValue, _duration, val =>
         {
             _anim.SetFloat(_timeParam, val);

@@ -99,6 +99,26 @@ namespace Evritro.Tests
         }
 
         [Fact]
+        public void AnimationSliderPlayedAgainStopsWhereStopIsCalled()
+        {
+            var slider = TestWorld.Build(() =>
+            {
+                var go = new GameObject("Slider");
+                return go.AddComponent<AnimationSlider>().With("_anim", go.AddComponent<Animator>());
+            });
+            var animator = slider.GetComponent<Animator>();
+            var progress = Animator.StringToHash("progress");
+            slider.Play(1f, 2f, AnimationCurve.Linear(0, 0, 1, 1));
+            EngineHost.RunSeconds(0.5f);
+            slider.Play();
+            EngineHost.RunSeconds(0.5f);
+            slider.Stop();
+            var stoppedAt = animator.GetFloat(progress);
+            EngineHost.RunSeconds(0.5f);
+            Assert.Equal(stoppedAt, animator.GetFloat(progress));
+        }
+
+        [Fact]
         public void SolrivexDanceStartedAgainOnKDuringItsMoveRunsTheMoveOnceFromTheFirstTarget()
         {
             var dance = TestWorld.Build(() =>
