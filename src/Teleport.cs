@@ -223,7 +223,7 @@ public class Teleport : MonoBehaviour
         TransitionAnim.Join(InputParticleMeshMaterial.DOFloat(1, "_TransitionPhase", MeshParticleFadeOutDur).SetEase(MeshParticleFadeOutCurve).SetDelay(MeshParticleFadeOutDelay));
 
         //Then The Input Mesh Starts To Fade Out
-        TransitionAnim.Prepend(InputMeshMaterial.DOFloat(1, "_FadeOutPhase", MeshDisappearDur).SetEase(MeshDisappearCurve).SetDelay(MeshDisappearDelay));
+        TransitionAnim.Join(InputMeshMaterial.DOFloat(1, "_FadeOutPhase", MeshDisappearDur).SetEase(MeshDisappearCurve).SetDelay(MeshDisappearDelay));
 
         //Then The Consellation Stars Start Collapsing
         TransitionAnim.Join(ConstellationStarsMaterial.DOFloat(1, "_TransitionPhase", ConstellationStarCollapseDur).SetEase(StarCollapseCurve).SetDelay(ConstellationStarDisappearDelay));

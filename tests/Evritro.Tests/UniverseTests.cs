@@ -162,6 +162,28 @@ namespace Evritro.Tests
         }
 
         [Fact]
+        public void TeleportScattersSolrivexsParticlesWhileHisMeshFades()
+        {
+            Teleport teleport = null;
+            Material particles = null;
+            EngineHost.Build(() =>
+            {
+                var solrivex = Go("Solrivex");
+                var meshes = new[] { "Mesh", "Particles", "Stars", "Lines" }.Select(n => Add<SkinnedMeshRenderer>(Go(n, solrivex)).gameObject).ToArray();
+                particles = meshes[1].GetComponent<Renderer>().sharedMaterial;
+                teleport = Add<Teleport>(solrivex, ("InputMesh", meshes[0]), ("InputParticleMesh", meshes[1]), ("ConstellationStars", meshes[2]),
+                    ("ConstelletaionLines", meshes[3]), ("poseSetter", Add<SetPose>(solrivex)), ("InputTransform", solrivex.transform),
+                    ("TeleportLocations", new[] { Go("There").transform }), ("MeshDisappearDur", 1f), ("MeshParticleScatterDuration", 1f));
+            });
+            EngineHost.RunFrames(1);
+
+            teleport.TeleportToNewLocation(Camera.transform);
+            EngineHost.RunSeconds(0.5f, Step);
+            Assert.InRange(particles.GetFloat("_AmpPhase"), 0.3f, 0.7f);
+            NoExceptions();
+        }
+
+        [Fact]
         public void Universe2PullsTheSceneOntoThePlayerAndTheCreditsEndWithTheReplayMenu()
         {
             _phases.TransitionTo<Universe1Phase>();
