@@ -169,6 +169,8 @@ public partial class ComputeTriangles : MonoBehaviour
         int[] stack = Enumerable.Range(0, positions.Count).ToArray();
 
         Mesh msh = new Mesh();
+        // 32-bit indices, as three vertices per triangle pass 65535 from about 21845 triangles.
+        msh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
         msh.SetVertices(positions);
         msh.SetNormals(normals);
         msh.SetColors(colors);

@@ -112,6 +112,8 @@ public class PointsRenderer : MonoBehaviour
         Debug.Log("particleCount: " + ((float)indicesIndex) / 4f + ", of: " + count);
         
         mesh.Clear();
+        // 32-bit indices, as four vertices per texel pass 65535 from dim 128.
+        mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
         // Arrays were sized for every texel; trimming to indicesIndex keeps only emitted quads, a
         // multiple of four as Quads topology needs.
         Array.Resize(ref vertices, indicesIndex);

@@ -26,6 +26,7 @@ namespace UnityEngine
         public Mesh() { }
 
         public Bounds bounds { get; set; }
+        public Rendering.IndexFormat indexFormat { get; set; }
 
         private T[] Read<T>(T[] data, [CallerMemberName] string member = null)
         {
@@ -104,4 +105,9 @@ namespace UnityEngine
             return mesh;
         }
     }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum IndexFormat { UInt16, UInt32 }
 }
