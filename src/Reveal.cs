@@ -212,13 +212,13 @@ public class Reveal : MonoBehaviour
     }
 
     /// <summary>
-    /// Kill without completing, then Goto 0; assigning null here only clears the parameter, so the
-    /// caller replaces the field itself.
+    /// Goto 0 to rewind the materials, then kill without completing; assigning null here only
+    /// clears the parameter, so the caller replaces the field itself.
     /// </summary>
     void killSequence(Sequence s)
     {
-        s.Kill(false);
         s.Goto(0, false);
+        s.Kill(false);
         s = null;
     }
 
@@ -228,10 +228,11 @@ public class Reveal : MonoBehaviour
     }
 
     /// <summary>
-    /// Unsubscribes so the event never calls into a destroyed component.
+    /// Unsubscribes and kills the running sequence, so neither calls into a destroyed component.
     /// </summary>
     private void OnDestroy()
     {
         _hideObjectsEvent.RemoveAction(this, DissolveSolrivex);
+        TransitionAnim.Kill(false);
     }
 }
