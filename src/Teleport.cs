@@ -185,7 +185,10 @@ public class Teleport : MonoBehaviour
             TeleportToNewLocation(cameraPos);
         }
     }
+    // Context menu methods take no parameters, so the menu teleports as the keyboard trigger does.
     [ContextMenu("Teleport")]
+    void TeleportFromMenu() => TeleportToNewLocation(cameraPos);
+
     public void TeleportToNewLocation(Transform arCameraTransform)
     {
         // The cached materials are still null if this runs before Start, so they are fetched here.
@@ -203,7 +206,9 @@ public class Teleport : MonoBehaviour
             ConstellationLinesMaterial = ConstelletaionLines.GetComponent<SkinnedMeshRenderer>().sharedMaterial;
         }
 
-        // Resets the trail so this run's tween starts it from 0.
+        // Kills the previous run's trail tween and resets the trail so this run's tween starts it
+        // from 0.
+        StarTrailMaterial.DOKill();
         StarTrailMaterial.SetFloat("_Phase", 0);
         if(TransitionAnim != null)
         {
@@ -229,7 +234,7 @@ public class Teleport : MonoBehaviour
         TransitionAnim.Join(ConstellationStarsMaterial.DOFloat(1, "_TransitionPhase", ConstellationStarCollapseDur).SetEase(StarCollapseCurve).SetDelay(ConstellationStarDisappearDelay));
 
        //Then The Constellation Lines Fade Out
-        TransitionAnim.Join(ConstellationLinesMaterial.DOFloat(1, "_TransitionPhase", ConstellationLineDisappearDur).SetEase(ConstellationLineDisAppearCurve));
+        TransitionAnim.Join(ConstellationLinesMaterial.DOFloat(1, "_TransitionPhase", ConstellationLineDisappearDur).SetEase(ConstellationLineDisAppearCurve).SetDelay(ConstellationLineDisappearDelay));
 
         //Then The Constellation Stars Start Shrinking
         TransitionAnim.Join(ConstellationStarsMaterial.DOFloat(0, "_StarSize", ConstellationStarSizeDur).SetEase(StarSizeCurve).SetDelay(ConstellationStarDisappearDelay));
@@ -251,7 +256,7 @@ public class Teleport : MonoBehaviour
         TransitionAnim.Join(ConstellationLinesMaterial.DOFloat(0, "_TransitionPhase", ConstellationLineAppearDuration).SetEase(ConstellationLineAppearCurve).SetDelay(ConstellationLineApparDelay));
         // Zero duration snaps the stars back out of their collapsed state as re-forming begins.
         TransitionAnim.Join(ConstellationStarsMaterial.DOFloat(0, "_TransitionPhase", 0));
-        TransitionAnim.Join(ConstellationStarsMaterial.DOFloat(1, "_StarSize", ConstellationStarSizeDur).SetEase(StarCollapseCurve).SetDelay(ConstellationStarAppearDelay));
+        TransitionAnim.Join(ConstellationStarsMaterial.DOFloat(1, "_StarSize", ConstellationStarSizeDur).SetEase(StarSizeRevealCurve).SetDelay(ConstellationStarAppearDelay));
 
 
     }
@@ -295,8 +300,9 @@ public class Teleport : MonoBehaviour
     }
      void killSequence(Sequence s)
     {
-        s.Kill();
+        // Rewinds the materials first; Goto does nothing on a killed sequence.
         s.Goto(0);
+        s.Kill();
         
         // This clears only the local parameter. The caller overwrites TransitionAnim right after.
         s = null;
