@@ -530,11 +530,12 @@ public class WormholeScenario : MonoBehaviour
     }
 
     /// <summary>
-    /// Stops every coroutine, but Invoke calls already scheduled still fire later.
+    /// Stops every coroutine and cancels the Invoke calls still scheduled.
     /// </summary>
     public void DebugSkip()
     {
         StopAllCoroutines();
+        CancelInvoke();
         OnWormholeComplete.Invoke();
     }
 }
