@@ -117,6 +117,7 @@ public class CaveFigureAudioEffects : MonoBehaviour {
     }
 
     _beatParticleSystem.Play(); //doing the PSEUDO MAGIC, wwwhheeeeee
+    _beatParticleSystemTime = Time.time + _beatParticleSystem.main.duration; //plays again once this run is through
   }
 
   //Retrieve the audio intensity

@@ -94,6 +94,16 @@ public class GenerateARCameraFeed : MonoBehaviour
         return this._texture;
     }
 
+    private void OnDestroy()
+    {
+        // The feed texture and the hidden render camera are this component's own, so they go with it.
+        Destroy(this._texture);
+        if (this._renderCam)
+        {
+            Destroy(this._renderCam.gameObject);
+        }
+    }
+
     private void SetupRenderCameraForAR()
     {
         // The feed background is copied only when the main camera carries an

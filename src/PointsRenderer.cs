@@ -36,7 +36,7 @@ public class PointsRenderer : MonoBehaviour
 
     /// <summary>
     /// Copies the render texture to the CPU once; the readback format follows the source so float
-    /// precision survives. The temporary Texture2D is never destroyed.
+    /// precision survives. The temporary Texture2D is destroyed once its pixels are read.
     /// </summary>
     private Color[] GetRTPixels(RenderTexture mask)
     {
@@ -53,7 +53,9 @@ public class PointsRenderer : MonoBehaviour
         tex.Apply();
         RenderTexture.active = currentActiveRT;
  
-        return tex.GetPixels(0);
+        Color[] pixels = tex.GetPixels(0);
+        Destroy(tex);
+        return pixels;
     }
     
     private Mesh CreateParticlesMesh(int _dim, RenderTexture mask)

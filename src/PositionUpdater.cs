@@ -21,11 +21,18 @@ public class PositionUpdater : MonoBehaviour
         Debug.Log("PositionUpdater: dim: " + dim);
         // Three buffers rotate each frame so the shader can read the two previous states while
         // writing the third.
-        _buffers = new RenderTexture[3];
+        // A second Init releases the buffers of the first.
+        _buffers ??= new RenderTexture[3];
         for (int i = 0; i < _buffers.Length; i++) {
+            Destroy(_buffers[i]);
             _buffers[i] = new RenderTexture(dim, dim, 0, useFullFloat ? RenderTextureFormat.ARGBFloat : RenderTextureFormat.ARGBHalf )
                 { filterMode = FilterMode.Point, autoGenerateMips = false };
         }
+    }
+
+    private void OnDestroy() {
+        Destroy(_material);
+        if (_buffers != null) foreach (var buffer in _buffers) Destroy(buffer);
     }
 
     public RenderTexture PositionSource {

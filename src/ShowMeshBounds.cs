@@ -18,7 +18,7 @@ public class ShowMeshBounds : MonoBehaviour
     {
         var t = rend.bounds.center;
 
-        Gizmos.color = Color.white;
+        Gizmos.color = color;
 
         Gizmos.DrawWireCube(t, rend.bounds.extents * 2);
     }

@@ -13,6 +13,7 @@ public class SurfaceParticlesGPU : MonoBehaviour
     
     [SerializeField, Range(1, 128)] private int _dim = 128;
     private RenderTexture _positionsBuffer;
+    private Material _drawPositionsMaterial;
 
     void Start() {
         
@@ -28,7 +29,7 @@ public class SurfaceParticlesGPU : MonoBehaviour
         
         // Replaces the skinned mesh material so the hidden camera renders surface positions into
         // the texture rather than colours.
-        _mesh.sharedMaterial = new Material(_drawPositionsShader);
+        _mesh.sharedMaterial = _drawPositionsMaterial = new Material(_drawPositionsShader);
         _positionsBuffer = new RenderTexture(_dim, _dim, 0, useFullFloat ? RenderTextureFormat.ARGBFloat : RenderTextureFormat.ARGBHalf ) { filterMode = FilterMode.Point, autoGenerateMips = false};
         _camera.gameObject.SetActive(true);
         _camera.targetTexture = _positionsBuffer;
@@ -49,6 +50,11 @@ public class SurfaceParticlesGPU : MonoBehaviour
         _positionsUpdater.PositionSource = _positionsBuffer;
         _pointsRenderer.PositionSource = _positionsUpdater.GetBuffer(0);
         _pointsRenderer.PositionSourceOld = _positionsUpdater.GetBuffer(2);
+    }
+
+    private void OnDestroy() {
+        Destroy(_positionsBuffer);
+        Destroy(_drawPositionsMaterial);
     }
 
     private void OnRenderImage(RenderTexture src, RenderTexture dest) {
