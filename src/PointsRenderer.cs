@@ -36,7 +36,7 @@ public class PointsRenderer : MonoBehaviour
 
     /// <summary>
     /// Copies the render texture to the CPU once; the readback format follows the source so float
-    /// precision survives. The temporary Texture2D is never destroyed.
+    /// precision survives. The temporary Texture2D is destroyed once its pixels are read.
     /// </summary>
     private Color[] GetRTPixels(RenderTexture mask)
     {
@@ -53,7 +53,9 @@ public class PointsRenderer : MonoBehaviour
         tex.Apply();
         RenderTexture.active = currentActiveRT;
  
-        return tex.GetPixels(0);
+        Color[] pixels = tex.GetPixels(0);
+        Destroy(tex);
+        return pixels;
     }
     
     private Mesh CreateParticlesMesh(int _dim, RenderTexture mask)
@@ -112,6 +114,8 @@ public class PointsRenderer : MonoBehaviour
         Debug.Log("particleCount: " + ((float)indicesIndex) / 4f + ", of: " + count);
         
         mesh.Clear();
+        // 32-bit indices, as four vertices per texel pass 65535 from dim 128.
+        mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
         // Arrays were sized for every texel; trimming to indicesIndex keeps only emitted quads, a
         // multiple of four as Quads topology needs.
         Array.Resize(ref vertices, indicesIndex);

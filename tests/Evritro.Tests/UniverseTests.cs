@@ -89,6 +89,25 @@ namespace Evritro.Tests
         }
 
         [Fact]
+        public void WormholeLasersStartedAgainAfterTheirLastPulseShowOnTheNextPulse()
+        {
+            _phases.TransitionTo<Universe1Phase>();
+            _wormhole.gameObject.SetActive(true);
+            EngineHost.RunFrames(1);
+            var lasers = Object.FindObjectOfType<WormholeLasers>();
+            var group = lasers.transform.GetChild(0).gameObject;
+            for (var run = 0; run < 2; run++)
+            {
+                lasers.StartSequence(_s.Ar, _u1);
+                lasers.AudioPulse();
+                Assert.True(group.activeSelf);
+                for (var pulse = 0; pulse < 6; pulse++) lasers.AudioPulse();
+                Assert.False(group.activeSelf);
+            }
+            NoExceptions();
+        }
+
+        [Fact]
         public void TeleportMovesSolrivexThroughHisStarsAndRevealGathersHimUntilTheHideEvent()
         {
             Teleport teleport = null;
@@ -139,6 +158,28 @@ namespace Evritro.Tests
             EngineHost.RunSeconds(3, Step);
             Assert.Equal(1f, Of(0).GetFloat("_FadeOutPhase"));
             Assert.Equal((Vector3.zero, Vector3.zero), (constellation.GetChild(0).localPosition, constellation.GetChild(0).localScale));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void TeleportScattersSolrivexsParticlesWhileHisMeshFades()
+        {
+            Teleport teleport = null;
+            Material particles = null;
+            EngineHost.Build(() =>
+            {
+                var solrivex = Go("Solrivex");
+                var meshes = new[] { "Mesh", "Particles", "Stars", "Lines" }.Select(n => Add<SkinnedMeshRenderer>(Go(n, solrivex)).gameObject).ToArray();
+                particles = meshes[1].GetComponent<Renderer>().sharedMaterial;
+                teleport = Add<Teleport>(solrivex, ("InputMesh", meshes[0]), ("InputParticleMesh", meshes[1]), ("ConstellationStars", meshes[2]),
+                    ("ConstelletaionLines", meshes[3]), ("poseSetter", Add<SetPose>(solrivex)), ("InputTransform", solrivex.transform),
+                    ("TeleportLocations", new[] { Go("There").transform }), ("MeshDisappearDur", 1f), ("MeshParticleScatterDuration", 1f));
+            });
+            EngineHost.RunFrames(1);
+
+            teleport.TeleportToNewLocation(Camera.transform);
+            EngineHost.RunSeconds(0.5f, Step);
+            Assert.InRange(particles.GetFloat("_AmpPhase"), 0.3f, 0.7f);
             NoExceptions();
         }
 
