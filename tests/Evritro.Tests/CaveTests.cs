@@ -182,5 +182,22 @@ namespace Evritro.Tests
             Assert.False(figure);
             NoExceptions();
         }
+
+        [Fact]
+        public void AFigureRemovedDuringItsRevealTakesItsLaserAndItsQueuedStepsAlong()
+        {
+            var s = new CaveScene();
+            s.LoadCave();
+            s.PlacePortal();
+            var holder = s.Holders[0];
+            s.Glyphs[0].UnlockGlyph();
+            EngineHost.RunSeconds(3.1f);
+            var figure = holder.GetComponentInChildren<CaveFigure>();
+            EngineHost.Get<GameEvent>(holder, "_onRemove").Raise(null);
+            EngineHost.RunSeconds(3);
+            Assert.False(holder.GetComponentInChildren<LineRenderer>().enabled);
+            Assert.False(figure);
+            NoExceptions();
+        }
     }
 }

@@ -266,7 +266,12 @@ namespace Evritro.GameElements.CaveFigures
         private void RemoveCaveFigure()
         {
             if (_activateCaveFigureCoroutine != null) {
+                // A sequence cut short leaves its laser on and its tweens queued, among them the
+                // delayed appear call on the figure dropped below.
                 StopCoroutine(_activateCaveFigureCoroutine);
+                _activateCaveFigureCoroutine = null;
+                DOTween.Kill(this);
+                _lineRenderer.enabled = false;
             }
             
             if (_laserStartParticleSystem) {
