@@ -75,7 +75,7 @@ namespace Evritro.Tests
         }
 
         [Fact]
-        public void AudioTriggerFadesInFromSilenceAndStopsAfterItsFadeOut()
+        public void AudioTriggerFadesInFromSilenceStopsAfterItsFadeOutAndPlaysOnWhenStartedDuringIt()
         {
             var stop = ScriptableObject.CreateInstance<GameEvent>();
             var source = TestWorld.Build(() =>
@@ -96,6 +96,14 @@ namespace Evritro.Tests
             Assert.True(source.isPlaying);
             EngineHost.RunSeconds(0.6f);
             Assert.False(source.isPlaying);
+
+            _event.Raise(null);
+            stop.Raise(null);
+            EngineHost.RunSeconds(0.5f);
+            _event.Raise(null);
+            EngineHost.RunSeconds(1.1f);
+            Assert.True(source.isPlaying);
+            Assert.Equal(1f, source.volume);
         }
 
         [Fact]

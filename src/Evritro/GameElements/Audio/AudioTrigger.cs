@@ -50,6 +50,9 @@ namespace Evritro.GameElements.Audio
         
         private void OnPlay (UnityEngine.Object sender) {
             var audioSource = GetComponent<AudioSource> ();
+            // A fade still running is killed, so two fades never fight over the volume and a
+            // fade-out cannot stop the new playback.
+            audioSource.DOKill ();
             audioSource.Play ();
             // With a positive fade duration playback starts silent and fades up to full volume,
             // whatever volume was set before.
@@ -62,6 +65,7 @@ namespace Evritro.GameElements.Audio
         
         private void OnStop (UnityEngine.Object sender) {
             var audioSource = GetComponent<AudioSource> ();
+            audioSource.DOKill ();
             if (_fadeDuration > 0f)
             {
                 // Stop is delayed until the fade-out finishes so the tail stays audible; a zero or
