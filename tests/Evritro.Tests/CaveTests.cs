@@ -99,6 +99,11 @@ namespace Evritro.Tests
             Assert.Equal(1f, Phase(s.Switchers[1], "_MaskShrink"));
             Assert.False(s.Switchers[1].GetComponent<Collider>().enabled);
             Assert.False(s.Glyphs[0].IsUnlocked);
+
+            EngineHost.RunSeconds(23);
+            s.Switchers[1].SendMessage("OnTriggerEnter", torch.GetComponent<Collider>());
+            EngineHost.RunSeconds(0.6f);
+            Assert.Equal(new[] { s.Glyphs[1], s.Glyphs[1] }, unlocked);
             NoExceptions();
         }
 

@@ -174,6 +174,7 @@ namespace Evritro.GameElements.Glyphs
             yield return new WaitForSeconds(duration);
             
             EnableComponents(true);
+            _unlocked = false;
             ToIdleState();
         }
 
