@@ -139,6 +139,7 @@ namespace Evritro.GameElements.Glyphs
             // Stops a local reveal or restore that is in progress, so that two routines do not
             // tween _MaskShrink against each other.
             StopAllCoroutines();
+            _unlocked = true;
             EnableGlyphCharging(true, true);
             _torchlightDetector.StopTracking();
 
