@@ -146,6 +146,7 @@ namespace Evritro.Tests
             MaskRockController rocks = null;
             GazeTrigger maskGaze = null;
             Renderer mask = null;
+            MaskFlowController flow = null;
             _s.LoadCave(cave =>
             {
                 var finale = Go("Mask", cave);
@@ -156,13 +157,15 @@ namespace Evritro.Tests
                 _trail = CaveScene.Solrivex(finale);
                 maskGaze = GazeTarget(finale);
                 mask = Add<MeshRenderer>(Go("UngaBunga", finale, new Vector3(0, 2, 6)));
-                Add<MaskFlowController>(finale, ("_rockController", rocks), ("_onCaveFigureSpawned", CaveScene.FigureSpawned),
+                flow = Add<MaskFlowController>(finale, ("_rockController", rocks), ("_onCaveFigureSpawned", CaveScene.FigureSpawned),
                     ("_requestTransitionToUniverse1", Ev("RequestU1")), ("_raiseMaskGazeComplete", Ev("MaskGazeComplete")),
                     ("_toBeamParticlePrefab", BeamParticle()), ("_toBeamParticleTarget", mask.transform), ("_explodeParticlePrefab", Particles("Explode")),
                     ("_beamWaypoint", CaveScene.Waypoints(finale, new Vector3(0, 0, 4), new Vector3(0, 6, 4))), ("_solrivexTrailController", _trail),
                     ("_solrivexTransform", Main), ("_maskRenderer", mask), ("_maskGazeTrigger", maskGaze), ("_maskGazePhaseSpeed", 0.5f));
             });
             _s.PlacePortal();
+            EngineHost.RunSeconds(0.5f);
+            Assert.Equal(1f, EngineHost.Get<Light>(flow, "_light").intensity);
             var raised = Heard(Ev<GameEventInt>("RockRaised"));
             var requests = Count(Ev("RequestU1"));
             var completions = Count(Ev("MaskGazeComplete"));

@@ -71,12 +71,12 @@ namespace Evritro.GameElements {
 		private void Awake () {
 			_gazeParticleSystem.Stop();
 			_maskMaterial = _maskRenderer.material;
+			_lightIntensity = _light.intensity;
 			this.SetMaskReveal(0, false);
 			_maskRevealStage = 0;
 			_maskGazeTrigger.Deactivate();
 			SetMaskGazePhase(0);
 			_gazeAttractParticleSystem.gameObject.SetActive(false);
-			_lightIntensity = _light.intensity;
 		}
 
 		private void OnEnable () {
