@@ -2,6 +2,7 @@ using System.Linq;
 using Evritro.GameElements;
 using Evritro.GameElements.Humanoids;
 using Evritro.GameElements.Solrivex;
+using Evritro.VisualEffects;
 using Temple.GameEvents;
 using UnityEngine;
 using Xunit;
@@ -137,6 +138,29 @@ namespace Evritro.Tests
             EngineHost.RunSeconds(3.6f);
             Near(new Vector3(0, 6, 4), Main.position);
             Assert.Equal(0.1f, Main.localScale.x, 3);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void FloatingRocksRiseAndASteadyGazeSpinsThemAwayWhateverElseLeavesTheirTrigger()
+        {
+            FloatingRocks rocks = null;
+            _s.LoadCave(cave =>
+            {
+                var group = Go("FloatingRocks", cave);
+                rocks = Add<FloatingRocks>(group, ("_rocks", Enumerable.Range(0, 3).Select(i => Go("Rock" + i, group).transform).ToArray()),
+                    ("_rockGroup", group.transform), ("_laserBeamLevelController", cave.GetComponentInChildren<LaserBeamLevelController>()));
+            });
+            _s.PlacePortal();
+            var next = 0;
+            rocks.OnLoadNextPhase = () => next++;
+            for (var i = 0; i < 3; i++) rocks.ActivateRock(i);
+            EngineHost.RunSeconds(2);
+
+            rocks.SendMessage("OnTriggerEnter", Gaze());
+            rocks.SendMessage("OnTriggerExit", _s.Setup.ArPlayer.Torchlight.GetComponent<Collider>());
+            EngineHost.RunSeconds(4.5f);
+            Assert.Equal(1, next);
             NoExceptions();
         }
 

@@ -72,9 +72,10 @@ namespace Evritro.GameElements
             }
         }
         
-        private void OnTriggerExit()
+        private void OnTriggerExit(Collider other)
         {
             if (_gazeComplete) return;
+            if (!other.CompareTag("Gaze")) return;
             if(_gazeCoroutine != null) StopCoroutine(_gazeCoroutine);
             // Leaving mid-gaze stops the spin coroutine and gives a short extra quarter-turn nudge
             // so the group keeps some motion.
