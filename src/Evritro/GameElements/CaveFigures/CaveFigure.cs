@@ -74,7 +74,9 @@ namespace Evritro.GameElements.CaveFigures
 
         public void Deactivate ()
         {
-            // Make sure they aren't visible in the scene.
+            // Make sure they aren't visible in the scene. A fade still running is killed, or it
+            // would show them again.
+            DOTween.Kill (this);
             _material.SetFloat ("_TransitionPhase", 0f);
             // Zero target, duration and delay silences the audio at once.
             if (_audioEffects != null) _audioEffects.DoFade (0f, 0f, 0f);
