@@ -134,6 +134,7 @@ namespace Evritro.GameElements.Glyphs
 
         private void TorchlightTrackingUnlockCheck()
         {
+            if (_unlockCountdown <= 0) { return; } //already unlocked by this lighting
             _unlockCountdown -= Time.deltaTime; //update unlock timer
             if (_unlockCountdown > 0) { return; } //not done, keep tracking
             
