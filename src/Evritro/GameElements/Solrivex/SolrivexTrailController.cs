@@ -161,7 +161,7 @@ namespace Evritro.GameElements.Solrivex
             {
                 _solrivexMaterial.SetFloat(_dissolvePhaseID, visible);
                 _flakesMaterial.SetFloat(_brightnessID, visible);
-                _solrivexLight.intensity = visible;
+                _solrivexLight.intensity = invisible * _solrivexLightIntensity;
                 
                 if (SpawnedTrail)
                 {
