@@ -212,6 +212,13 @@ namespace Evritro.GameElements.Solrivex
 
         private void OnDestroy()
         {
+            // The instanced materials go with this object, after the fades that write to them.
+            DOTween.Kill(this);
+            Destroy(_solrivexMaterial);
+            Destroy(_flakesMaterial);
+            if (_trailMaterials == null) return;
+            for (var i = 0; i < _trailMaterials.Length; i++)
+                Destroy(_trailMaterials[i]);
         }
     }
 }
