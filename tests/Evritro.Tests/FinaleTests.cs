@@ -56,7 +56,7 @@ namespace Evritro.Tests
                 var finale = Go("Finale", cave);
                 rocks = RockController(finale);
                 _trail = CaveScene.Solrivex(finale);
-                lookAt = Add<HumanoidLookAt>(Main);
+                lookAt = Add<HumanoidLookAt>(Main, ("_lookAtOffset", new Vector3(0, 1.5f, 0)));
                 glance = GazeTarget(Main.gameObject);
                 Add<CaveSolrivexFlowController>(finale, ("_floatingRockController", rocks), ("_solrivexTrailController", _trail),
                     ("_onTransitionToUniverse", Ev("ToUniverse1")), ("_onCaveFigureSpawned", CaveScene.FigureSpawned),
@@ -75,7 +75,13 @@ namespace Evritro.Tests
             Near(figure.position + figure.position.normalized * 3, Main.position);
             Assert.Same(figure, lookAt.LookAtTarget);
             Assert.True(EngineHost.Get<bool>(lookAt, "_lookAtEnabled"));
-            EngineHost.RunSeconds(6);
+            for (var i = 0; i < 150; i++)
+            {
+                EngineHost.RunFrames(1);
+                TestWorld.Message(lookAt, "OnAnimatorIK");
+            }
+            Near(figure.position + new Vector3(0, 1.5f, 0), EngineHost.Get<Vector3>(lookAt, "_lookAtPosition"));
+            EngineHost.RunSeconds(3.5f);
             Assert.False(EngineHost.Get<bool>(lookAt, "_lookAtEnabled"));
             Near(new Vector3(0, 0, 5), Main.position);
             Assert.True(glance.IsActive);

@@ -54,7 +54,7 @@ namespace Evritro.GameElements.Humanoids
             // The look point moves at most _lookAtPositionSmooth units per second, so target
             // changes glide instead of snapping. Without a target it drifts back to one unit ahead
             // of the head.
-            _lookAtPosition = Vector3.MoveTowards(_lookAtPosition, ((LookAtTarget != null) ? LookAtTarget.TransformPoint(_lookAtOffset) : _headJoint.position + transform.forward) + _lookAtOffset, _lookAtPositionSmooth * Time.deltaTime);
+            _lookAtPosition = Vector3.MoveTowards(_lookAtPosition, ((LookAtTarget != null) ? LookAtTarget.TransformPoint(_lookAtOffset) : _headJoint.position + transform.forward), _lookAtPositionSmooth * Time.deltaTime);
 
             _animator.SetLookAtPosition(_lookAtPosition);
         }
