@@ -171,6 +171,23 @@ namespace Evritro.Tests
         }
 
         [Fact]
+        public void SolrivexsBeatParticlesWaitForAMainCameraThenGrowWithItsDistance()
+        {
+            Scene.Reset();
+            var scaler = TestWorld.Build(() => Add<DistanceParticles>(Go("Solrivex")));
+            EngineHost.RunFrames(1);
+            EngineHost.Build(() =>
+            {
+                var camera = Go("Camera", null, new Vector3(0, 0, 10));
+                camera.tag = "MainCamera";
+                camera.AddComponent<Camera>();
+            });
+            EngineHost.RunFrames(1);
+            Assert.Equal(1 + 4 * 100 / 70f, scaler.GetComponentInChildren<ParticleSystem>().main.startSizeMultiplier, 3);
+            NoExceptions();
+        }
+
+        [Fact]
         public void TheMaskFinaleFillsTheMaskSummonsSolrivexRaisesTheRocksAndLeaves()
         {
             MaskRockController rocks = null;

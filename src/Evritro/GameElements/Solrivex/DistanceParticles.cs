@@ -21,7 +21,7 @@ namespace Evritro.GameElements.Solrivex
             // succeeds.
             if (!_cameraTransform)
             {
-                _cameraTransform = Camera.main.transform;
+                _cameraTransform = Camera.main ? Camera.main.transform : null;
                 
                 if (!_cameraTransform)
                     return;
