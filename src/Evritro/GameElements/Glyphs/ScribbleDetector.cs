@@ -57,6 +57,7 @@ namespace Evritro.GameElements.Glyphs
         {
             // _camera is assigned only when the experience-start event fires, so the zone check
             // depends on that event having arrived first.
+            if (!_camera) { return; }
             _foundPlayer = _boundRenderer.bounds.Contains(_camera.position);
 
             if (!_foundPlayer)
