@@ -45,6 +45,7 @@ namespace Evritro.GameElements.CaveFigures {
     private bool _running = false; //keeps track of if we are running or not
     private Coroutine _wanderCoroutine = null; //our wander coroutine
     private Coroutine _jumpCoroutine = null; //our jump coroutine
+    private Coroutine _tweenToNavMeshCoroutine = null; //our way back onto the nav mesh, run while the component is off
     private Vector3 _randomPosition; //where we are wandering to
 
     /// <summary>
@@ -96,12 +97,17 @@ namespace Evritro.GameElements.CaveFigures {
       }
       else {
         _agent.enabled = false;
-        StartCoroutine(TweenToNavMeshCoroutine());
+        _tweenToNavMeshCoroutine = StartCoroutine(TweenToNavMeshCoroutine());
       }
     }
 
     public void Deactivate() {
       enabled = false;
+      //the component may already be off, so OnDisable can't be relied on to stop this one
+      if (_tweenToNavMeshCoroutine != null) {
+        StopCoroutine(_tweenToNavMeshCoroutine);
+        _tweenToNavMeshCoroutine = null;
+      }
     }
 
     /// <summary>
