@@ -82,6 +82,7 @@ namespace Evritro.GameElements
     private ParticleSystem.EmissionModule _gazeSwirlsEmission;
     private int _rockIndex;
     private float _spinSpeed;
+    private Coroutine _spinRockGroupCoroutine;
 
     /// <summary>
     /// Each rock gets its own material instance and its own disturb and unearth particle systems,
@@ -150,8 +151,10 @@ namespace Evritro.GameElements
       DOTweenModuleAudio.DOFade(this._gazeLoopAudioSource, 1f, 0.5f);
       this._gazeMainParticleSystem.Play();
       // Started before the phase ramp so the group turns at whatever speed SetSpinPhase last
-      // wrote.
-      this.StartCoroutine(this.SpinRockGroupCoroutine());
+      // wrote. A repeated call replaces the running loop rather than adding a second one.
+      if (this._spinRockGroupCoroutine != null)
+        this.StopCoroutine(this._spinRockGroupCoroutine);
+      this._spinRockGroupCoroutine = this.StartCoroutine(this.SpinRockGroupCoroutine());
       yield return (object) TweenExtensions.WaitForCompletion((Tween) DOVirtual.Float(0.0f, 1f, 3f, (TweenCallback<float>) (x => this.SetSpinPhase(x))));
       DOTweenModuleAudio.DOFade(this._gazeLoopAudioSource, 0.0f, 0.5f).SetDelay<TweenerCore<float, float, FloatOptions>>(3f);
     }
