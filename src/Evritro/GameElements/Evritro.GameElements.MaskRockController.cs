@@ -197,6 +197,8 @@ namespace Evritro.GameElements
       {
         // Copied to a local so each completion callback captures its own rock.
         Transform t = this._magicRocks[index].RockTransform;
+        // The endless hover and spin would fight the path, so they end here.
+        ShortcutExtensions.DOKill((Component) t);
         TweenSettingsExtensions.OnComplete<TweenerCore<Vector3, Path, PathOptions>>(TweenSettingsExtensions.SetEase<TweenerCore<Vector3, Path, PathOptions>>(ShortcutExtensions.DOPath(t, path, 3f), Ease.InSine), (TweenCallback) (() => t.gameObject.SetActive(false)));
       }
     }

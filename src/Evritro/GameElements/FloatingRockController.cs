@@ -218,7 +218,8 @@ namespace Evritro.GameElements
 		        Transform t = _magicRocks[i].RockTransform;
 		        
 		        // Every rock, raised or not, flies the linear waypoint path in 3 s and is hidden
-		        // at the end. Its earlier float and spin loops are not killed.
+		        // at the end. Its earlier float and spin loops are killed first.
+		        t.DOKill();
 		        t.DOPath(wayPoints, 3, PathType.Linear, PathMode.Full3D, 10).SetEase(Ease.InSine).OnComplete(()=>
 		        {
 			        t.gameObject.SetActive(false);
