@@ -34,6 +34,9 @@ namespace Evritro.GameElements
         private void OnDestroy()
         {
             _onUnlock.RemoveAction(this, OnCavePaintingUnlocked);
+            // The material instance made in Awake goes with this component, after its fade.
+            _figureMaterial.DOKill();
+            Destroy(_figureMaterial);
         }
 
         private void OnCavePaintingUnlocked(Object sender, GlyphSetup cavePainting)
