@@ -69,7 +69,7 @@ namespace Evritro.GameElements.Glyphs
 
             if (_arSceneSetup.CaveEnvironment)
             {
-                _arSceneSetup.CaveEnvironment.CameraGlitchTransition.OnGlitchComplete = null;
+                _arSceneSetup.CaveEnvironment.CameraGlitchTransition.OnGlitchComplete -= OnGlitchComplete;
             }
         }
         
