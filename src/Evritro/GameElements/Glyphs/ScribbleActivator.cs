@@ -213,9 +213,9 @@ namespace Evritro.GameElements.Glyphs
             
             _lineRenderer.enabled = true;
 
-            var local = Instantiate(new GameObject($"{this.name}_local"), transform.position, Quaternion.identity, _laserTarget);
+            var local = _laserTarget.InverseTransformPoint(transform.position);
             
-            DOVirtual.Float(0, 1, _laserDuration, x => SetLaserLocalPosition(Vector3.Lerp(Vector3.zero, local.transform.localPosition, x))).SetId(this).SetEase(Ease.Linear);
+            DOVirtual.Float(0, 1, _laserDuration, x => SetLaserLocalPosition(Vector3.Lerp(Vector3.zero, local, x))).SetId(this).SetEase(Ease.Linear);
             DOVirtual.Float(0, _laserWidth, 0.5f, SetLaserWidth).SetId(this).SetEase(Ease.OutBack);
 
             yield return new WaitForSeconds(_laserDuration);
