@@ -99,6 +99,11 @@ namespace Evritro.Tests
             Assert.Equal(1f, Phase(s.Switchers[1], "_MaskShrink"));
             Assert.False(s.Switchers[1].GetComponent<Collider>().enabled);
             Assert.False(s.Glyphs[0].IsUnlocked);
+
+            EngineHost.RunSeconds(23);
+            s.Switchers[1].SendMessage("OnTriggerEnter", torch.GetComponent<Collider>());
+            EngineHost.RunSeconds(0.6f);
+            Assert.Equal(new[] { s.Glyphs[1], s.Glyphs[1] }, unlocked);
             NoExceptions();
         }
 
@@ -179,6 +184,23 @@ namespace Evritro.Tests
             EngineHost.RunSeconds(12);
             Assert.True(figure);
             EngineHost.RunSeconds(3);
+            Assert.False(figure);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void AFigureRemovedDuringItsRevealTakesItsLaserAndItsQueuedStepsAlong()
+        {
+            var s = new CaveScene();
+            s.LoadCave();
+            s.PlacePortal();
+            var holder = s.Holders[0];
+            s.Glyphs[0].UnlockGlyph();
+            EngineHost.RunSeconds(3.1f);
+            var figure = holder.GetComponentInChildren<CaveFigure>();
+            EngineHost.Get<GameEvent>(holder, "_onRemove").Raise(null);
+            EngineHost.RunSeconds(3);
+            Assert.False(holder.GetComponentInChildren<LineRenderer>().enabled);
             Assert.False(figure);
             NoExceptions();
         }

@@ -2,6 +2,7 @@ using System.Linq;
 using Evritro.GameElements;
 using Evritro.GameElements.Humanoids;
 using Evritro.GameElements.Solrivex;
+using Evritro.VisualEffects;
 using Temple.GameEvents;
 using UnityEngine;
 using Xunit;
@@ -55,7 +56,7 @@ namespace Evritro.Tests
                 var finale = Go("Finale", cave);
                 rocks = RockController(finale);
                 _trail = CaveScene.Solrivex(finale);
-                lookAt = Add<HumanoidLookAt>(Main);
+                lookAt = Add<HumanoidLookAt>(Main, ("_lookAtOffset", new Vector3(0, 1.5f, 0)));
                 glance = GazeTarget(Main.gameObject);
                 Add<CaveSolrivexFlowController>(finale, ("_floatingRockController", rocks), ("_solrivexTrailController", _trail),
                     ("_onTransitionToUniverse", Ev("ToUniverse1")), ("_onCaveFigureSpawned", CaveScene.FigureSpawned),
@@ -74,7 +75,13 @@ namespace Evritro.Tests
             Near(figure.position + figure.position.normalized * 3, Main.position);
             Assert.Same(figure, lookAt.LookAtTarget);
             Assert.True(EngineHost.Get<bool>(lookAt, "_lookAtEnabled"));
-            EngineHost.RunSeconds(6);
+            for (var i = 0; i < 150; i++)
+            {
+                EngineHost.RunFrames(1);
+                TestWorld.Message(lookAt, "OnAnimatorIK");
+            }
+            Near(figure.position + new Vector3(0, 1.5f, 0), EngineHost.Get<Vector3>(lookAt, "_lookAtPosition"));
+            EngineHost.RunSeconds(3.5f);
             Assert.False(EngineHost.Get<bool>(lookAt, "_lookAtEnabled"));
             Near(new Vector3(0, 0, 5), Main.position);
             Assert.True(glance.IsActive);
@@ -141,11 +148,52 @@ namespace Evritro.Tests
         }
 
         [Fact]
+        public void FloatingRocksRiseAndASteadyGazeSpinsThemAwayWhateverElseLeavesTheirTrigger()
+        {
+            FloatingRocks rocks = null;
+            _s.LoadCave(cave =>
+            {
+                var group = Go("FloatingRocks", cave);
+                rocks = Add<FloatingRocks>(group, ("_rocks", Enumerable.Range(0, 3).Select(i => Go("Rock" + i, group).transform).ToArray()),
+                    ("_rockGroup", group.transform), ("_laserBeamLevelController", cave.GetComponentInChildren<LaserBeamLevelController>()));
+            });
+            _s.PlacePortal();
+            var next = 0;
+            rocks.OnLoadNextPhase = () => next++;
+            for (var i = 0; i < 3; i++) rocks.ActivateRock(i);
+            EngineHost.RunSeconds(2);
+
+            rocks.SendMessage("OnTriggerEnter", Gaze());
+            rocks.SendMessage("OnTriggerExit", _s.Setup.ArPlayer.Torchlight.GetComponent<Collider>());
+            EngineHost.RunSeconds(4.5f);
+            Assert.Equal(1, next);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void SolrivexsBeatParticlesWaitForAMainCameraThenGrowWithItsDistance()
+        {
+            Scene.Reset();
+            var scaler = TestWorld.Build(() => Add<DistanceParticles>(Go("Solrivex")));
+            EngineHost.RunFrames(1);
+            EngineHost.Build(() =>
+            {
+                var camera = Go("Camera", null, new Vector3(0, 0, 10));
+                camera.tag = "MainCamera";
+                camera.AddComponent<Camera>();
+            });
+            EngineHost.RunFrames(1);
+            Assert.Equal(1 + 4 * 100 / 70f, scaler.GetComponentInChildren<ParticleSystem>().main.startSizeMultiplier, 3);
+            NoExceptions();
+        }
+
+        [Fact]
         public void TheMaskFinaleFillsTheMaskSummonsSolrivexRaisesTheRocksAndLeaves()
         {
             MaskRockController rocks = null;
             GazeTrigger maskGaze = null;
             Renderer mask = null;
+            MaskFlowController flow = null;
             _s.LoadCave(cave =>
             {
                 var finale = Go("Mask", cave);
@@ -156,13 +204,15 @@ namespace Evritro.Tests
                 _trail = CaveScene.Solrivex(finale);
                 maskGaze = GazeTarget(finale);
                 mask = Add<MeshRenderer>(Go("UngaBunga", finale, new Vector3(0, 2, 6)));
-                Add<MaskFlowController>(finale, ("_rockController", rocks), ("_onCaveFigureSpawned", CaveScene.FigureSpawned),
+                flow = Add<MaskFlowController>(finale, ("_rockController", rocks), ("_onCaveFigureSpawned", CaveScene.FigureSpawned),
                     ("_requestTransitionToUniverse1", Ev("RequestU1")), ("_raiseMaskGazeComplete", Ev("MaskGazeComplete")),
                     ("_toBeamParticlePrefab", BeamParticle()), ("_toBeamParticleTarget", mask.transform), ("_explodeParticlePrefab", Particles("Explode")),
                     ("_beamWaypoint", CaveScene.Waypoints(finale, new Vector3(0, 0, 4), new Vector3(0, 6, 4))), ("_solrivexTrailController", _trail),
                     ("_solrivexTransform", Main), ("_maskRenderer", mask), ("_maskGazeTrigger", maskGaze), ("_maskGazePhaseSpeed", 0.5f));
             });
             _s.PlacePortal();
+            EngineHost.RunSeconds(0.5f);
+            Assert.Equal(1f, EngineHost.Get<Light>(flow, "_light").intensity);
             var raised = Heard(Ev<GameEventInt>("RockRaised"));
             var requests = Count(Ev("RequestU1"));
             var completions = Count(Ev("MaskGazeComplete"));
