@@ -233,7 +233,7 @@ namespace Evritro.Tests
             }).ToList();
             Assert.Equal(1f, heights.Max(), 3);
             Assert.Equal(-1f, heights.Min(), 3);
-            Assert.Equal(10f * 377 / 60, Quaternion.Angle(Quaternion.identity, rock.rotation), 1);
+            Assert.Equal(10f * 377 / 60, Quaternion.Angle(Quaternion.identity, rock.rotation), 0.1f);
         }
 
         [Fact]
