@@ -126,7 +126,7 @@ namespace Evritro.Tests
                 var meshFields = new (string, object)[] { ("InputMesh", meshes[0]), ("InputParticleMesh", meshes[1]), ("ConstellationStars", meshes[2]),
                     ("ConstelletaionLines", meshes[3]), ("poseSetter", Add<SetPose>(solrivex, ("animPlaySpeed", 1f))) };
                 teleport = Add<Teleport>(solrivex, meshFields.Concat(new (string, object)[] { ("InputTransform", solrivex), ("TeleportLocations", locations),
-                    ("MeshDisappearDur", 1f), ("ConstellationStarCollapseDur", 1f), ("MeshAppearDur", 1f), ("StarTrailDur", 1f) }).ToArray());
+                    ("MeshDisappearDur", 1f), ("MeshParticleScatterDuration", 1f), ("ConstellationStarCollapseDur", 1f), ("MeshAppearDur", 1f), ("StarTrailDur", 1f) }).ToArray());
                 space = Go("Space", solrivex).AddComponent<Animator>();
                 reveal = Add<Reveal>(solrivex, meshFields.Concat(new (string, object)[] { ("_arSceneSetup", _s.Setup),
                     ("_solrivexAnimControl", Add<SolrivexSpaceAnimationControl>(space, ("_animator", space))),
@@ -149,6 +149,8 @@ namespace Evritro.Tests
             teleport.TeleportToNewLocation(Camera.transform);
             EngineHost.RunSeconds(0.5f, Step);
             Assert.InRange(Of(0).GetFloat("_FadeOutPhase"), 0.3f, 0.7f);
+            // The particles scatter while the mesh fades, not after it.
+            Assert.InRange(Of(1).GetFloat("_AmpPhase"), 0.3f, 0.7f);
             EngineHost.RunSeconds(2, Step);
             Assert.Contains(solrivex.position, locations.Select(l => l.position));
             Assert.Equal(solrivex.position, targets.Single().position);
@@ -158,28 +160,6 @@ namespace Evritro.Tests
             EngineHost.RunSeconds(3, Step);
             Assert.Equal(1f, Of(0).GetFloat("_FadeOutPhase"));
             Assert.Equal((Vector3.zero, Vector3.zero), (constellation.GetChild(0).localPosition, constellation.GetChild(0).localScale));
-            NoExceptions();
-        }
-
-        [Fact]
-        public void TeleportScattersSolrivexsParticlesWhileHisMeshFades()
-        {
-            Teleport teleport = null;
-            Material particles = null;
-            EngineHost.Build(() =>
-            {
-                var solrivex = Go("Solrivex");
-                var meshes = new[] { "Mesh", "Particles", "Stars", "Lines" }.Select(n => Add<SkinnedMeshRenderer>(Go(n, solrivex)).gameObject).ToArray();
-                particles = meshes[1].GetComponent<Renderer>().sharedMaterial;
-                teleport = Add<Teleport>(solrivex, ("InputMesh", meshes[0]), ("InputParticleMesh", meshes[1]), ("ConstellationStars", meshes[2]),
-                    ("ConstelletaionLines", meshes[3]), ("poseSetter", Add<SetPose>(solrivex)), ("InputTransform", solrivex.transform),
-                    ("TeleportLocations", new[] { Go("There").transform }), ("MeshDisappearDur", 1f), ("MeshParticleScatterDuration", 1f));
-            });
-            EngineHost.RunFrames(1);
-
-            teleport.TeleportToNewLocation(Camera.transform);
-            EngineHost.RunSeconds(0.5f, Step);
-            Assert.InRange(particles.GetFloat("_AmpPhase"), 0.3f, 0.7f);
             NoExceptions();
         }
 
