@@ -80,47 +80,47 @@ namespace Temple.Tools
         /// </summary>
         public static bool RectContains(Rect mainRect, Rect checkRect)
         {
-            float r1x = mainRect.width;
-            float r1y = mainRect.height;
+            float r1w = mainRect.width;
+            float r1h = mainRect.height;
             float r2x = checkRect.x;
             float r2y = checkRect.y;
             float r2w = checkRect.width;
             float r2h = checkRect.height;
 
-            if (r1x < 0 || r1y < 0 || r2w < 0 || r2h < 0)
+            if (r1w < 0 || r1h < 0 || r2w < 0 || r2h < 0)
                 return false;
 
-            float r1xOffset = mainRect.x;
-            float r1yOffset = mainRect.y;
-            if (r2x < r1xOffset || r2y < r1yOffset)
+            float r1x = mainRect.x;
+            float r1y = mainRect.y;
+            if (r2x < r1x || r2y < r1y)
                 return false;
 
-            r1x += r1xOffset;
+            r1w += r1x;
             r2w += r2x;
-            // Main width is non-negative here, so r1x >= r1xOffset always holds and this
+            // Main width is non-negative here, so r1w >= r1x always holds and this
             // zero-width branch always returns false.
             if (r2w <= r2x)
             {
-                if (r1x >= r1xOffset || r2w > r1x)
+                if (r1w >= r1x || r2w > r1w)
                     return false;
             }
             else
             {
-                if (r1x >= r1xOffset && r2w > r1x)
+                if (r1w >= r1x && r2w > r1w)
                     return false;
             }
 
-            r1y += r1yOffset;
+            r1h += r1y;
             r2h += r2y;
 
             if (r2h <= r2y)
             {
-                if (r1y >= r1yOffset || r2h > r1y)
+                if (r1h >= r1y || r2h > r1h)
                     return false;
             }
             else
             {
-                if (r1y >= r1yOffset && r2h > r1y)
+                if (r1h >= r1y && r2h > r1h)
                     return false;
             }
 
