@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 
 
-public partial class ComputeTriangles : MonoBehaviour
+public class ComputeTriangles : MonoBehaviour
 {
     private enum TargetModeEnum
     {

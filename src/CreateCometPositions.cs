@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 [ExecuteInEditMode]
-public partial class CreateCometPositions : MonoBehaviour
+public class CreateCometPositions : MonoBehaviour
 {
     [SerializeField]
     private Mesh InputMesh;

@@ -1,7 +1,7 @@
 using DG.Tweening;
 using UnityEngine;
 
-public partial class HoverAndRotate : MonoBehaviour
+public class HoverAndRotate : MonoBehaviour
 {
     [SerializeField]
     private Vector2 _spinSpeedRange = new Vector2(5f, 30f);

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public partial class MovementLimiter : MonoBehaviour
+public class MovementLimiter : MonoBehaviour
 {
     public Transform m_MoveTransform;
     private Quaternion oRotation;

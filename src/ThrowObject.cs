@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public partial class ThrowObject : MonoBehaviour
+public class ThrowObject : MonoBehaviour
 {
 	/// <summary>
 	/// Needs a Rigidbody on its root; GetComponent otherwise returns null.

@@ -4,7 +4,7 @@ using Temple.GameEvents;
 using UnityEngine;
 
 
-public partial class TranslateStar : MonoBehaviour
+public class TranslateStar : MonoBehaviour
 {
     [SerializeField]
    public  LineRenderer lr;
