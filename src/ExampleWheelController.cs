@@ -26,7 +26,7 @@ public class ExampleWheelController : MonoBehaviour
         // Angular velocity on x is negated and divided by 100, then clamped to plus or minus 0.25.
         // For example, 10 rad/s gives -0.1 and 40 rad/s gives -0.25.
         float x = -m_Rigidbody.angularVelocity.x / 100f;
-        if ((bool) motionVectorRenderer)
+        if (motionVectorRenderer)
         {
             motionVectorRenderer.material.SetFloat(Uniforms._MotionAmount, Mathf.Clamp(x, -0.25f, 0.25f));
         }

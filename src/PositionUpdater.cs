@@ -63,6 +63,6 @@ public class PositionUpdater : MonoBehaviour
 
     public RenderTexture GetBuffer(int index) {
         // Index 0 is newest after the blit, 1 the oldest, 2 the previous frame.
-        return _buffers[(int)((_bufferIndex + index) % 3)];
+        return _buffers[(_bufferIndex + index) % 3];
     }
 }

@@ -35,7 +35,7 @@ public class WormholeLasers : MonoBehaviour
 
         // All groups are assumed to share the first group's material, so setting the pulse value
         // on it drives every laser; needs at least one child with a child renderer.
-        _laserMaterial = ((MeshRenderer)_laserGroups[0].transform.GetChild(0).GetComponent<MeshRenderer>()).sharedMaterial;
+        _laserMaterial = _laserGroups[0].transform.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial;
         if (!_laserMaterial)
         {
             Debug.LogError("Failed to get wormhole laser material from laser groups!");
