@@ -21,10 +21,10 @@ public class RotateToUser : MonoBehaviour
     /// Turns InputTransform, not this object, toward the raised transform; inactive instances
     /// ignore the event.
     /// </summary>
-    void OnRaiseRotate(Object sender, Transform inputTransform)
+    void OnRaiseRotate(Object sender, Transform target)
     {
         if (!isActiveAndEnabled) { return; }
-        InputTransform.LookAt(inputTransform);
+        InputTransform.LookAt(target);
     }
 
     private void OnDestroy()

@@ -10,7 +10,7 @@ public class ShowMeshBounds : MonoBehaviour
     void Start()
     {
         rend = GetComponent<Renderer>();
-        CalcPositons();
+        SetMeshBounds();
     }
 
     //draw the mesh outline in a seperate view
@@ -23,7 +23,7 @@ public class ShowMeshBounds : MonoBehaviour
         Gizmos.DrawWireCube(t, rend.bounds.extents * 2);
     }
 
-    void CalcPositons()
+    void SetMeshBounds()
     {
         float size = 1 * BoundsMultiplier;
         Bounds newBound = new Bounds(Vector3.zero, new Vector3(size, size, size));

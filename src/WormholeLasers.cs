@@ -66,7 +66,7 @@ public class WormholeLasers : MonoBehaviour
     
     public void StopSequence()
     {
-        DeactiveAllGroups();
+        DeactivateAllGroups();
         _active = false;
     }
 
@@ -83,7 +83,7 @@ public class WormholeLasers : MonoBehaviour
     /* Local implementation  inside script...*/
     private void ActivateNewGroup()
     {
-        DeactiveAllGroups();
+        DeactivateAllGroups();
 
         // Subtracting 0.001 keeps the floored result below Count, giving an index from 0 to
         // Count-1.
@@ -112,7 +112,7 @@ public class WormholeLasers : MonoBehaviour
     }
 
     /* Could be olso done with Invokes */
-    private void DeactiveAllGroups()
+    private void DeactivateAllGroups()
     {
         for (int i = 0; i < _laserGroups.Count; i++)
         {
