@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Evritro.VisualEffects
 {
-    public partial class CaveBackgroundLasers : MonoBehaviour
+    public class CaveBackgroundLasers : MonoBehaviour
     {
         /// <summary>
         /// Every laser the component may dim or pulse; patterns and random picks draw from these.

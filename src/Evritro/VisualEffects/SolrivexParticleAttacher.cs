@@ -3,11 +3,11 @@ using UnityEngine;
 
 namespace Evritro.VisualEffects
 {
-    public partial class SolrivexParticleAttacher : MonoBehaviour
+    public class SolrivexParticleAttacher : MonoBehaviour
     {
         [System.Serializable]
 
-        public partial class ParticleAttachPoint
+        public class ParticleAttachPoint
         {
             /// <summary>
             /// Position and radius for one spawned emitter, relative to its parent.

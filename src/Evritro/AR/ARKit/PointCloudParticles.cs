@@ -4,7 +4,7 @@ using UnityEngine.XR.iOS;
 namespace Evritro.AR.ARKit
 {
     // Position & Size update from ARKit tutorial at https://developer.apple.com/documentation/arkit/displaying_an_ar_experience_with_metal
-    public partial class PointCloudParticles : MonoBehaviour
+    public class PointCloudParticles : MonoBehaviour
     {
         [SerializeField] private ParticleSystem _pointCloudParticlePrefab;
         [SerializeField] private int _maxPointsToShow;
