@@ -39,7 +39,7 @@ namespace Evritro.AR
             var result = checkTask.Result;
 
             // Unsupported is the default, so the unknown and not-capable cases only log.
-            var checkSucceeded = ARCompatibility.Unsupported;
+            var compatibility = ARCompatibility.Unsupported;
             switch (result)
             {
                 case ApkAvailabilityStatus.UnknownChecking:
@@ -66,19 +66,19 @@ namespace Evritro.AR
                 case ApkAvailabilityStatus.SupportedApkTooOld:
                     {
                         Debug.LogError("Supported apk too old");
-                        checkSucceeded = ARCompatibility.Install;
+                        compatibility = ARCompatibility.Install;
                         break;
                     }
                 case ApkAvailabilityStatus.SupportedInstalled:
                     {
                         Debug.Log("Supported and installed");
-                        checkSucceeded = ARCompatibility.Supported;
+                        compatibility = ARCompatibility.Supported;
                         break;
                     }
                 case ApkAvailabilityStatus.SupportedNotInstalled:
                     {
                         Debug.Log("Supported, not installed, requesting installation");
-                        checkSucceeded = ARCompatibility.Install;
+                        compatibility = ARCompatibility.Install;
                         break;     
                     }
                 // A status not listed here throws inside the coroutine, so onFinished is never
@@ -86,7 +86,7 @@ namespace Evritro.AR
                 default:
                     throw new ArgumentOutOfRangeException();
             }
-            onFinished(checkSucceeded);
+            onFinished(compatibility);
             yield break;
         }
 

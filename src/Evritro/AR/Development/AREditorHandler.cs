@@ -118,7 +118,7 @@ namespace Evritro.AR.Development
             AsyncRunner.Delay(() =>
             {
                 // Create dummy anchor
-                var hitResults = new HostedAnchorResults
+                var results = new HostedAnchorResults
                 {
                     HostedAnchor = new GameObject(DummyCloudAnchorId),
                     AnchorID = DummyCloudAnchorId,
@@ -126,12 +126,12 @@ namespace Evritro.AR.Development
                 };
 
                 var anchorPose = new Pose(anchor.transform.position, anchor.transform.rotation);
-                hitResults.HostedAnchor.transform.position = anchorPose.position;
-                hitResults.HostedAnchor.transform.rotation = anchorPose.rotation;
+                results.HostedAnchor.transform.position = anchorPose.position;
+                results.HostedAnchor.transform.rotation = anchorPose.rotation;
 
                 EvritroNetworkManager.Instance.LocalHost.SetDummyCloudAnchorPose(anchorPose);
 
-                onFinished.Invoke(hitResults);
+                onFinished.Invoke(results);
             }, 2f);
         }
 
