@@ -30,7 +30,7 @@ namespace Evritro.VisualEffects
         /// </summary>
         public Action OnGlitchComplete;
 
-        public bool IsIntialized => _initialized;
+        public bool IsInitialized => _initialized;
 
         /// <summary>
         /// Sets up camera glitch.
