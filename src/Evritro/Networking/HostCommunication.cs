@@ -16,7 +16,7 @@ using UnityEngine.Networking;
 
 namespace Evritro.Networking
 {
-    public partial class HostCommunication : NetworkBehaviour
+    public class HostCommunication : NetworkBehaviour
     {
         [Header("Events to Raise")]
         [SerializeField]

@@ -8,7 +8,7 @@ using UnityEngine.Networking;
 
 namespace Evritro.Networking
 {
-    public partial class NetworkPlayer : NetworkBehaviour
+    public class NetworkPlayer : NetworkBehaviour
     {
         [SerializeField]
         private GameObject _remoteVisualizePrefab;
