@@ -47,9 +47,7 @@ namespace Evritro.Networking
 
 		public void DetectConnectionType()
 		{
-			NetworkConnectionType type = NetworkConnectionType.Private;
-
-			SetConnectionType(type);
+			SetConnectionType(NetworkConnectionType.Private);
 		}
 
 		/// <summary>

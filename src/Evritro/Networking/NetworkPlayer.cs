@@ -304,8 +304,7 @@ namespace Evritro.Networking
 				Debug.Log($"[{nameof(NetworkPlayer)}] Send bump signal to host. {PlayerInfo()}");
 			}
 
-			var client = SystemInfo.deviceName;
-			CallCmdClientBumped(client);
+			CallCmdClientBumped(SystemInfo.deviceName);
 		}
 
 		/// <summary>
@@ -326,7 +325,7 @@ namespace Evritro.Networking
 		public void CmdEnteredCave()
 		{
 			// The host receives this player's network id.
-			EvritroNetworkManager.Instance.LocalHost.ServerReceivedPlayerEnteredCave((uint)netId.Value);
+			EvritroNetworkManager.Instance.LocalHost.ServerReceivedPlayerEnteredCave(netId.Value);
 		}
 
 		[Command]
