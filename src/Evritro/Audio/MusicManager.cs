@@ -71,7 +71,7 @@ namespace Evritro.Audio {
         /// </summary>
         private int _sourceNum;
 
-        private int _glyphsUnlockedDelay;
+        private int _humanGlyphsUnlocked;
 
         private double _startTime;
 
@@ -234,7 +234,7 @@ namespace Evritro.Audio {
                 return;
             }
 
-            _glyphsUnlockedDelay++;
+            _humanGlyphsUnlocked++;
 
             foreach (var clip in _layerClips) {
                 if (clip.UnlockGlyphLayers.Contains(glyph)) {
@@ -291,7 +291,7 @@ namespace Evritro.Audio {
 
         private void AdjustBeamVolume() {
             // With no qualifying unlocks, the beam is silenced and muted.
-            if (_glyphsUnlockedDelay == 0) {
+            if (_humanGlyphsUnlocked == 0) {
                 SetLayerVolume(_laserBeamClip, 0f);
                 RequestSetLayerIsMuted(_laserBeamClip, true);
                 return;
@@ -307,7 +307,7 @@ namespace Evritro.Audio {
         /// steps and a max of 0.5, 2 unlocks give 2/8*0.5 = 0.125, and 8 or more give 0.5.
         /// </summary>
         private float CalculateBeamVolume() {
-            return Mathf.Min((float) _glyphsUnlockedDelay / _laserBeamVolumeSteps * _laserBeamMaxVolume, _laserBeamMaxVolume);
+            return Mathf.Min((float) _humanGlyphsUnlocked / _laserBeamVolumeSteps * _laserBeamMaxVolume, _laserBeamMaxVolume);
         }
 
         private void SetLayerLocation(AudioLayer layerClipLayer, Vector3 worldPosition) {

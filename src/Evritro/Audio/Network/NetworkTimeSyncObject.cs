@@ -143,16 +143,15 @@ namespace Evritro.Audio.Network
                 }
                 standardDeviation /= _latencies.Count;
                 standardDeviation = System.Math.Sqrt(standardDeviation);
-                // Despite the names, this is the lower bound and the next line is the upper one.
                 // Samples outside [median - sd, median + sd] are dropped.
-                var maxDeviation = median - standardDeviation;
-                var minDeviation = median + standardDeviation;
+                var lowerBound = median - standardDeviation;
+                var upperBound = median + standardDeviation;
                 var i = _latencies.Count;
                 // Walks backwards so RemoveAt does not shift indices still to be visited.
                 while (--i > -1)
                 {
                     var sample = _latencies[i];
-                    if (sample < maxDeviation || sample > minDeviation)
+                    if (sample < lowerBound || sample > upperBound)
                     {
                         _latencies.RemoveAt(i);
                     }
