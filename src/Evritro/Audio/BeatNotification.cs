@@ -117,7 +117,7 @@ namespace Evritro.Audio
             _numBeat++;
             var beatType = BeatType.Beat;
 
-            if ((_numBeat - 1) % 4 == 0)
+            if ((_numBeat - 1) % AudioConstants.BeatsPerBar == 0)
             {
                 beatType |= BeatType.Bar;
             }

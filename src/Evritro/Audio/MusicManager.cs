@@ -83,7 +83,7 @@ namespace Evritro.Audio {
         private bool _isActive;
 
         private void Awake() {
-            Application.targetFrameRate = 60;
+            Application.targetFrameRate = AudioConstants.FrameRate;
 
             _onStartLoop.AddAction(this, StartLoops);
             _onSwitchDimension.AddAction(this, OnSwitchDimension);
