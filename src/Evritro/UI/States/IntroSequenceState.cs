@@ -67,20 +67,20 @@ namespace Evritro.UI.States
             bool hasCameraPermission = DevicePermissions.GetCameraStatus() == AuthorizationStatus.Authorized;
             _introPlayCount++;
             
-            bool fistPlayThough = _introPlayCount == 1;
+            bool firstPlayThrough = _introPlayCount == 1;
 
-            if (fistPlayThough && !hasCameraPermission)
+            if (firstPlayThrough && !hasCameraPermission)
             {
                 PlayIntroVideo();
                 _permissionText.text = _permissionCopy;
             }
-            else if (fistPlayThough && hasCameraPermission)
+            else if (firstPlayThrough && hasCameraPermission)
             {
                 _skipButton.gameObject.SetActive(true);
                 PlayIntroVideo();
                 _skipText.text = _skipCopy;
             }
-            else if (!fistPlayThough)
+            else if (!firstPlayThrough)
             {
                 // Deferred one frame so the transition does not happen inside this state's own
                 // EnterState.

@@ -41,10 +41,10 @@ namespace Evritro.UI.States
             // The count is read from LocalHost, but the check is made on LocalPlayer.
             if (EvritroNetworkManager.Instance.LocalPlayer != null)
             {
-                int gameNumber = EvritroNetworkManager.Instance.LocalHost.PlayersCount;
+                int playersCount = EvritroNetworkManager.Instance.LocalHost.PlayersCount;
                 if (_playerText != null)
                 {
-                    _playerText.text = gameNumber.ToString();
+                    _playerText.text = playersCount.ToString();
                 }
             }
         }

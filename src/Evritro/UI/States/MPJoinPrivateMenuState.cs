@@ -30,8 +30,8 @@ namespace Evritro.UI.States
             _multiplayerSlots = new List<MultiplayerGameSlot>();
             for (var i = 0; i < _maxGames; i++)
             {
-                var obj = Instantiate(_multiplayerSlotPrefab, _multiplayerSlotParent.transform);
-                var slot = obj.GetComponent<MultiplayerGameSlot>();
+                var slotObject = Instantiate(_multiplayerSlotPrefab, _multiplayerSlotParent.transform);
+                var slot = slotObject.GetComponent<MultiplayerGameSlot>();
                 // A prefab without a slot component stops the pool from being filled, leaving
                 // fewer slots.
                 if (slot == null)
@@ -66,9 +66,9 @@ namespace Evritro.UI.States
             _rootCanvas.gameObject.SetActive(false);
         }
 
-        public void GameSelected(MultiplayerSessionInfo gameId)
+        public void GameSelected(MultiplayerSessionInfo info)
         {
-            EvritroNetworkManager.Instance.JoinPrivateGame(gameId);
+            EvritroNetworkManager.Instance.JoinPrivateGame(info);
         }
 
         public override void DoUpdate(UIStateMachine context)
