@@ -1,9 +1,6 @@
 using System;
 using System.Collections;
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Core.PathCore;
-using DG.Tweening.Plugins.Options;
 using UnityEngine;
 
 namespace Evritro.GameElements
@@ -71,11 +68,11 @@ namespace Evritro.GameElements
     [SerializeField]
     private AudioSource _gazeLoopAudioSource;
     [SerializeField]
-    private Vector2 _gazeLoopAudioPitchRange = (Vector2) new Vector3(0.5f, 1.5f);
+    private Vector2 _gazeLoopAudioPitchRange = new Vector3(0.5f, 1.5f);
     [SerializeField]
     private AudioSource _laserStateChangeAudioSource;
     [SerializeField]
-    private Vector2 _laserStateChangeAudioSourceVolumeRange = (Vector2) new Vector3(0.75f, 1.5f);
+    private Vector2 _laserStateChangeAudioSourceVolumeRange = new Vector3(0.75f, 1.5f);
     [SerializeField]
     private AudioSource _beamActivatedAudioSource;
     private ParticleSystem.EmissionModule _gazeDebrisEmission;
@@ -94,7 +91,7 @@ namespace Evritro.GameElements
       for (int index = 0; index < this._magicRocks.Length; ++index)
       {
         Transform rockTransform = this._magicRocks[index].RockTransform;
-        this._magicRocks[index].RockMaterial = ((Component) rockTransform).GetComponent<MeshRenderer>().material;
+        this._magicRocks[index].RockMaterial = rockTransform.GetComponent<MeshRenderer>().material;
         this._magicRocks[index].DisturbParticleSystem = UnityEngine.Object.Instantiate<ParticleSystem>(this._disturbParticleSystemPrefab, rockTransform.position, rockTransform.rotation, this.transform);
         this._magicRocks[index].UnearthParticleSystem = UnityEngine.Object.Instantiate<ParticleSystem>(this._unearthParticleSystemPrefab, rockTransform.position, rockTransform.rotation, this.transform);
       }
@@ -112,21 +109,21 @@ namespace Evritro.GameElements
       Transform rockTransform = magicRock.RockTransform;
       // The emission fade runs for 3 seconds alongside the shake and raise, and the coroutine does
       // not wait for it.
-      ShortcutExtensions.DOColor(magicRock.RockMaterial, this._rockEmissionColor, "_EmissionColor", 3f);
+      magicRock.RockMaterial.DOColor(this._rockEmissionColor, "_EmissionColor", 3f);
       magicRock.DisturbParticleSystem.Play();
-      yield return (object) TweenExtensions.WaitForCompletion((Tween) ShortcutExtensions.DOShakeScale(rockTransform, this._shakeDuration, this._shakeStrength));
+      yield return rockTransform.DOShakeScale(this._shakeDuration, this._shakeStrength).WaitForCompletion();
       magicRock.DisturbParticleSystem.Stop();
       // The trail is parented to the rock so it follows the rise, the hover and the later path
       // flight.
       UnityEngine.Object.Instantiate<TrailRenderer>(this._rockTrailRendererPrefab, rockTransform.position, rockTransform.rotation, rockTransform);
-      ((Component) this._raiseRockAudioSource).transform.position = magicRock.RockTransform.position;
+      this._raiseRockAudioSource.transform.position = magicRock.RockTransform.position;
       this._raiseRockAudioSource.Play();
       magicRock.UnearthParticleSystem.Play();
-      yield return (object) TweenExtensions.WaitForCompletion((Tween) TweenSettingsExtensions.SetEase<TweenerCore<Vector3, Vector3, VectorOptions>>(ShortcutExtensions.DOLocalMoveY(rockTransform, rockTransform.localPosition.y + this._raiseHeight, this._raiseDuration), this._raiseEasing));
+      yield return rockTransform.DOLocalMoveY(rockTransform.localPosition.y + this._raiseHeight, this._raiseDuration).SetEase(this._raiseEasing).WaitForCompletion();
       // The hover target is read after the raise has finished, so it bobs between the raised
       // height and that height plus the amplitude; this and the spin loop forever until killed.
-      TweenSettingsExtensions.SetEase<TweenerCore<Vector3, Vector3, VectorOptions>>(TweenSettingsExtensions.SetLoops<TweenerCore<Vector3, Vector3, VectorOptions>>(ShortcutExtensions.DOLocalMoveY(rockTransform, rockTransform.localPosition.y + this._floatAmplitude, this._floatFrequency), -1, LoopType.Yoyo), this._floatEasing);
-      TweenSettingsExtensions.SetEase<TweenerCore<Quaternion, Vector3, QuaternionOptions>>(TweenSettingsExtensions.SetLoops<TweenerCore<Quaternion, Vector3, QuaternionOptions>>(ShortcutExtensions.DOLocalRotate(rockTransform, new Vector3(0.0f, 360f, 0.0f), 1f, RotateMode.LocalAxisAdd), -1, LoopType.Restart), Ease.Linear);
+      rockTransform.DOLocalMoveY(rockTransform.localPosition.y + this._floatAmplitude, this._floatFrequency).SetLoops(-1, LoopType.Yoyo).SetEase(this._floatEasing);
+      rockTransform.DOLocalRotate(new Vector3(0.0f, 360f, 0.0f), 1f, RotateMode.LocalAxisAdd).SetLoops(-1, LoopType.Restart).SetEase(Ease.Linear);
       // The index has already been incremented, so listeners receive a one-based count of raised
       // rocks.
       this._onMagicRockRaised.Raise(this, this._rockIndex);
@@ -135,7 +132,7 @@ namespace Evritro.GameElements
       float num = (float) this._rockIndex / (float) this._magicRocks.Length;
       this._laserStateChangeAudioSource.volume = Mathf.Lerp(this._laserStateChangeAudioSourceVolumeRange.x, this._laserStateChangeAudioSourceVolumeRange.y, num);
       this._laserStateChangeAudioSource.Play();
-      yield return (object) null;
+      yield return null;
     }
 
     /// <summary>
@@ -148,15 +145,15 @@ namespace Evritro.GameElements
       this._gazeLoopAudioSource.volume = 0.0f;
       if (!this._gazeLoopAudioSource.isPlaying)
         this._gazeLoopAudioSource.Play();
-      DOTweenModuleAudio.DOFade(this._gazeLoopAudioSource, 1f, 0.5f);
+      this._gazeLoopAudioSource.DOFade(1f, 0.5f);
       this._gazeMainParticleSystem.Play();
       // Started before the phase ramp so the group turns at whatever speed SetSpinPhase last
       // wrote. A repeated call replaces the running loop rather than adding a second one.
       if (this._spinRockGroupCoroutine != null)
         this.StopCoroutine(this._spinRockGroupCoroutine);
       this._spinRockGroupCoroutine = this.StartCoroutine(this.SpinRockGroupCoroutine());
-      yield return (object) TweenExtensions.WaitForCompletion((Tween) DOVirtual.Float(0.0f, 1f, 3f, (TweenCallback<float>) (x => this.SetSpinPhase(x))));
-      DOTweenModuleAudio.DOFade(this._gazeLoopAudioSource, 0.0f, 0.5f).SetDelay<TweenerCore<float, float, FloatOptions>>(3f);
+      yield return DOVirtual.Float(0.0f, 1f, 3f, x => this.SetSpinPhase(x)).WaitForCompletion();
+      this._gazeLoopAudioSource.DOFade(0.0f, 0.5f).SetDelay(3f);
     }
 
     /// <summary>
@@ -167,8 +164,8 @@ namespace Evritro.GameElements
     {
       this._gazeLoopAudioSource.pitch = Mathf.Lerp(this._gazeLoopAudioPitchRange.x, this._gazeLoopAudioPitchRange.y, phase);
       this._spinSpeed = this._gazeSpinSpeedCurve.Evaluate(phase) * this._spinSpeedMax;
-      this._gazeDebrisEmission.rateOverTime = (ParticleSystem.MinMaxCurve) (phase * this._gazeDebrisEmissionMax);
-      this._gazeSwirlsEmission.rateOverTime = (ParticleSystem.MinMaxCurve) (phase * this._gazeSwirlsEmissionMax);
+      this._gazeDebrisEmission.rateOverTime = phase * this._gazeDebrisEmissionMax;
+      this._gazeSwirlsEmission.rateOverTime = phase * this._gazeSwirlsEmissionMax;
       this._onMagicRockGaze.Raise(this, phase);
     }
 
@@ -181,7 +178,7 @@ namespace Evritro.GameElements
       while (this.enabled)
       {
         this._rockGroup.Rotate(new Vector3(0.0f, this._spinSpeed, 0.0f) * Time.deltaTime);
-        yield return (object) new WaitForEndOfFrame();
+        yield return new WaitForEndOfFrame();
       }
     }
 
@@ -198,8 +195,8 @@ namespace Evritro.GameElements
         // Copied to a local so each completion callback captures its own rock.
         Transform t = this._magicRocks[index].RockTransform;
         // The endless hover and spin would fight the path, so they end here.
-        ShortcutExtensions.DOKill((Component) t);
-        TweenSettingsExtensions.OnComplete<TweenerCore<Vector3, Path, PathOptions>>(TweenSettingsExtensions.SetEase<TweenerCore<Vector3, Path, PathOptions>>(ShortcutExtensions.DOPath(t, path, 3f), Ease.InSine), (TweenCallback) (() => t.gameObject.SetActive(false)));
+        t.DOKill();
+        t.DOPath(path, 3f).SetEase(Ease.InSine).OnComplete(() => t.gameObject.SetActive(false));
       }
     }
 

@@ -1,6 +1,4 @@
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using System.Collections;
 using UnityEngine;
 
@@ -96,7 +94,7 @@ namespace Evritro.GameElements
       {
         this.TurnOn(false);
         this._isEnabled = false;
-        DOVirtual.DelayedCall(0.2f, (TweenCallback) (() => this.gameObject.SetActive(false)));
+        DOVirtual.DelayedCall(0.2f, () => this.gameObject.SetActive(false));
       }
     }
 
@@ -128,7 +126,7 @@ namespace Evritro.GameElements
     private void OnLightTurnedOff(float duration)
     {
       // Kills earlier tweens on the light so an on and an off fade never fight.
-      ShortcutExtensions.DOKill((Component) this._torchlight);
+      this._torchlight.DOKill();
       this._torchlight.DOIntensity(0.3f, duration);
       this._torchlight.DOShadowStrength(0.3f, duration);
       this._torchlight.DOSpotAngle(0.0f, duration);
@@ -137,12 +135,12 @@ namespace Evritro.GameElements
     private void OnLightTurnedOn(float duration)
     {
       this._torchOn.Play();
-      ShortcutExtensions.DOKill((Component) this._torchlight);
+      this._torchlight.DOKill();
       // Starts bright and wide, then settles to the configured values as a flare.
       this._torchlight.intensity = 4f;
       // Variation starts only once the intensity has settled, and it runs only while the light
       // stays on.
-      TweenSettingsExtensions.OnComplete<TweenerCore<float, float, FloatOptions>>(this._torchlight.DOIntensity(this._lightIntensity, duration), new TweenCallback(this.LightVariation));
+      this._torchlight.DOIntensity(this._lightIntensity, duration).OnComplete(this.LightVariation);
       this._torchlight.DOShadowStrength(this._shadowIntensity, duration);
       this._torchlight.spotAngle = this._lightSpotAngle * 1.1f;
       this._torchlight.DOSpotAngle(this._lightSpotAngle, duration * 2f);
@@ -163,14 +161,14 @@ namespace Evritro.GameElements
         // time.
         this._torchlight.spotAngle = Mathf.Lerp(this._torchlight.spotAngle, this._lightSpotAngle * this._dimSpotAngleModifier * (this._enableSpotlightAngleJitter ? PlayerTorch.RandomSpotAngleMultiplier() : 1f), 3f * Time.deltaTime);
         this._torchlight.intensity = Mathf.Lerp(this._torchlight.intensity, this._lightIntensity * this._dimIntensityModifier * (this._enableSpotlightIntensityJitter ? PlayerTorch.RandomIntensityMultiplier() : 1f), 3f * Time.deltaTime);
-        yield return (object) null;
+        yield return null;
       }
     }
 
     private void Update()
     {
-      Shader.SetGlobalVector("_SpotLightDirectionGlobal", (Vector4) (-((Component) this._torchlight).transform.forward));
-      Shader.SetGlobalVector("_SpotLightPositionGlobal", (Vector4) ((Component) this._torchlight).transform.position);
+      Shader.SetGlobalVector("_SpotLightDirectionGlobal", -this._torchlight.transform.forward);
+      Shader.SetGlobalVector("_SpotLightPositionGlobal", this._torchlight.transform.position);
       Shader.SetGlobalFloat("_SpotLightAngleGlobal", this._torchlight.spotAngle * this._torchRevealAmount);
       // Without a dimmer registry the shader globals still update but the dim modifiers keep their
       // last values.

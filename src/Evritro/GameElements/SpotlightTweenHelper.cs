@@ -1,6 +1,4 @@
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using UnityEngine;
 
 namespace Evritro.GameElements
@@ -12,7 +10,7 @@ namespace Evritro.GameElements
     /// </summary>
     public static Tweener DOSpotAngle(this Light target, float endValue, float duration)
     {
-      return TweenSettingsExtensions.SetTarget<TweenerCore<float, float, FloatOptions>>(DOTween.To((DOGetter<float>) (() => target.spotAngle), (DOSetter<float>) (x => target.spotAngle = x), endValue, duration), (object) target);
+      return DOTween.To(() => target.spotAngle, x => target.spotAngle = x, endValue, duration).SetTarget(target);
     }
   }
 }

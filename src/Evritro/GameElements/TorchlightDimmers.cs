@@ -16,7 +16,7 @@ namespace Evritro.GameElements
     private void Awake()
     {
       if (TorchlightDimmers.Instance != null && TorchlightDimmers.Instance != this)
-        Object.Destroy((Object) this);
+        Object.Destroy(this);
       else
         TorchlightDimmers.Instance = this;
     }
@@ -48,7 +48,7 @@ namespace Evritro.GameElements
       if (this._dimmerList.Count <= 0)
         return;
       for (int index = 0; index < this._dimmerList.Count; ++index)
-        this._dimmerTransforms[index] = ((Component) this._dimmerList[index]).transform;
+        this._dimmerTransforms[index] = this._dimmerList[index].transform;
     }
 
     /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using UnityEngine;
 
 namespace Evritro.GameElements
@@ -16,10 +14,10 @@ namespace Evritro.GameElements
     /// </summary>
     public void StartPortalMovement()
     {
-      Debug.Log((object) "Portal movement started.");
+      Debug.Log("Portal movement started.");
       this.transform.localPosition = new Vector3(this.transform.localPosition.x, this.transform.localPosition.y, 300f);
       // The callback is invoked without a null check, so a listener must be assigned first.
-      this.tweenPosition = TweenSettingsExtensions.OnComplete<TweenerCore<Vector3, Vector3, VectorOptions>>(TweenSettingsExtensions.SetDelay<TweenerCore<Vector3, Vector3, VectorOptions>>(ShortcutExtensions.DOLocalMoveZ(this.transform, 0.3f, 30f), 0.0f), (TweenCallback) (() => this.OnWormholeReached()));
+      this.tweenPosition = this.transform.DOLocalMoveZ(0.3f, 30f).SetDelay(0.0f).OnComplete(() => this.OnWormholeReached());
     }
   }
 }
