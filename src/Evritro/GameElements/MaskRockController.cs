@@ -129,8 +129,7 @@ namespace Evritro.GameElements
       this._onMagicRockRaised.Raise(this, this._rockIndex);
       // Fraction of rocks raised, e.g. 2 of 4 gives 0.5, so the laser sound gets louder with each
       // rock and reaches the top of the range on the last one.
-      float num = (float) this._rockIndex / (float) this._magicRocks.Length;
-      this._laserStateChangeAudioSource.volume = Mathf.Lerp(this._laserStateChangeAudioSourceVolumeRange.x, this._laserStateChangeAudioSourceVolumeRange.y, num);
+      this._laserStateChangeAudioSource.volume = Mathf.Lerp(this._laserStateChangeAudioSourceVolumeRange.x, this._laserStateChangeAudioSourceVolumeRange.y, (float) this._rockIndex / (float) this._magicRocks.Length);
       this._laserStateChangeAudioSource.Play();
       yield return null;
     }

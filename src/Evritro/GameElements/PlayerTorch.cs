@@ -75,9 +75,8 @@ namespace Evritro.GameElements
     {
       // The offset and jitter are in camera space, so the torch sits below the view and moves with
       // it.
-      Vector3 vector3 = this._arCameraTransform.TransformPoint(this._torchlightCameraOffset + this._positionJitter);
       // Frame-rate-scaled lerp, so the torch trails the camera smoothly instead of snapping to it.
-      this.transform.position = Vector3.Lerp(this.transform.position, vector3, this._positionSmooth * Time.deltaTime);
+      this.transform.position = Vector3.Lerp(this.transform.position, this._arCameraTransform.TransformPoint(this._torchlightCameraOffset + this._positionJitter), this._positionSmooth * Time.deltaTime);
       this.transform.rotation = Quaternion.Slerp(this.transform.rotation, this._arCameraTransform.rotation, this._rotationSmooth * Time.deltaTime);
     }
 
@@ -154,8 +153,8 @@ namespace Evritro.GameElements
       {
         if (this._enablePositionJitter)
         {
-          Vector3 vector3 = new Vector3(this._positionJitterAmount.x * Random.Range(-1f, 1f), this._positionJitterAmount.y * Random.Range(-1f, 1f), this._positionJitterAmount.z * Random.Range(-1f, 1f));
-          this._positionJitter = Vector3.Lerp(this._positionJitter, vector3, this._positionJitterSmooth * Time.deltaTime);
+          Vector3 jitterTarget = new Vector3(this._positionJitterAmount.x * Random.Range(-1f, 1f), this._positionJitterAmount.y * Random.Range(-1f, 1f), this._positionJitterAmount.z * Random.Range(-1f, 1f));
+          this._positionJitter = Vector3.Lerp(this._positionJitter, jitterTarget, this._positionJitterSmooth * Time.deltaTime);
         }
         // Eases toward the dimmed, optionally jittered target at about 3 times per second of frame
         // time.
