@@ -25,11 +25,11 @@ namespace Evritro.GameElements
         public Action OnLoadNextPhase;
         [SerializeField] private float SpeedMultiplier = 1;
 
-        private bool _allGlyphysUnlocked;
+        private bool _allGlyphsUnlocked;
         public bool AllGlyphsUnlocked
         {
-            get => _allGlyphysUnlocked;
-            set => _allGlyphysUnlocked = value;
+            get => _allGlyphsUnlocked;
+            set => _allGlyphsUnlocked = value;
         }
 
         private Sequence _rocksTweenSequence;
@@ -118,7 +118,7 @@ namespace Evritro.GameElements
             if (count >= _rocks.Length - 1)
             {
                 Debug.Log("Rock Complete");
-                _allGlyphysUnlocked = true;
+                _allGlyphsUnlocked = true;
             }
         }
 
