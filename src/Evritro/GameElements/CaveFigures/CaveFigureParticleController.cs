@@ -33,20 +33,19 @@ namespace Evritro.GameElements.CaveFigures
             public bool CheckGrounded(Transform parent, float distToFloor = 0.1f)
             {
                 var local = parent.InverseTransformPoint(_footTransform.position);
-                // Despite its name, this flag means "is near the floor now". Height is measured in
-                // the parent's local space, plus the foot's offset.
-                var groundedChanged = local.y + _offset < distToFloor;
+                // Height is measured in the parent's local space, plus the foot's offset.
+                var nearFloor = local.y + _offset < distToFloor;
 
                 // The burst stays under the foot but is flattened onto the parent's floor plane.
                 local.y = 0;
                 _particleSystem.transform.localPosition = local;
 
-                if (!groundedChanged && _grounded)
+                if (!nearFloor && _grounded)
                 {
                     _grounded = false;
                 }
 
-                if (groundedChanged && !_grounded)
+                if (nearFloor && !_grounded)
                 {
                     _grounded = true;
                     _particleSystem.Play();
@@ -54,7 +53,7 @@ namespace Evritro.GameElements.CaveFigures
                 }
 
                 // A lifted foot cuts its burst short.
-                if (!groundedChanged && _particleSystem.isPlaying)
+                if (!nearFloor && _particleSystem.isPlaying)
                 {
                     _particleSystem.Stop();
                 }
