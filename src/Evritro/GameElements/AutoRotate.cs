@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Evritro.GameElements
 {
-    public partial class AutoRotate : MonoBehaviour
+    public class AutoRotate : MonoBehaviour
     {
         [SerializeField] private Vector3 _rotation;
 

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Evritro.GameElements
 {
-  public partial class PlayerTorch : MonoBehaviour
+  public class PlayerTorch : MonoBehaviour
   {
     [SerializeField]
     private Collider _gazeCollider;

@@ -6,7 +6,7 @@ using DG.Tweening;
 namespace Evritro.GameElements.CaveFigures {
   [RequireComponent(typeof(NavMeshAgent))]
 
-  public partial class CaveFigureAgentWandering : MonoBehaviour {
+  public class CaveFigureAgentWandering : MonoBehaviour {
     /// <summary>
     /// Awake reads isOnNavMesh and writes speed and link settings on this agent, so it has to be
     /// assigned before Awake runs.

@@ -19,7 +19,7 @@ using UnityEditor;
 
 namespace Evritro.GameElements.Glyphs
 {
-    public partial class ScribbleActivator : MonoBehaviour
+    public class ScribbleActivator : MonoBehaviour
     {
         [SerializeField] private GlyphSetup _scribble;
         [SerializeField] private ARSceneSetup _arSceneSetup;

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace Evritro.GameElements.Humanoids
 {
-    public partial class HumanoidLookAt : MonoBehaviour
+    public class HumanoidLookAt : MonoBehaviour
     {
         [SerializeField] private Transform _lookAtTarget;
         [SerializeField] private Vector3 _lookAtOffset;
