@@ -1,12 +1,10 @@
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using System.Collections;
 using UnityEngine;
 
 namespace Evritro.GameElements
 {
-  public partial class PlayerTorch : MonoBehaviour
+  public class PlayerTorch : MonoBehaviour
   {
     [SerializeField]
     private Collider _gazeCollider;
@@ -77,9 +75,8 @@ namespace Evritro.GameElements
     {
       // The offset and jitter are in camera space, so the torch sits below the view and moves with
       // it.
-      Vector3 vector3 = this._arCameraTransform.TransformPoint(this._torchlightCameraOffset + this._positionJitter);
       // Frame-rate-scaled lerp, so the torch trails the camera smoothly instead of snapping to it.
-      this.transform.position = Vector3.Lerp(this.transform.position, vector3, this._positionSmooth * Time.deltaTime);
+      this.transform.position = Vector3.Lerp(this.transform.position, this._arCameraTransform.TransformPoint(this._torchlightCameraOffset + this._positionJitter), this._positionSmooth * Time.deltaTime);
       this.transform.rotation = Quaternion.Slerp(this.transform.rotation, this._arCameraTransform.rotation, this._rotationSmooth * Time.deltaTime);
     }
 
@@ -96,7 +93,7 @@ namespace Evritro.GameElements
       {
         this.TurnOn(false);
         this._isEnabled = false;
-        DOVirtual.DelayedCall(0.2f, (TweenCallback) (() => this.gameObject.SetActive(false)));
+        DOVirtual.DelayedCall(0.2f, () => this.gameObject.SetActive(false));
       }
     }
 
@@ -128,7 +125,7 @@ namespace Evritro.GameElements
     private void OnLightTurnedOff(float duration)
     {
       // Kills earlier tweens on the light so an on and an off fade never fight.
-      ShortcutExtensions.DOKill((Component) this._torchlight);
+      this._torchlight.DOKill();
       this._torchlight.DOIntensity(0.3f, duration);
       this._torchlight.DOShadowStrength(0.3f, duration);
       this._torchlight.DOSpotAngle(0.0f, duration);
@@ -137,12 +134,12 @@ namespace Evritro.GameElements
     private void OnLightTurnedOn(float duration)
     {
       this._torchOn.Play();
-      ShortcutExtensions.DOKill((Component) this._torchlight);
+      this._torchlight.DOKill();
       // Starts bright and wide, then settles to the configured values as a flare.
       this._torchlight.intensity = 4f;
       // Variation starts only once the intensity has settled, and it runs only while the light
       // stays on.
-      TweenSettingsExtensions.OnComplete<TweenerCore<float, float, FloatOptions>>(this._torchlight.DOIntensity(this._lightIntensity, duration), new TweenCallback(this.LightVariation));
+      this._torchlight.DOIntensity(this._lightIntensity, duration).OnComplete(this.LightVariation);
       this._torchlight.DOShadowStrength(this._shadowIntensity, duration);
       this._torchlight.spotAngle = this._lightSpotAngle * 1.1f;
       this._torchlight.DOSpotAngle(this._lightSpotAngle, duration * 2f);
@@ -156,21 +153,21 @@ namespace Evritro.GameElements
       {
         if (this._enablePositionJitter)
         {
-          Vector3 vector3 = new Vector3(this._positionJitterAmount.x * Random.Range(-1f, 1f), this._positionJitterAmount.y * Random.Range(-1f, 1f), this._positionJitterAmount.z * Random.Range(-1f, 1f));
-          this._positionJitter = Vector3.Lerp(this._positionJitter, vector3, this._positionJitterSmooth * Time.deltaTime);
+          Vector3 jitterTarget = new Vector3(this._positionJitterAmount.x * Random.Range(-1f, 1f), this._positionJitterAmount.y * Random.Range(-1f, 1f), this._positionJitterAmount.z * Random.Range(-1f, 1f));
+          this._positionJitter = Vector3.Lerp(this._positionJitter, jitterTarget, this._positionJitterSmooth * Time.deltaTime);
         }
         // Eases toward the dimmed, optionally jittered target at about 3 times per second of frame
         // time.
         this._torchlight.spotAngle = Mathf.Lerp(this._torchlight.spotAngle, this._lightSpotAngle * this._dimSpotAngleModifier * (this._enableSpotlightAngleJitter ? PlayerTorch.RandomSpotAngleMultiplier() : 1f), 3f * Time.deltaTime);
         this._torchlight.intensity = Mathf.Lerp(this._torchlight.intensity, this._lightIntensity * this._dimIntensityModifier * (this._enableSpotlightIntensityJitter ? PlayerTorch.RandomIntensityMultiplier() : 1f), 3f * Time.deltaTime);
-        yield return (object) null;
+        yield return null;
       }
     }
 
     private void Update()
     {
-      Shader.SetGlobalVector("_SpotLightDirectionGlobal", (Vector4) (-((Component) this._torchlight).transform.forward));
-      Shader.SetGlobalVector("_SpotLightPositionGlobal", (Vector4) ((Component) this._torchlight).transform.position);
+      Shader.SetGlobalVector("_SpotLightDirectionGlobal", -this._torchlight.transform.forward);
+      Shader.SetGlobalVector("_SpotLightPositionGlobal", this._torchlight.transform.position);
       Shader.SetGlobalFloat("_SpotLightAngleGlobal", this._torchlight.spotAngle * this._torchRevealAmount);
       // Without a dimmer registry the shader globals still update but the dim modifiers keep their
       // last values.
