@@ -50,10 +50,10 @@ namespace Evritro.Tests
 
             new GameObject("Button").AddComponent<UITapSound>().OnPointerDown(null);
             Assert.True(Field<AudioSource>(m, "_uiAudioSource").isPlaying);
-            m.SeConnecting(true);
+            m.SetConnecting(true);
             EngineHost.RunSeconds(0.3f);
             Assert.True(Shown(Field<HidableElement>(m, "_connectingOverlay")));
-            m.SeConnecting(false);
+            m.SetConnecting(false);
             EngineHost.RunSeconds(0.3f);
             Assert.False(Field<GameObject>(m, "_connectingOverlay").activeSelf);
 
@@ -404,7 +404,7 @@ namespace Evritro.Tests
             foreach (var (from, to) in backs)
             {
                 s.Go(from);
-                m.SeConnecting(true);
+                m.SetConnecting(true);
                 Press(() => from.GetType().GetMethod("GoBack").Invoke(from, null));
                 Assert.True(s.Is(to), from.name);
                 // The network reset hides the connecting overlay.

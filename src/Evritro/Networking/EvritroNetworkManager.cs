@@ -240,7 +240,7 @@ namespace Evritro.Networking
 
 			if (UIStateMachine.Instance)
 			{
-				UIStateMachine.Instance.SeConnecting(false);
+				UIStateMachine.Instance.SetConnecting(false);
 			}
 		}
 
@@ -286,7 +286,7 @@ namespace Evritro.Networking
 
 			if (UIStateMachine.IsSingletonAvailable)
 			{
-				UIStateMachine.Instance.SeConnecting(false);
+				UIStateMachine.Instance.SetConnecting(false);
 			}
 
 			return;
@@ -391,7 +391,7 @@ namespace Evritro.Networking
 		/// </summary>
 		private IEnumerator JoinPrivateGameCoroutine(MultiplayerSessionInfo info)
 		{
-			UIStateMachine.Instance.SeConnecting(true);
+			UIStateMachine.Instance.SetConnecting(true);
 			SetDisconnectTripwire(true);
 
 			networkAddress = info.ip;
@@ -441,7 +441,7 @@ namespace Evritro.Networking
 
 		private IEnumerator JoinPublicGameRoutine(string gameId, Action onInvalidGameId)
 		{
-			UIStateMachine.Instance.SeConnecting(true);
+			UIStateMachine.Instance.SetConnecting(true);
 			SetDisconnectTripwire(true);
 
 			MatchInfoSnapshot matchInfoSnapshot = null;
@@ -453,7 +453,7 @@ namespace Evritro.Networking
 			if (matchInfoSnapshot == null)
 			{
 				Debug.LogError($"[{nameof(EvritroNetworkManager)}] {nameof(JoinPublicGame)} Could not find match {gameId}.");
-				UIStateMachine.Instance.SeConnecting(false);
+				UIStateMachine.Instance.SetConnecting(false);
 				_joinGameRoutine = null;
 				onInvalidGameId?.Invoke();
 				yield break;
@@ -481,7 +481,7 @@ namespace Evritro.Networking
 			{
 				Debug.LogError($"[{nameof(EvritroNetworkManager)}] {nameof(JoinPublicGame)} Could not connect {gameId}.");
 				_joinGameRoutine = null;
-				UIStateMachine.Instance.SeConnecting(false);
+				UIStateMachine.Instance.SetConnecting(false);
 				yield break;
 			}
 
@@ -550,7 +550,7 @@ namespace Evritro.Networking
 		/// </summary>
 		public override void OnClientConnect(NetworkConnection conn)
 		{
-			UIStateMachine.Instance.SeConnecting(false);
+			UIStateMachine.Instance.SetConnecting(false);
 			base.OnClientConnect(conn);
 
 			if (NetworkLogging.Enabled)
@@ -566,7 +566,7 @@ namespace Evritro.Networking
 
 		public override void OnClientDisconnect(NetworkConnection conn)
 		{
-			UIStateMachine.Instance.SeConnecting(false);
+			UIStateMachine.Instance.SetConnecting(false);
 
 			if (NetworkLogging.Enabled)
 			{
@@ -585,7 +585,7 @@ namespace Evritro.Networking
 
 		public override void OnClientError(NetworkConnection conn, int errorCode)
 		{
-			UIStateMachine.Instance.SeConnecting(false);
+			UIStateMachine.Instance.SetConnecting(false);
 			Debug.LogError($"[{nameof(EvritroNetworkManager)}] OnClientError {errorCode} ({conn})");
 			StopClient();
 		}

@@ -435,7 +435,7 @@ namespace Evritro.UI
             _uiAudioSource.Play();
         }
 
-        public void SeConnecting(bool isConnecting)
+        public void SetConnecting(bool isConnecting)
         {
             _connectingOverlay.SetHidden(!isConnecting);
         }
